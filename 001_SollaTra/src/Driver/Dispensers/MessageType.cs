@@ -1,0 +1,9 @@
+namespace SollaTra.Driver.Dispensers
+{
+    public enum MessageType
+    {
+        Information,
+        Warning,
+        Error
+    }
+}
