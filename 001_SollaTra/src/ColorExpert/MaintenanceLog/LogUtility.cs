@@ -12,7 +12,8 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         public static void WriteLog(string message, Exception ex)
         {
             Logger.ModelName = "Tint";
-            Logger.Write(ex, CategoryLog.Error, message);
+            Logger.Write(message, CategoryLog.Error);
+            Logger.Write(ex, CategoryLog.Error);
         }
     }
 }

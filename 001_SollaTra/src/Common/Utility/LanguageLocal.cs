@@ -594,7 +594,7 @@ namespace SollaTra.Common.Utility {
         /// <param name="value"></param>
         /// <param name="bit">小数点后位数</param>
         /// <returns></returns>
-        public static string ConvertDoubleToStringWithCurent(double value, int bit = -1) {
+        public static string ConvertDoubleToStringWithCurent(this double value, int bit = -1) {
             CultureInfo cult = new CultureInfo("en-US");
             cult.NumberFormat.NumberDecimalSeparator = currentDot;
             // Format and parse use the same currentDot, so its output reads back through
@@ -602,7 +602,7 @@ namespace SollaTra.Common.Utility {
             return bit < 0 ? value.ToString(cult) : value.ToString("0." + GetBits(bit), cult);
         }
         //与ConvertStringToDoubleWithEn对使用
-        public static string ConvertDoubleToStringWithEn(double value, int bit = -1) {
+        public static string ConvertDoubleToStringWithEn(this double value, int bit = -1) {
             return bit < 0 ? value.ToString(EnCultureInfo) : value.ToString("0." + GetBits(bit), EnCultureInfo);
         }
         //与ConvertStringToDoubleWithSystem对
@@ -615,7 +615,7 @@ namespace SollaTra.Common.Utility {
         /// <param name="value"></param>
         /// <param name="bit"></param>
         /// <returns></returns>
-        public static double ConvertStringToDoubleWithEn(string value, int bit = -1) {
+        public static double ConvertStringToDoubleWithEn(this string value, int bit = -1) {
             double d = new double();
             d = double.Parse(value, EnCultureInfo);
             if (bit >= 0)
@@ -657,7 +657,7 @@ namespace SollaTra.Common.Utility {
         /// <param name="value"></param>
         /// <param name="bit"></param>
         /// <returns></returns>
-        public static string ConvertFloatToStringWithEn(float value, int bit = -1) {
+        public static string ConvertFloatToStringWithEn(this float value, int bit = -1) {
             return bit < 0 ? value.ToString(EnCultureInfo) : value.ToString("0." + GetBits(bit), EnCultureInfo);
         }
         //与ConvertFloatToStringWithEn 相对应

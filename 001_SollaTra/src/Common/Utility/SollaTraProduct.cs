@@ -26,5 +26,6 @@ namespace SollaTra.Common.Utility
         ColorExpert4 = 17,
         SopManager = 18,
         ColorExpertIxbeDor = 19,
+        ColorExpertDuFang = 20,
     }
 }

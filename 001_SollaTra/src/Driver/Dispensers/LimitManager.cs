@@ -172,11 +172,11 @@ namespace SollaTra.Driver.Dispensers
 
                     string tempregcode = AESDecrypt(eregcode, 33, 1);
                     regresult = AnalysisRegCode(tempregcode, out outregcode);
-                    if (regresult == RegResult.RegSucess || tempregcode != outregcode)
+                    if (regresult == RegResult.RegSuccess || tempregcode != outregcode)
                     {
                         SaveRegCode(outregcode);
 
-                        if (regresult == RegResult.RegSucess)
+                        if (regresult == RegResult.RegSuccess)
                         {
                             if (encryptreg == null)
                             {
@@ -327,7 +327,7 @@ namespace SollaTra.Driver.Dispensers
                 }
                 else
                 {
-                    regresult = (todaydate.Date < limitdatetime) ? RegResult.RegSucess : RegResult.RegOver;
+                    regresult = (todaydate.Date < limitdatetime) ? RegResult.RegSuccess : RegResult.RegOver;
                     if (writetick != todaytick)
                     {
                         // 写入镜子时间为当前时间
