@@ -832,7 +832,7 @@ namespace Drasator
 					// Runs 5 attempts with k-means++ seeding and keeps the best. bestLabels holds
 					// one int cluster index per sample.
 					Cv2.Kmeans(kmeansTmpMat, iterator, bestLabels,
-						new TermCriteria(CriteriaType.Eps | CriteriaType.MaxIter, 10000, 0.0001), 5,
+						new TermCriteria(CriteriaTypes.Eps | CriteriaTypes.MaxIter, 10000, 0.0001), 5,
 						KMeansFlags.PpCenters, centers);
 
 					var nbPixelsFromCluster = new Mat();
