@@ -1,11 +1,14 @@
 // Stand-in for CyUSB, the USB library of the colour-reading device (outside code that can't be
 // had here). Only the members Drasator calls. Devices are found on a USB bus by driver GUID and
-// index, and talked to through two bulk endpoints. The bus (UsbBus) holds the devices plugged in;
-// with none plugged in, none is found and every transfer fails, as on a machine without the device.
+// index, and talked to through two bulk endpoints. The bus (UsbBus) holds the devices plugged in:
+// the simulated colour reader of SimulatedNano.cs; with none plugged in, none is found and every
+// transfer fails, as on a machine without the device.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Management;
+using Microsoft.Win32;
 
 namespace CyUSB
 {
@@ -22,10 +25,54 @@ namespace CyUSB
         internal abstract bool Transfer(bool toHost, byte[] buffer, ref int length, uint timeoutMs);
     }
 
-    /// <summary>The devices plugged in on the USB bus.</summary>
-    internal static class UsbBus
+    /// <summary>
+    /// The USB bus and what lies in front of the colour reader. Tests and the example plug and
+    /// unplug the simulated device here, place colours before it and press its button. Plugging
+    /// enumerates the device as Windows does (its key under SYSTEM\CurrentControlSet\Enum\USB in
+    /// the registry, then a Plug and Play arrival seen through the WMI stand-in).
+    /// </summary>
+    public static class UsbBus
     {
         internal static readonly List<UsbFunction> Devices = new List<UsbFunction>();
+
+        /// <summary>The colours in front of the device, side by side in equal vertical bands.</summary>
+        public static Color[] Scene { get; set; } = { Color.Black };
+
+        /// <summary>Plugs in a freshly powered simulated COLORCATCH NANO.</summary>
+        public static void Plug()
+        {
+            var nano = new SimulatedNano();
+            const string usbClass = "{36FC9E60-C465-11CF-8056-444553540000}";
+            using (var driver = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Class\" + usbClass + @"\0000"))
+                driver.SetValue("DriverBase", "CyUSB");
+            using (var instance = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Enum\" + nano.DeviceId))
+            using (var parameters = instance.CreateSubKey("Device Parameters"))
+            {
+                instance.SetValue("Driver", usbClass + @"\0000");
+                parameters.SetValue("DriverGUID", nano.DriverGuid.ToString("B"));
+            }
+            lock (Devices) Devices.Add(nano);
+            PnpEntities.Arrive(new Dictionary<string, object>
+            {
+                { "DeviceID", nano.DeviceId }, { "Caption", nano.FriendlyName }, { "Description", nano.FriendlyName }
+            });
+        }
+
+        public static void Unplug()
+        {
+            List<UsbFunction> gone;
+            lock (Devices)
+            {
+                gone = Devices.ToList();
+                Devices.Clear();
+            }
+            foreach (var device in gone) PnpEntities.Leave(device.DeviceId);
+        }
+
+        public static void PressButton()
+        {
+            lock (Devices) Devices.OfType<SimulatedNano>().ToList().ForEach(nano => nano.PressButton());
+        }
 
         internal static List<UsbFunction> WithGuid(Guid guid)
         {

@@ -56,12 +56,4 @@ public class ColorManagerTests
         var lch = CxColorManager.transformSRGBColorToCIELCHColorOBS2D65(new CxRGBColor(0, 0, 255));
         Assert.Equal(306.3, lch.H, 1);
     }
-
-    class Near : IEqualityComparer<double>
-    {
-        private readonly double tolerance;
-        public Near(double tolerance) { this.tolerance = tolerance; }
-        public bool Equals(double a, double b) { return System.Math.Abs(a - b) <= tolerance; }
-        public int GetHashCode(double d) { return 0; }
-    }
 }

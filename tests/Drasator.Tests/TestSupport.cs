@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Drasator;
@@ -25,4 +26,13 @@ static class TestSupport
         CxColorManager.Instance.SetResourcePath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources"));
         return CxColorManager.Instance;
     }
+}
+
+/// <summary>Compares numbers within a tolerance.</summary>
+class Near : IEqualityComparer<double>
+{
+    private readonly double tolerance;
+    public Near(double tolerance) { this.tolerance = tolerance; }
+    public bool Equals(double a, double b) { return Math.Abs(a - b) <= tolerance; }
+    public int GetHashCode(double d) { return 0; }
 }

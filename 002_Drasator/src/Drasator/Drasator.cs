@@ -594,6 +594,7 @@ namespace Drasator
             Trace.Listeners.Clear();
             var listener = new FileLogTraceListener
             {
+                Location = LogFileLocation.Custom,
                 CustomLocation = loggerPath,
                 BaseFileName = "drasator",
                 Append = true,
@@ -1452,9 +1453,8 @@ namespace Drasator
         {
             try
             {
-                // An empty reply makes the index negative. The exception that follows is caught
-                // and turned into a null result.
-                while (_answernumber < position || _answer[_answernumber - position] != expected)
+                // An empty reply (the read timed out) ends the wait with a null result.
+                while (_answernumber != 0 && (_answernumber < position || _answer[_answernumber - position] != expected))
                 {
                     ExecuteStatement("", true);
                 }
