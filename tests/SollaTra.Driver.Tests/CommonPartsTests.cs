@@ -171,7 +171,11 @@ namespace SollaTra.Driver.Tests
             }
             finally
             {
-                AppDomain.Unload(domain);
+                // a driver thread still waiting for an answer (after a failed step) holds the
+                // unload back; the domain is then left to the end of the run
+                Thread unload = new Thread(() => AppDomain.Unload(domain)) { IsBackground = true };
+                unload.Start();
+                unload.Join(10000);
             }
         }
 

@@ -5,6 +5,7 @@ using System.Text;
 using System.IO.Ports;
 using System.Timers;
 using System.Threading;
+using SollaTra.ColorExpert.Driver.DispenserManage;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.LanguageKeys;
 

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Timers;
 using System.Threading;
+using SollaTra.ColorExpert.Driver.DispenserManage;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.LanguageKeys;
 namespace SollaTra.ColorExpert.Driver.CommunicateManage

@@ -1,4 +1,5 @@
 using System;
+using SollaTra.ColorExpert.Driver.DispenserManage;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.Driver.VirtualDispenserManage;
 using SollaTra.ColorExpert.LanguageKeys;

@@ -1,4 +1,3 @@
-using SollaTra.ColorExpert.Driver.Extend;
 using SollaTra.ColorExpert.Driver.Model;
 using System.Collections.Generic;
 using System.Linq;

@@ -658,11 +658,11 @@ namespace SollaTra.ColorExpert.Driver.DispenserCommand
             {
                 cmds.Add(CmdDefine.CheckSensor(3));//1:打孔电感检测，2:夹持电感检测，3：落桶检测
             }
-            if (job.JobType == DispenseJobType.DTMix)
+            if (job.JobType == JobType.Dispense)
             {
                 if (driverconfig.PrefillCanChecked == 1 || driverconfig.ProductChecked == 1)
                 {
-                    // For DTMix jobs with prefilled-can or product checks, the controller is
+                    // For dispense jobs with prefilled-can or product checks, the controller is
                     // suspended before the first sub-job, or before every sub-job when the job is
                     // integrated, and waits for a continue command.
                     if (job.SubJobs[0].IsFirstSubJob || job.Integrated)

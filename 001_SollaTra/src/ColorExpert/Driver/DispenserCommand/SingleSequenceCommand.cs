@@ -366,7 +366,7 @@ namespace SollaTra.ColorExpert.Driver.DispenserCommand
                 cmdlist.Add(CmdDefine.CheckSensor(3));
             }
 
-            if (job.JobType == JobType.FormulaDispense &&
+            if (job.JobType == JobType.Dispense &&
                 (driverconfig.PrefillCanChecked == 1 ||
                 driverconfig.ProductChecked == 1) &&
                 (job.SubJobs[0].IsFirstSubJob || job.Integrated))

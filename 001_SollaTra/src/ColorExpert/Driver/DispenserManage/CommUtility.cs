@@ -4,16 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using System.Runtime.Serialization.Json;
-using SollaTra.Common.ExceptionProcess;
-using SollaTra.Common.Localization;
 using SollaTra.Common.Log;
 using SollaTra.Common.Utility;
 using SollaTra.ColorExpert.Driver.Config;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.Driver.Common;
 using SollaTra.ColorExpert.LanguageKeys;
-using SollaTra.ColorExpert.Driver.Scale;
-using SollaTra.ColorExpert.Driver.Flow;
 using System.Drawing.Printing;
 
 #endregion

@@ -194,7 +194,7 @@ namespace SollaTra.ColorExpert.Driver.DispenserManage
                     {
                         var dialogmessage = CommUtility.TranslateInformation(DriverMessageKeys.MoveGoCan);
                         if (this.DriverInformation != null) 
-                            this.DriverInformation(this, new DriverInformationEventArgs(true, !(this.driverconfig.CheckCanPostion == 1), this.DispenserCode, NoticeType.MoveCan, this.driverconfig.CheckCanPostion == 1 ? ButtonType.BackDriverButton : ButtonType.MoveOutButton, DriverMessageKeys.MoveGoCan, dialogmessage, job));
+                            this.DriverInformation(this, new DriverInformationEventArgs(true, !(this.driverconfig.CheckCanPostion == 1), this.DispenserCode, NoticeType.MoveCan, this.driverconfig.CheckCanPostion == 1 ? ButtonType.NoButton : ButtonType.CanMovedButton, DriverMessageKeys.MoveGoCan, dialogmessage, job));
                         CommUtility.WriteInfoLog(@"Track Log: Indicates that the bucket removal event has been triggered.");
                     }
                     if (this.driverconfig.CheckCanPostion != 1)
@@ -685,7 +685,7 @@ namespace SollaTra.ColorExpert.Driver.DispenserManage
                 if (DispensersConfig.Instance.DisplayPutOrMoveDialog == 1)
                 {
                     var dialogmessage = CommUtility.TranslateInformation(DriverMessageKeys.MoveGoCan);
-                    if (this.DriverInformation != null) this.DriverInformation(this, new DriverInformationEventArgs(true, !(this.driverconfig.CheckCanPostion == 1), this.DispenserCode, NoticeType.MoveCan, this.driverconfig.CheckCanPostion == 1 ? ButtonType.BackDriverButton : ButtonType.MoveOutButton, DriverMessageKeys.MoveGoCan, dialogmessage, this.CurrentDriverJob));
+                    if (this.DriverInformation != null) this.DriverInformation(this, new DriverInformationEventArgs(true, !(this.driverconfig.CheckCanPostion == 1), this.DispenserCode, NoticeType.MoveCan, this.driverconfig.CheckCanPostion == 1 ? ButtonType.NoButton : ButtonType.CanMovedButton, DriverMessageKeys.MoveGoCan, dialogmessage, this.CurrentDriverJob));
                 }
                 // Without a can sensor the task ends after the user confirms the can was removed.
                 // With a sensor, the SSS status 3 reply ends it.
@@ -835,7 +835,7 @@ namespace SollaTra.ColorExpert.Driver.DispenserManage
                 {
                     var dialogmessage = CommUtility.TranslateInformation(DriverMessageKeys.MoveGoCan);
                     if (this.DriverInformation != null) 
-                        this.DriverInformation(this, new DriverInformationEventArgs(true, !(this.driverconfig.CheckCanPostion == 1), this.DispenserCode, NoticeType.MoveCan, this.driverconfig.CheckCanPostion == 1 ? ButtonType.BackDriverButton : ButtonType.MoveOutButton, DriverMessageKeys.MoveGoCan, dialogmessage, this.CurrentDriverJob));
+                        this.DriverInformation(this, new DriverInformationEventArgs(true, !(this.driverconfig.CheckCanPostion == 1), this.DispenserCode, NoticeType.MoveCan, this.driverconfig.CheckCanPostion == 1 ? ButtonType.NoButton : ButtonType.CanMovedButton, DriverMessageKeys.MoveGoCan, dialogmessage, this.CurrentDriverJob));
                 }
                 if (this.driverconfig.CheckCanPostion != 1)
                 {

@@ -5,6 +5,7 @@ using SollaTra.ColorExpert.Driver.DispenserCommand;
 using SollaTra.ColorExpert.Driver.JobAnalysis;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.Driver.ScaleDriver;
+using SollaTra.ColorExpert.LanguageKeys;
 using SollaTra.Common.Utility;
 using System;
 using System.Collections.Generic;

@@ -277,6 +277,7 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                         ingred.CanisterId = canconfigs[0].CanisterId;
                         ingred.PosId = chanconfig.Pos;
                         ingred.ComponentCode = canconfigs[0].ComponentCode;
+                        ingred.DisplayComponentCode = canconfigs[0].ComponentCode;
                         ingred.RGB = canconfigs[0].ComponentRGB;
                         ingred.Density = canconfigs[0].ComponentDensity;
                         ingreds.Add(ingred);
@@ -284,6 +285,7 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                     else if (canconfigs.Count > 1)
                     {
                         ingred.ComponentCode = canconfigs[0].ComponentCode;
+                        ingred.DisplayComponentCode = canconfigs[0].ComponentCode;
                         ingred.RGB = canconfigs[0].ComponentRGB;
                         ingred.Density = canconfigs[0].ComponentDensity;
                         var canids = (from a in (from b in canconfigs
@@ -353,6 +355,7 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                         {
                             ingred.CanisterId = canconfigs[0].CanisterId;
                             ingred.ComponentCode = canconfigs[0].ComponentCode;
+                            ingred.DisplayComponentCode = canconfigs[0].ComponentCode;
                             ingred.RGB = canconfigs[0].ComponentRGB;
                             ingred.Density = canconfigs[0].ComponentDensity;
                             ingred.IsManyPos = canconfigs[0].IsManyPos == 1;
@@ -366,6 +369,7 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                             canconfigs = canconfigs.OrderByDescending(s => s.CurrentAmount - s.MinLevel).ToList();
                             ingred.CanisterId = canconfigs[0].CanisterId;
                             ingred.ComponentCode = canconfigs[0].ComponentCode;
+                            ingred.DisplayComponentCode = canconfigs[0].ComponentCode;
                             ingred.RGB = canconfigs[0].ComponentRGB;
                             ingred.Density = canconfigs[0].ComponentDensity;
                             ingred.IsManyPos = canconfigs[0].IsManyPos == 1;
@@ -442,6 +446,7 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                         ingred.CanisterId = canconfigs[0].CanisterId;
                         ingred.PosId = chanconfig.Pos;
                         ingred.ComponentCode = canconfigs[0].ComponentCode;
+                        ingred.DisplayComponentCode = canconfigs[0].ComponentCode;
                         ingred.RGB = canconfigs[0].ComponentRGB;
                         ingred.Density = canconfigs[0].ComponentDensity;
                         ingreds.Add(ingred);

@@ -1,6 +1,3 @@
-using CCElogging;
-using SollaTra.Common.ExceptionProcess;
-using SollaTra.Common.Localization;
 using SollaTra.Common.Log;
 using SollaTra.Common.Utility;
 using SollaTra.ColorExpert.Driver.Config;
@@ -11,8 +8,6 @@ using System.Collections.Generic;
 using System.Management;
 using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
-using SollaTra.ColorExpert.Driver.Scale;
-using SollaTra.ColorExpert.Driver.Communication;
 
 namespace SollaTra.ColorExpert.Driver.JobAnalysis
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SollaTra.Common.Language;
-using SollaTra.Common.Language.LanguageTextPacks;
 using SollaTra.Common.Log;
 using SollaTra.Common.Utility;
 using SollaTra.ColorExpert.LanguageKeys;

@@ -386,7 +386,7 @@ namespace SollaTra.ColorExpert.Driver.JobManage
 
                             // When a USB device is plugged in while a job is running, that job is
                             // ended as failed before reconnecting.
-                            if (driver.DriverTask != DriverTask.Free && driver.CurrentDriverJob != null)
+                            if (driver.DriverTask != TaskType.NoTask && driver.CurrentDriverJob != null)
                             {
                                 var errortext = CommUtility.TranslateInformation(DriverMessageKeys.UsbConnected);
                                 this.driver_DriverJobDone(this, new DriverJobDoneEventArgs(false, true, driver.CurrentDriverJob, DriverMessageKeys.UsbConnected, errortext));
@@ -1337,7 +1337,7 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                         {
                             // Jobs still running can only be stopped by an abort. Their removal
                             // and the list-changed event then come from driver_DriverJobDone.
-                            if (driver.DriverInitState == true && driver.DriverTask != DriverTask.Free)
+                            if (driver.DriverInitState == true && driver.DriverTask != TaskType.NoTask)
                             {
                                 driver.BeginAbortJob();
                             }
@@ -1377,7 +1377,7 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                     // An unknown dispenser code throws here. The exception is logged and nothing
                     // is aborted.
                     var driver = this.driverlist.DispenserDict[dispensercode];
-                    if (driver.DriverInitState == true && driver.DriverTask != DriverTask.Free)
+                    if (driver.DriverInitState == true && driver.DriverTask != TaskType.NoTask)
                     {
                         driver.BeginAbortJob();
                     }
@@ -3524,12 +3524,12 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                                 // Retry is offered only when the dispenser's configuration allows
                                 // retrying this error code. Otherwise, interrupted jobs or jobs
                                 // rejected before queuing get OK, and other jobs get Cancel.
-                                var buttontype = string.IsNullOrEmpty(e.DispenserCode) || !driverlist.DispenserDict.ContainsKey(e.DispenserCode) || !driverlist.DispenserDict[e.DispenserCode].DriverConfig.CheckReTryDispense(e.ErrorCode) ? (e.IsInterrupt || sender == null ? ButtonType.OkButton : ButtonType.CancelButton) : ButtonType.RetryButton;
+                                var buttontype = string.IsNullOrEmpty(e.DispenserCode) || !driverlist.DispenserDict.ContainsKey(e.DispenserCode) || !driverlist.DispenserDict[e.DispenserCode].DriverConfig.CheckReTryDispense(e.ErrorCode) ? (e.IsInterrupt || sender == null ? ButtonType.OkButton : ButtonType.AbortButton) : ButtonType.ReTryButton;
                                 this.DriverInformation?.Invoke(sender, new DriverInformationEventArgs(true, e.IsInterrupt, e.DispenserCode, NoticeType.ErrorMsg, buttontype, e.ErrorCode, e.ErrorMessage, e.DriverJob, -1));
                                 break;
 
                             default:
-                                var buttontype1 = e.IsInterrupt || sender == null ? ButtonType.OkButton : ButtonType.CancelButton;
+                                var buttontype1 = e.IsInterrupt || sender == null ? ButtonType.OkButton : ButtonType.AbortButton;
                                 this.DriverInformation?.Invoke(sender, new DriverInformationEventArgs(true, e.IsInterrupt, e.DispenserCode, NoticeType.ErrorMsg, buttontype1, e.ErrorCode, e.ErrorMessage, e.DriverJob, -1));
                                 break;
                         }

@@ -128,7 +128,7 @@ namespace SollaTra.ColorExpert.Driver.Model
         /// </summary>
         /// <param name="issuccess"></param>
         /// <param name="driverjob"></param>
-        public DriverJobDoneEventArgs(bool issuccess, bool isinterrupt, BaseJob driverjob, string errorcode, string errormessage, Exception internalexception)
+        public DriverJobDoneEventArgs(bool issuccess, bool isinterrupt, BaseJob driverjob, string errorcode, string errormessage, Exception internalexception = null)
         {
             // Use this overload for failures. The exception may still be null when only a code and
             // message are known.

@@ -44,6 +44,10 @@ namespace SollaTra.ColorExpert.Driver.Model
         /// <summary>
         /// 双车同步
         /// </summary>
-        DoubleCarDispense
+        DoubleCarDispense,
+        /// <summary>
+        /// 未知类型
+        /// </summary>
+        Unknown
     }
 }

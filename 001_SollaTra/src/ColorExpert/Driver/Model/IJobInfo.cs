@@ -99,6 +99,8 @@ namespace SollaTra.ColorExpert.Driver.Model
         Dispense = 0, //分装作业
         Calibrator = 1, //校色作业
         Purge = 2,//排污作业
+        PipeClean = 3, //排气作业
+        BaseCommand = 4, //基本指令
         AddColor = 14,  //添加色精作业
         AddColorFirst = 18, //冷热色精作业第一次调色
     }

@@ -314,7 +314,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // HandBYE.
             switch (workmodel)
             {
-                case (int)WorkModel.DispenseTask://加样
+                case (int)WorkModel.Dispense://加样
                     Dispense();
                     break;                
                 case (int)WorkModel.Calibrator://校定
