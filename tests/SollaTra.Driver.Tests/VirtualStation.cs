@@ -99,6 +99,21 @@ namespace SollaTra.Driver.Tests
             CommonPartsTests.RunInProgramDomain(step);
         }
 
+        /// <summary>
+        /// A fresh copy of the sample, its .CCA edited by the test, for a station started another
+        /// way (DispenserSDK).
+        /// </summary>
+        public static string CopySample(Action<XDocument> editCca = null)
+        {
+            string path = CommonPartsTests.NewFolder();
+            Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserData"), path);
+            string cca = Path.Combine(path, "Driver", "Dispensers", Dispenser, Dispenser + ".CCA");
+            XDocument doc = XDocument.Load(cca);
+            editCca?.Invoke(doc);
+            doc.Save(cca);
+            return path;
+        }
+
         private static void Copy(string source, string target)
         {
             Directory.CreateDirectory(target);
