@@ -24,18 +24,14 @@ namespace SollaTra.Driver.Tests
         public readonly BlockingCollection<DriverInformationEventArgs> Notices = new BlockingCollection<DriverInformationEventArgs>();
 
         /// <summary>
-        /// Copies the sample, lets the test edit the dispenser's .CCA, creates JobDispatch on the
-        /// copy and initialises the dispensers.
+        /// Copies the sample, lets the test edit the dispenser's .CCA (and the station's
+        /// DispensersConfig.XML), creates JobDispatch on the copy and initialises the dispensers.
         /// </summary>
-        public VirtualStation(Action<XDocument> editCca = null)
+        public VirtualStation(Action<XDocument> editCca = null, Action<XDocument> editConfig = null)
         {
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserData"), DataPath);
-            if (editCca != null)
-            {
-                XDocument cca = XDocument.Load(CcaFile);
-                editCca(cca);
-                cca.Save(CcaFile);
-            }
+            Edit(CcaFile, editCca);
+            Edit(Path.Combine(DataPath, "Driver", "DispensersConfig.XML"), editConfig);
             Dispatch = new JobDispatch(DataPath, "");
             Dispatch.DriverJobDone += (s, e) => JobsDone.Add(e);
             Dispatch.DriverInformation += (s, e) => Notices.Add(e);
@@ -96,7 +92,28 @@ namespace SollaTra.Driver.Tests
         /// <summary>Runs a test step in an application domain of its own, based like a program's.</summary>
         public static void Run(CrossAppDomainDelegate step)
         {
-            CommonPartsTests.RunInProgramDomain(step);
+            CommonPartsTests.RunInProgramDomain(new Step { Body = step }.Run);
+        }
+
+        /// <summary>Passes a failure back as a plain exception: xunit's own can't leave the domain.</summary>
+        [Serializable]
+        private class Step
+        {
+            public CrossAppDomainDelegate Body;
+
+            public void Run()
+            {
+                try { Body(); }
+                catch (Exception e) { throw new Exception(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
+            }
+        }
+
+        private static void Edit(string file, Action<XDocument> edit)
+        {
+            if (edit == null) return;
+            XDocument xml = XDocument.Load(file);
+            edit(xml);
+            xml.Save(file);
         }
 
         private static void Copy(string source, string target)
