@@ -131,7 +131,27 @@ namespace SollaTra.Driver.Tests
             Assert.Equal(new[] { 1000.0, 1000, 0, 0 }, levels.Values);
             XDocument cca = XDocument.Load(station.CcaFile);
             Assert.Equal("9", (string)cca.Root.Element("Dispenser").Element("NoResponseTimeout"));
+            Assert.Equal("0.05", (string)XDocument.Load(Path.Combine(station.DataPath, "Driver", "DispensersConfig.XML")).Descendants("MinDispenseAmount").Single());
+            Assert.Equal("1", (string)XDocument.Load(Path.Combine(station.DataPath, "Driver", "CalibratorConfig.XML")).Descendants("ControlGrailRound").Single());
             Assert.Equal(new[] { "Y01", "R01", "R01", "K01" }, cca.Root.Element("Canisters").Elements("Canister").Select(c => (string)c.Element("ComponentCode")));
+        }
+
+        [Fact]
+        public void EnablingACanisterWritesTheEnableMaskToASequenceDispenser()
+        {
+            VirtualStation.Run(EnableMask);
+        }
+
+        private static void EnableMask()
+        {
+            VirtualStation station = new VirtualStation(MaintenanceJobsTests.Cca("Dispenser", "DispenserType", "DoubleSequenceDispense") + (cca => cca.Root.Element("Canisters").Elements("Canister").Last().SetElementValue("Disabled", 1)));
+            JobDispatchSet(station, "AddingColorsForced", "4", "K01#Black#000000#1.4");
+            var write = (DriverParamJob)MaintenanceJobsTests.Succeeded(station.NextJobDone(), JobType.WriteDriverParam).DriverJob;
+            Assert.Equal("000F", write.SequenceParams.PosEnableInfos);
+            var read = new DriverParamJob { DispenserCode = VirtualStation.Dispenser, JobType = JobType.ReadDriverParam };
+            station.Dispatch.AddDriverParamJob(read);
+            MaintenanceJobsTests.Succeeded(station.NextJobDone(), JobType.ReadDriverParam);
+            Assert.Equal("000F", read.SequenceParams.PosEnableInfos);
         }
 
         private static void JobDispatchSet(VirtualStation station, string configtype, params string[] keyAndValue)
@@ -210,11 +230,49 @@ namespace SollaTra.Driver.Tests
             Assert.True(Take(inits).IsSuccess);
             MaintenanceJobsTests.Run(station, MaintenanceJobsTests.Job(JobType.StopAgitate));
 
+            // no shutdown while a job waits: here behind a clean-nozzle prompt
             var shutdowns = Collect<DriverShutDownDoneEventArgs>(h => station.Dispatch.DriverShutDownDone += h);
+            MaintenanceJobsTests.Run(station, MaintenanceJobsTests.Job(JobType.CleanNozzle, 1));
+            station.Dispatch.AddMaintenanceJob(MaintenanceJobsTests.Job(JobType.StartAgitate));
+            Thread.Sleep(300);
+            station.Dispatch.ShutDownDispensers();
+            Assert.Equal(DriverExceptionKeys.DispenserBusy, Take(shutdowns).ErrorCode);
+            station.Release();
+            MaintenanceJobsTests.Succeeded(station.NextJobDone(), JobType.StartAgitate);
             station.Dispatch.ShutDownDispensers();
             Assert.True(Take(shutdowns).IsSuccess);
             station.Dispatch.ShutDownDispensers();
             Assert.True(Take(shutdowns).IsSuccess);
+        }
+
+        [Fact]
+        public void PlugUsbReconnectsTheSerialDispenserOnThatPort()
+        {
+            VirtualStation.Run(PlugUsb);
+        }
+
+        private static void PlugUsb()
+        {
+            // D2 is a serial dispenser on a port this machine lacks
+            VirtualStation station = new VirtualStation(null, config => config.Root.Element("Dispensers").SetElementValue("MultiDispense", 1));
+            string d2 = Directory.CreateDirectory(Path.Combine(station.DataPath, "Driver", "Dispensers", "D2")).FullName;
+            foreach (string file in Directory.GetFiles(station.DispenserFolder)) File.Copy(file, Path.Combine(d2, "D2" + Path.GetExtension(file)));
+            XDocument cca = XDocument.Load(Path.Combine(d2, "D2.CCA"));
+            MaintenanceJobsTests.Cca("Dispenser", "DispenserCode", "D2", "Protocol", "SerialPort", "PortCode", "COM99")(cca);
+            cca.Save(Path.Combine(d2, "D2.CCA"));
+            var inits = Collect<DriverInitDoneEventArgs>(h => station.Dispatch.DriverInitDone += h);
+            DispensersConfig.Instance.DispenserSet.Add("D2");
+            station.Dispatch.InitDispensers(true);
+            var both = Take(inits);
+            Assert.True(both.IsSuccess);
+            Assert.StartsWith("D2:", both.ErrorText);
+
+            Assert.Equal("", station.Dispatch.PlugUSB("COM98", true));
+            Assert.Equal("COM99", station.Dispatch.PlugUSB("COM99", true));
+            var replugged = Take(inits);
+            Assert.Equal(new object[] { "D2", false, DriverMessageKeys.ConnectPortFault }, new object[] { replugged.DispenserCode, replugged.IsSuccess, replugged.ErrorCode });
+            Assert.Equal("COM99", station.Dispatch.PlugUSB("COM99", false));
+            MaintenanceJobsTests.Run(station, MaintenanceJobsTests.Job(JobType.StartAgitate));
         }
 
         [Fact]
@@ -279,6 +337,8 @@ namespace SollaTra.Driver.Tests
             Assert.Equal(998.5, station.SavedLevels()[1], 3);
             for (int i = 0; i < 50 && cache.GetCacheJobCount() > 0; i++) Thread.Sleep(100);
             Assert.Equal(0, cache.GetCacheJobCount());
+            // the first run's prompt is abandoned: its dispenser stays taken and dispenses nothing
+            station.Dispatch.RelieveThread("D1", -1);
         }
     }
 
