@@ -127,10 +127,14 @@ namespace SollaTra.Driver.Tests
         {
             VirtualStation station = new VirtualStation(Cca("Dispenser", "BackFlow", 1, "BackFlowAfterAddColor", 1));
             DateTime start = DateTime.Now.AddMinutes(-1);
-            var done = Run(station, Job(JobType.AddingColor, 2));
-            Assert.Equal(new[] { 2 }, ((MaintenanceJob)done.DriverJob).CanisterIds);
-            Assert.Equal(NoticeType.AddColor, Notice(station).NoticeType);
-            station.Release();
+            // one job a canister on a sequence machine, each waiting for the refill
+            station.Dispatch.AddMaintenanceJob(Job(JobType.AddingColor, 2, 4));
+            foreach (int canister in new[] { 2, 4 })
+            {
+                Assert.Equal(new[] { canister }, ((MaintenanceJob)Succeeded(station.NextJobDone(), JobType.AddingColor).DriverJob).CanisterIds);
+                Assert.Equal(NoticeType.AddColor, Notice(station).NoticeType);
+                station.Release();
+            }
 
             // 1000 + 1500 would pass canister 3's max level of 2000: that change is dropped
             station.Dispatch.AddCanisterLevel(VirtualStation.Dispenser, new Dictionary<int, double> { { 2, 500 }, { 3, 1500 } });
