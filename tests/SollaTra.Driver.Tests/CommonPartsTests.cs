@@ -162,9 +162,9 @@ namespace SollaTra.Driver.Tests
         /// SollaTra.Driver.dll with a trailing separator (the test host's domain has none under
         /// mono, so the licence would not find the file that dates its trial).
         /// </summary>
-        internal static void RunInProgramDomain(CrossAppDomainDelegate step)
+        internal static void RunInProgramDomain(CrossAppDomainDelegate step, string appbase = null)
         {
-            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/" });
+            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = (appbase ?? AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/') + "/" });
             try
             {
                 domain.DoCallBack(step);

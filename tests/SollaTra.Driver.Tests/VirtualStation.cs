@@ -24,10 +24,10 @@ namespace SollaTra.Driver.Tests
         public readonly BlockingCollection<DriverInformationEventArgs> Notices = new BlockingCollection<DriverInformationEventArgs>();
 
         /// <summary>
-        /// Copies the sample, lets the test edit the dispenser's .CCA, creates JobDispatch on the
-        /// copy and initialises the dispensers.
+        /// Copies the sample, lets the test edit the dispenser's .CCA (and other files of the copy,
+        /// in prepare), creates JobDispatch on the copy and initialises the dispensers.
         /// </summary>
-        public VirtualStation(Action<XDocument> editCca = null)
+        public VirtualStation(Action<XDocument> editCca = null, Action<VirtualStation> prepare = null)
         {
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserData"), DataPath);
             if (editCca != null)
@@ -36,6 +36,7 @@ namespace SollaTra.Driver.Tests
                 editCca(cca);
                 cca.Save(CcaFile);
             }
+            if (prepare != null) prepare(this);
             Dispatch = new JobDispatch(DataPath, "");
             Dispatch.DriverJobDone += (s, e) => JobsDone.Add(e);
             Dispatch.DriverInformation += (s, e) => Notices.Add(e);
@@ -50,6 +51,15 @@ namespace SollaTra.Driver.Tests
         public string DispenserFolder { get { return Path.Combine(DataPath, "Driver", "Dispensers", Dispenser); } }
 
         public string CcaFile { get { return Path.Combine(DispenserFolder, Dispenser + ".CCA"); } }
+
+        /// <summary>Loads an XML file of the copy (path under the data folder), edits and saves it.</summary>
+        public void EditXml(string file, Action<XDocument> edit)
+        {
+            string path = Path.Combine(DataPath, file);
+            XDocument doc = XDocument.Load(path);
+            edit(doc);
+            doc.Save(path);
+        }
 
         /// <summary>The next DriverJobDone, within the timeout.</summary>
         public DriverJobDoneEventArgs NextJobDone(int timeout = 60000)
@@ -97,6 +107,26 @@ namespace SollaTra.Driver.Tests
         public static void Run(CrossAppDomainDelegate step)
         {
             CommonPartsTests.RunInProgramDomain(step);
+        }
+
+        /// <summary>
+        /// Runs a test step like Run, in a domain based on a copy of the test folder: a fault
+        /// injected beside the program (scmerror.err, read by the virtual dispensers) reaches only
+        /// this step's dispensers.
+        /// </summary>
+        public static void RunApart(CrossAppDomainDelegate step)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string appbase = CommonPartsTests.NewFolder();
+            foreach (string file in Directory.GetFiles(bin)) File.Copy(file, Path.Combine(appbase, Path.GetFileName(file)));
+            Copy(Path.Combine(bin, "UserData"), Path.Combine(appbase, "UserData"));
+            CommonPartsTests.RunInProgramDomain(step, appbase);
+        }
+
+        /// <summary>Injects an error reply (such as "EVA13") into the running virtual dispensers.</summary>
+        public static void InjectError(string reply)
+        {
+            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "scmerror.err", reply);
         }
 
         private static void Copy(string source, string target)

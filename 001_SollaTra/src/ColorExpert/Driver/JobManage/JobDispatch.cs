@@ -772,8 +772,8 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                                             // With any tens digit other than 0 or 1, no ingredient
                                             // matches, so the minimum check passes silently.
                                             return (runit == 0 && s.PreferredAmount < DispensersConfig.Instance.MinDispenseAmount) ||
-                                                   (runit == 1 && (s.PreferredWeighing > 0 && s.PreferredWeighing < DispensersConfig.Instance.MinDispenseAmount) ||
-                                                                  (s.PreferredWeighing <= 0 && Math.Round(s.PreferredAmount * s.Density, 3) < DispensersConfig.Instance.MinDispenseAmount));
+                                                   (runit == 1 && ((s.PreferredWeighing > 0 && s.PreferredWeighing < DispensersConfig.Instance.MinDispenseAmount) ||
+                                                                  (s.PreferredWeighing <= 0 && Math.Round(s.PreferredAmount * s.Density, 3) < DispensersConfig.Instance.MinDispenseAmount)));
                                         }).Select(s => { return s.ComponentCode; }).ToList();
 
                                     if (colorlist.Count > 0)

@@ -3,6 +3,7 @@ namespace SollaTra.ColorExpert.Driver.Model
     /// <summary>
     /// 基础任务模型类
     /// </summary>
+    [System.Serializable]
     class BaseJob
     {
         /// <summary>

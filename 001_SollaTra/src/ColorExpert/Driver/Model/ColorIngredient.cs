@@ -3,6 +3,7 @@ namespace SollaTra.ColorExpert.Driver.Model
     /// <summary>
     /// 配方成份模型类
     /// </summary>
+    [System.Serializable]
     class ColorIngredient
     {
         /// <summary>

@@ -5,6 +5,7 @@ namespace SollaTra.ColorExpert.Driver.Model
     /// <summary>
     /// 配液子任务模型类
     /// </summary>
+    [System.Serializable]
     class SubDispenseJob
     {
         /// <summary>
