@@ -17,6 +17,9 @@ namespace SollaTra.Driver.Tests
 {
     public class CommonPartsTests
     {
+        /// <summary>mono's first concurrent CreateDomain calls race (a NullReferenceException in AppDomain.DefaultDomain).</summary>
+        private static readonly object DomainLock = new object();
+
         internal static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "sollatra-" + Guid.NewGuid().ToString("N"));
@@ -57,7 +60,8 @@ namespace SollaTra.Driver.Tests
             new XElement("LogConfig",
                 new XElement("Listener", new XAttribute("Name", "FILE"), new XElement("Path", "logs"), new XElement("Format", "'app'")),
                 new XElement("LogLevels", new XElement("Level", "Info"))).Save(Path.Combine(appbase, "LogConfig.xml"));
-            AppDomain domain = AppDomain.CreateDomain("log", null, new AppDomainSetup { ApplicationBase = appbase });
+            AppDomain domain;
+            lock (DomainLock) domain = AppDomain.CreateDomain("log", null, new AppDomainSetup { ApplicationBase = appbase });
             try
             {
                 domain.SetData("mark", mark);
@@ -164,7 +168,8 @@ namespace SollaTra.Driver.Tests
         /// </summary>
         internal static void RunInProgramDomain(CrossAppDomainDelegate step, string appbase = null)
         {
-            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = (appbase ?? AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/') + "/" });
+            AppDomain domain;
+            lock (DomainLock) domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = (appbase ?? AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/') + "/" });
             try
             {
                 domain.DoCallBack(step);

@@ -354,6 +354,52 @@ namespace SollaTra.Driver.Tests
             Assert.Equal(955, station.SavedLevels()[2], 3);
         }
 
+        [Fact]
+        public void WeighedShortfallIsFoundAndRepaired()
+        {
+            Run(Repair);
+        }
+
+        private static void Repair(string arg)
+        {
+            // a double-car dispenser weighing on the manual scale, whose readings come from files
+            VirtualStation station = new VirtualStation(cca =>
+            {
+                cca.Descendants("DispenserType").Single().Value = "DoubleCarDispense";
+                cca.Root.Add(new XElement("ElectronScale", new XElement("WeighingEnable", 1), new XElement("ReadScaleDelayed", 0)));
+            }, s => new XDocument(new XElement("CalibratorConfig", new XElement("Calibrator"),
+                new XElement("Scales", new XElement("CustomScale"), new XElement("Scale", new XElement("ScaleType", "Manual"), new XElement("ReadTimeout", 20000)))))
+                .Save(Path.Combine(s.DataPath, "Driver", "CalibratorConfig.XML")));
+            // 10 ml of Y01 (12 g) weigh 11 g: out of tolerance; continued, the job ends short
+            DispenseJob job = VirtualStation.DispenseJob("Y01", 10);
+            job.SubJobs[0].ColorIngredients[0].Density = 1.2;
+            station.Dispatch.AddDispenseJob(job);
+            Weigh(11);
+            NextNotice(station, DriverExceptionKeys.BeyondTolerance);
+            station.Dispatch.ContinueJob(VirtualStation.Dispenser);
+            Assert.True(station.NextJobDone().IsSuccess);
+            Assert.True(station.Dispatch.IsNeedRepairDispense(job));
+
+            // the repair dispenses the missing gram (0.833 ml), which weighs right
+            station.Dispatch.RepairDispenseJob(job);
+            Weigh(1);
+            DriverJobDoneEventArgs done = station.NextJobDone();
+            Assert.True(done.IsSuccess, done.ErrorCode + " " + done.ErrorMessage);
+            DispenseJob repair = (DispenseJob)done.DriverJob;
+            Assert.Equal(0.833, repair.SubJobs[0].ColorIngredients.Single().PreferredAmount, 3);
+            Assert.False(station.Dispatch.IsNeedRepairDispense(repair));
+            Assert.Equal(989.167, station.SavedLevels()[1], 3);
+            File.Delete("readweight.wg");
+        }
+
+        /// <summary>Answers the manual scale's next reading request (ready.sig) with the weight.</summary>
+        private static void Weigh(double grams)
+        {
+            for (int i = 0; i < 300 && !File.Exists("ready.sig"); i++) Thread.Sleep(100);
+            File.Delete("ready.sig");
+            File.WriteAllText("readweight.wg", grams.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
         /// <summary>Waits until the job list holds the given number of jobs; their ids, in list order.</summary>
         private static int[] WaitForJobs(VirtualStation station, int count)
         {
