@@ -342,38 +342,24 @@ namespace SollaTra.Driver.Tests
         }
     }
 
-    [CollectionDefinition("Injected dispenser errors", DisableParallelization = true)]
-    public class InjectedDispenserErrors
-    {
-        /// <summary>
-        /// Injects an error reply into the virtual dispensers (they read it from a file in the
-        /// application folder, which every running virtual dispenser watches).
-        /// </summary>
-        internal static void Inject(string errorcode)
-        {
-            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "scmerror.err", errorcode);
-        }
-    }
-
-    [Collection("Injected dispenser errors")]
     public class UploadDriverErrorTests
     {
         [Fact]
         public void DispenserErrorsAreUploadedWhenUploadingIsOn()
         {
-            VirtualStation.Run(ErrorUpload);
+            VirtualStation.RunApart(ErrorUpload);
         }
 
         private static void ErrorUpload()
         {
             VirtualStation station = new VirtualStation();
             var uploads = SettingsTests.Collect<UploadDriverErrorEventArgs>(h => station.Dispatch.UploadDriverError += h);
-            InjectedDispenserErrors.Inject("EGT05");
+            VirtualStation.InjectError("EGT05");
             Assert.Equal("E05", MaintenanceJobsTests.Notice(station).NoticeCode);
             Assert.Equal(0, uploads.Count);
 
             station.Dispatch.SetConfigValues(new Dictionary<string, string> { { "UploadDriverData", "1" } }, "Dispensers");
-            InjectedDispenserErrors.Inject("EGT07");
+            VirtualStation.InjectError("EGT07");
             var upload = SettingsTests.Take(uploads);
             Assert.Equal(new object[] { "D1", "180619A2000001", "E07", TaskType.NoTask }, new object[] { upload.DispenserCode, upload.MachineNumber, upload.ErrorCode, upload.DriverTaskType });
             Assert.Equal(MaintenanceJobsTests.Notice(station).NoticeText, upload.ErrorMessage);
