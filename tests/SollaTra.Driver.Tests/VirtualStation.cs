@@ -24,12 +24,13 @@ namespace SollaTra.Driver.Tests
         public readonly BlockingCollection<DriverInformationEventArgs> Notices = new BlockingCollection<DriverInformationEventArgs>();
 
         /// <summary>
-        /// Copies the sample, lets the test edit the dispenser's .CCA, creates JobDispatch on the
-        /// copy and initialises the dispensers.
+        /// Copies the sample, lets the test edit the dispenser's .CCA (and add to the data folder),
+        /// creates JobDispatch on the copy and initialises the dispensers.
         /// </summary>
-        public VirtualStation(Action<XDocument> editCca = null)
+        public VirtualStation(Action<XDocument> editCca = null, Action<string> addData = null)
         {
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserData"), DataPath);
+            if (addData != null) addData(DataPath);
             if (editCca != null)
             {
                 XDocument cca = XDocument.Load(CcaFile);

@@ -68,12 +68,14 @@ namespace SollaTra.ColorExpert.Driver.CommunicateManage
                 serialport.Parity = Parity.Even;
                 serialport.WriteTimeout = 1000;
                 serialport.ReadTimeout = 1000;
-                //for DM 3000E
-                serialport.ReceivedBytesThreshold = 1;
+                //for DM 3000E; mono's SerialPort has no threshold and raises no DataReceived (PollReceived reads there)
+                bool mono = Type.GetType("Mono.Runtime") != null;
+                if (!mono) serialport.ReceivedBytesThreshold = 1;
                 // The handler is attached to each new SerialPort instance, so repeated Open calls
                 // do not stack handlers on the same object.
                 serialport.DataReceived += serialport_DataReceived;
                 serialport.Open();
+                if (mono) new Thread(PollReceived) { IsBackground = true }.Start(serialport);
 
                 openflag = true;
             }
@@ -244,6 +246,27 @@ namespace SollaTra.ColorExpert.Driver.CommunicateManage
                 {
                     CommunicateError(this, new CommunicateErrorEventArgs(DriverExceptionKeys.ReadPortError));
                 }
+            }
+        }
+
+
+        /// <summary>
+        /// Where DataReceived is never raised (mono), hands the bytes to its handler every 10 ms
+        /// while this port stays open and in use.
+        /// </summary>
+        private void PollReceived(object port)
+        {
+            try
+            {
+                while (port == serialport && serialport.IsOpen)
+                {
+                    if (serialport.BytesToRead > 0) serialport_DataReceived(port, null);
+                    Thread.Sleep(10);
+                }
+            }
+            catch (Exception ex)
+            {
+                CommUtility.WriteErrorLog(ex);
             }
         }
 
