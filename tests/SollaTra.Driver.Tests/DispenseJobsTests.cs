@@ -34,7 +34,7 @@ namespace SollaTra.Driver.Tests
             {
                 cca.Descendants("DispenserType").Single().Value = type;
                 if (diff) AddBChannels(cca, b => b.Element("PumpModel").Value = "3");
-            }, s => { if (diff) s.EditXml(@"Driver/Dispensers/D1/D1.CAL", cal => AddBChannels(cal, b => { })); });
+            }, prepare: s => { if (diff) s.EditXml(@"Driver/Dispensers/D1/D1.CAL", cal => AddBChannels(cal, b => { })); });
             // 30 ml of R01 is more than a Diff type's A pump stroke (25.5 ml): both pumps dispense
             DispenseJob job = VirtualStation.DispenseJob("Y01", 1.5, "R01", 30);
             station.Dispatch.AddDispenseJob(job);
@@ -367,7 +367,7 @@ namespace SollaTra.Driver.Tests
             {
                 cca.Descendants("DispenserType").Single().Value = "DoubleCarDispense";
                 cca.Root.Add(new XElement("ElectronScale", new XElement("WeighingEnable", 1), new XElement("ReadScaleDelayed", 0)));
-            }, s => new XDocument(new XElement("CalibratorConfig", new XElement("Calibrator"),
+            }, prepare: s => new XDocument(new XElement("CalibratorConfig", new XElement("Calibrator"),
                 new XElement("Scales", new XElement("CustomScale"), new XElement("Scale", new XElement("ScaleType", "Manual"), new XElement("ReadTimeout", 20000)))))
                 .Save(Path.Combine(s.DataPath, "Driver", "CalibratorConfig.XML")));
             // 10 ml of Y01 (12 g) weigh 11 g: out of tolerance; continued, the job ends short
