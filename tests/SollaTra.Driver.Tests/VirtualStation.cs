@@ -159,7 +159,10 @@ namespace SollaTra.Driver.Tests
         /// <summary>Injects an error reply (such as "EVA13") into the running virtual dispensers.</summary>
         public static void InjectError(string reply)
         {
-            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "scmerror.err", reply);
+            // written whole, then moved in place: the dispensers drop a file they find still empty
+            string file = AppDomain.CurrentDomain.BaseDirectory + "scmerror.err";
+            File.WriteAllText(file + ".tmp", reply);
+            File.Move(file + ".tmp", file);
         }
 
         private static void Copy(string source, string target)

@@ -3523,7 +3523,7 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                             case JobType.MDispense:
                                 // Retry is offered only when the dispenser's configuration allows
                                 // retrying this error code. Otherwise, interrupted jobs or jobs
-                                // rejected before queuing get OK, and other jobs get Cancel.
+                                // rejected before queuing get OK, and other jobs get Abort.
                                 var buttontype = string.IsNullOrEmpty(e.DispenserCode) || !driverlist.DispenserDict.ContainsKey(e.DispenserCode) || !driverlist.DispenserDict[e.DispenserCode].DriverConfig.CheckReTryDispense(e.ErrorCode) ? (e.IsInterrupt || sender == null ? ButtonType.OkButton : ButtonType.AbortButton) : ButtonType.ReTryButton;
                                 this.DriverInformation?.Invoke(sender, new DriverInformationEventArgs(true, e.IsInterrupt, e.DispenserCode, NoticeType.ErrorMsg, buttontype, e.ErrorCode, e.ErrorMessage, e.DriverJob, -1));
                                 break;
