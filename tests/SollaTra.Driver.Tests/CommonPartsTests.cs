@@ -62,18 +62,11 @@ namespace SollaTra.Driver.Tests
                 new XElement("LogLevels", new XElement("Level", "Info"))).Save(Path.Combine(appbase, "LogConfig.xml"));
             AppDomain domain;
             lock (DomainLock) domain = AppDomain.CreateDomain("log", null, new AppDomainSetup { ApplicationBase = appbase });
-            try
-            {
-                domain.SetData("mark", mark);
-                domain.DoCallBack(WriteInfoInDomain);
-                content = WaitForText(Path.Combine(logdir, "app.log"), "info " + mark);
-                Assert.Contains("LogLevel:Info", content);
-                Assert.Contains("ModelName:Tests", content);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            domain.SetData("mark", mark);
+            domain.DoCallBack(WriteInfoInDomain);
+            content = WaitForText(Path.Combine(logdir, "app.log"), "info " + mark);
+            Assert.Contains("LogLevel:Info", content);
+            Assert.Contains("ModelName:Tests", content);
         }
 
         private static void WriteInfoInDomain()
@@ -170,18 +163,9 @@ namespace SollaTra.Driver.Tests
         {
             AppDomain domain;
             lock (DomainLock) domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = (appbase ?? AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/') + "/" });
-            try
-            {
-                domain.DoCallBack(step);
-            }
-            finally
-            {
-                // a driver thread still waiting for an answer (after a failed step) holds the
-                // unload back; the domain is then left to the end of the run
-                Thread unload = new Thread(() => AppDomain.Unload(domain)) { IsBackground = true };
-                unload.Start();
-                unload.Join(10000);
-            }
+            // mono's domain unload crashes now and then while driver threads are about (waiting
+            // for an answer after a failed step): the domain is left to the end of the run
+            domain.DoCallBack(step);
         }
 
         [Fact]

@@ -21,6 +21,8 @@ namespace SollaTra.Driver.Tests
         public readonly string DataPath = CommonPartsTests.NewFolder();
         public readonly JobDispatch Dispatch;
         public readonly BlockingCollection<DriverJobDoneEventArgs> JobsDone = new BlockingCollection<DriverJobDoneEventArgs>();
+        /// <summary>The stations of this domain, closed when its step ends.</summary>
+        private static readonly List<VirtualStation> Started = new List<VirtualStation>();
         public readonly BlockingCollection<DriverInformationEventArgs> Notices = new BlockingCollection<DriverInformationEventArgs>();
 
         /// <summary>
@@ -35,6 +37,7 @@ namespace SollaTra.Driver.Tests
             Edit(Path.Combine(DataPath, "Driver", "DispensersConfig.XML"), editConfig);
             if (prepare != null) prepare(this);
             Dispatch = new JobDispatch(DataPath, "");
+            Started.Add(this);
             Dispatch.DriverJobDone += (s, e) => JobsDone.Add(e);
             Dispatch.DriverInformation += (s, e) => Notices.Add(e);
             BlockingCollection<DriverInitDoneEventArgs> init = new BlockingCollection<DriverInitDoneEventArgs>();
@@ -116,6 +119,11 @@ namespace SollaTra.Driver.Tests
             {
                 try { Body(); }
                 catch (Exception e) { throw new Exception(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
+                finally
+                {
+                    // the virtual dispensers' threads end with their ports
+                    foreach (VirtualStation station in Started) station.Dispatch.CloseDispenserPorts();
+                }
             }
         }
 
