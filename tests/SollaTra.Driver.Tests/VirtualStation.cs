@@ -55,10 +55,7 @@ namespace SollaTra.Driver.Tests
         /// <summary>Loads an XML file of the copy (path under the data folder), edits and saves it.</summary>
         public void EditXml(string file, Action<XDocument> edit)
         {
-            string path = Path.Combine(DataPath, file);
-            XDocument doc = XDocument.Load(path);
-            edit(doc);
-            doc.Save(path);
+            Edit(Path.Combine(DataPath, file), edit);
         }
 
         /// <summary>The next DriverJobDone, within the timeout.</summary>
@@ -143,10 +140,7 @@ namespace SollaTra.Driver.Tests
         {
             string path = CommonPartsTests.NewFolder();
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserData"), path);
-            string cca = Path.Combine(path, "Driver", "Dispensers", Dispenser, Dispenser + ".CCA");
-            XDocument doc = XDocument.Load(cca);
-            editCca?.Invoke(doc);
-            doc.Save(cca);
+            Edit(Path.Combine(path, "Driver", "Dispensers", Dispenser, Dispenser + ".CCA"), editCca);
             return path;
         }
 
