@@ -315,6 +315,32 @@ namespace SollaTra.Driver.Tests
         }
 
         [Fact]
+        public void QueuedJobsAndACloseFollowEachOtherOnASimultaneousDispenser()
+        {
+            Run(QueuedJobsThenClose);
+        }
+
+        private static void QueuedJobsThenClose(string arg)
+        {
+            VirtualStation station = new VirtualStation(cca => cca.Descendants("DispenserType").Single().Value = "SingleSimultDispense");
+            var closed = new System.Collections.Concurrent.BlockingCollection<DriverShutDownDoneEventArgs>();
+            station.Dispatch.DriverShutDownDone += (s, e) => closed.Add(e);
+            station.Dispatch.AddDispenseJob(VirtualStation.DispenseJob("Y01", 1));
+            station.Dispatch.AddDispenseJob(VirtualStation.DispenseJob("R01", 2));
+            for (int i = 0; i < 2; i++)
+            {
+                DriverJobDoneEventArgs done = station.NextJobDone();
+                Assert.True(done.IsSuccess, done.ErrorCode + " " + done.ErrorMessage);
+            }
+            station.Dispatch.ShutDownDispensers();
+            DriverShutDownDoneEventArgs shutdown;
+            Assert.True(closed.TryTake(out shutdown, 30000), "no DriverShutDownDone");
+            Assert.True(shutdown.IsSuccess, shutdown.ErrorCode + " " + shutdown.ErrorText);
+            Assert.Equal(999, station.SavedLevels()[1], 3);
+            Assert.Equal(998, station.SavedLevels()[2], 3);
+        }
+
+        [Fact]
         public void ErrorReplyEndsTheJobAndItsRetryDispensesTheRest()
         {
             VirtualStation.RunApart(new InDomain(ErrorAndRetry, null).Invoke);

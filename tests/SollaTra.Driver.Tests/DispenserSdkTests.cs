@@ -27,6 +27,8 @@ namespace SollaTra.Driver.Tests
                 Sdk.DispensersClosed += (s, e) => events.Add(e);
                 Sdk.DispenseDone += (s, e) => events.Add(e);
                 Sdk.MaintenanceDone += (s, e) => events.Add(e);
+                Sdk.MessageFeedback += (s, e) => events.Add(e);
+                Sdk.DriverProgress += (s, e) => events.Add(e);
             }
 
             /// <summary>The next event of the given kind, within a minute.</summary>
@@ -105,6 +107,40 @@ namespace SollaTra.Driver.Tests
             Assert.Equal(MaintainType.Purge, done.MaintainType);
             Assert.Equal(new[] { 2, 4 }, done.CanisterIds);
             Assert.Equal(new[] { 1000, 999.7, 1000, 999.7 }, station.Sdk.GetCanisterSet(VirtualStation.Dispenser).Select(c => c.CurrentAmount));
+        }
+
+        [Fact]
+        public void ContinueOnARetryMessageDispensesWhatIsStillOwed()
+        {
+            VirtualStation.RunApart(RetryAnswered);
+        }
+
+        private static void RetryAnswered()
+        {
+            // E13 may be retried on this simultaneous dispenser
+            Station station = Station.Opened(cca =>
+            {
+                cca.Descendants("DispenserType").Single().Value = "SingleSimultDispense";
+                cca.Root.Element("ReTryError").Add(new XElement("Error", "E13"));
+            });
+            station.Sdk.Dispense(VirtualStation.Dispenser, new List<ComponentInfo>
+            {
+                new ComponentInfo { ComponentCode = "Y01", TargetAmount = 10 },
+                new ComponentInfo { ComponentCode = "R01", TargetAmount = 45 }
+            });
+            // 45 ml of R01 come in three steps a second apart; the error comes after the first
+            while (station.Next<DriverProgressEventArgs>().ComponentInfoSet.Single(c => c.ComponentCode == "R01").ActualAmount <= 0) { }
+            VirtualStation.InjectError("EVA13");
+            MessageFeedbackEventArgs message = station.Next<MessageFeedbackEventArgs>();
+            Assert.Equal("E13", message.NoticeCode);
+            Assert.Equal(ButtonTypeEnum.Continue | ButtonTypeEnum.Suspend, message.ButtonType);
+            Assert.False(station.Next<DispenseDoneEventArgs>().IsSuccess);
+
+            station.Sdk.AnswerMessage(VirtualStation.Dispenser, ButtonTypeEnum.Continue);
+            DispenseDoneEventArgs done = station.Next<DispenseDoneEventArgs>();
+            Assert.True(done.IsSuccess, done.ErrorCode + " " + done.ErrorText);
+            Assert.Equal(new[] { "R01:25:25" }, done.ComponentInfoSet.Select(c => c.ComponentCode + ":" + c.TargetAmount + ":" + c.ActualAmount));
+            Assert.Equal(new[] { 990, 955.0 }, station.Sdk.GetCanisterSet(VirtualStation.Dispenser).Take(2).Select(c => c.CurrentAmount));
         }
 
         [Fact]

@@ -1,5 +1,9 @@
+using System.IO;
 using System.Linq;
 using SollaTra.ColorExpert.Driver.Model;
+using SollaTra.ColorExpert.LanguageKeys;
+using SollaTra.Common.Language.Business;
+using SollaTra.Common.Language.Model;
 using Xunit;
 
 namespace SollaTra.Driver.Tests
@@ -32,6 +36,30 @@ namespace SollaTra.Driver.Tests
             Assert.False(done.IsSuccess);
             Assert.Equal(987.75, station.SavedLevels()[2], 3);
             station.Release();
+        }
+
+        [Fact]
+        public void DriverMessagesComeInTheLanguageJobDispatchWasGiven()
+        {
+            VirtualStation.Run(UnknownDispenserRefusedInTheGivenLanguage);
+        }
+
+        private static void UnknownDispenserRefusedInTheGivenLanguage()
+        {
+            VirtualStation station = new VirtualStation(prepare: s =>
+            {
+                LanguageProject project = new LanguageProject(LanguageExtensions.CreateLanguage("nl-NL", "Arial"));
+                project.CreateModule("Driver");
+                project.CreateDictKey("Driver", new LanguageValueModel { Key = DriverValidKeys.DispenserNotInit, Value = "Doseerapparaat {0} is niet gestart" });
+                Directory.CreateDirectory(Path.Combine(s.DataPath, "Language"));
+                project.XDocumentCurrent.Save(Path.Combine(s.DataPath, "Language", "nl-NL.xml"));
+            }, language: "nl-NL");
+            DispenseJob job = VirtualStation.DispenseJob("Y01", 1.0);
+            job.DispenserCode = "D9";
+            station.Dispatch.AddDispenseJob(job);
+            DriverJobDoneEventArgs done = station.NextJobDone();
+            Assert.Equal(DriverValidKeys.DispenserNotInit, done.ErrorCode);
+            Assert.Equal("Doseerapparaat D9 is niet gestart", done.ErrorMessage);
         }
     }
 }

@@ -61,6 +61,12 @@ namespace SollaTra.Driver.Tests
                     Assert.Equal(manual ? cup + 17.345 : 5, manage.GetWeight(), 3);
                     Assert.True(manage.ClearZero());
                     Assert.Equal(manual ? cup + 17.345 : 0, manage.GetWeight(), 3);
+                    if (Kind == "Radwag_Scale")
+                    {
+                        // a sample taken off after the zero weighs negative
+                        scale.Load -= 2;
+                        Assert.Equal(-2, manage.GetWeight(), 3);
+                    }
                     Assert.True(manage.CloseScale());
                     Assert.Equal(EnablePower == 0, scale.PoweredOn);
                 }

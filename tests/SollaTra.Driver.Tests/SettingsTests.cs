@@ -111,7 +111,7 @@ namespace SollaTra.Driver.Tests
             Assert.Equal(0.05, DispensersConfig.Instance.MinDispenseAmount);
             JobDispatchSet(station, "Calibrators", "ControlGrailRound", "1");
             Assert.Equal(1, CalibratorConfig.Instance.ControlGrailRound);
-            JobDispatchSet(station, "CCA", "NoResponseTimeout", "9");
+            JobDispatchSet(station, "CCA", "NoResponseTimeout", "9", "PurgeAmount", "0.45");
             Assert.Equal(9, station.Dispatch.GetDriverConfig("D1").NoResponseTimeout);
 
             // R01 keeps its one canister and gets a new name; G01 takes the first free canister from 4 on,
@@ -131,6 +131,7 @@ namespace SollaTra.Driver.Tests
             Assert.Equal(new[] { 1000.0, 1000, 0, 0 }, levels.Values);
             XDocument cca = XDocument.Load(station.CcaFile);
             Assert.Equal("9", (string)cca.Root.Element("Dispenser").Element("NoResponseTimeout"));
+            Assert.Equal("0.45", (string)cca.Root.Element("Channels").Element("BaseInfo").Element("PurgeAmount"));
             Assert.Equal("0.05", (string)XDocument.Load(Path.Combine(station.DataPath, "Driver", "DispensersConfig.XML")).Descendants("MinDispenseAmount").Single());
             Assert.Equal("1", (string)XDocument.Load(Path.Combine(station.DataPath, "Driver", "CalibratorConfig.XML")).Descendants("ControlGrailRound").Single());
             Assert.Equal(new[] { "Y01", "R01", "R01", "K01" }, cca.Root.Element("Canisters").Elements("Canister").Select(c => (string)c.Element("ComponentCode")));
@@ -320,7 +321,7 @@ namespace SollaTra.Driver.Tests
             station.Dispatch.CloseDispenserPorts();
 
             // the program starts again on the same data and is asked whether to go on with the job
-            JobDispatch restarted = new JobDispatch(station.DataPath, "");
+            JobDispatch restarted = VirtualStation.Start(station.DataPath);
             var inits = Collect<DriverInitDoneEventArgs>(h => restarted.DriverInitDone += h);
             var notices = Collect<DriverInformationEventArgs>(h => restarted.DriverInformation += h);
             var done = Collect<DriverJobDoneEventArgs>(h => restarted.DriverJobDone += h);

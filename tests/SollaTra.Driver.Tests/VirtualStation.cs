@@ -6,6 +6,7 @@ using System.Threading;
 using System.Xml.Linq;
 using SollaTra.ColorExpert.Driver.JobManage;
 using SollaTra.ColorExpert.Driver.Model;
+using SollaTra.Driver.Dispensers;
 using Xunit;
 
 namespace SollaTra.Driver.Tests
@@ -28,15 +29,15 @@ namespace SollaTra.Driver.Tests
         /// <summary>
         /// Copies the sample, lets the test edit the dispenser's .CCA, the station's
         /// DispensersConfig.XML and other files of the copy (in prepare), creates JobDispatch on
-        /// the copy and initialises the dispensers.
+        /// the copy (in the given language, if any) and initialises the dispensers.
         /// </summary>
-        public VirtualStation(Action<XDocument> editCca = null, Action<XDocument> editConfig = null, Action<VirtualStation> prepare = null)
+        public VirtualStation(Action<XDocument> editCca = null, Action<XDocument> editConfig = null, Action<VirtualStation> prepare = null, string language = null)
         {
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserData"), DataPath);
             Edit(CcaFile, editCca);
             Edit(Path.Combine(DataPath, "Driver", "DispensersConfig.XML"), editConfig);
             if (prepare != null) prepare(this);
-            Dispatch = new JobDispatch(DataPath, "");
+            Dispatch = Start(DataPath, language);
             Started.Add(this);
             Dispatch.DriverJobDone += (s, e) => JobsDone.Add(e);
             Dispatch.DriverInformation += (s, e) => Notices.Add(e);
@@ -46,6 +47,13 @@ namespace SollaTra.Driver.Tests
             DriverInitDoneEventArgs initdone;
             Assert.True(init.TryTake(out initdone, 30000), "no DriverInitDone");
             Assert.True(initdone.IsSuccess, initdone.ErrorCode + " " + initdone.ErrorText);
+        }
+
+        /// <summary>Creates JobDispatch as DispenserSDK does: only once the licence check has passed.</summary>
+        public static JobDispatch Start(string datapath, string language = null)
+        {
+            Assert.Equal(RegResult.RegSuccess, LimitManager.Instance.CheckSDKLimit());
+            return language == null ? new JobDispatch(datapath, "") : new JobDispatch(datapath, language, "");
         }
 
         public string DispenserFolder { get { return Path.Combine(DataPath, "Driver", "Dispensers", Dispenser); } }

@@ -39,7 +39,10 @@ namespace SollaTra.Common.Language
 
         public static LanguageTranslate Instance()
         {
-            return Instance(@"C:\ProgramData\SollaTra\UserData");
+            lock (lockobj)
+            {
+                return instance ?? Instance(@"C:\ProgramData\SollaTra\UserData");
+            }
         }
 
         public static LanguageTranslate Instance(string userdatapath)

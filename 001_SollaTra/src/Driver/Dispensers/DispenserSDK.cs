@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using SollaTra.ColorExpert.Driver.JobManage;
@@ -33,6 +34,8 @@ namespace SollaTra.Driver.Dispensers
         };
 
         private JobDispatch jobdispatch;
+        // 各设备最近一条消息所带的可重试失败作业
+        private readonly ConcurrentDictionary<string, DispenseJob> retryjobs = new ConcurrentDictionary<string, DispenseJob>();
 
         /// <summary>
         /// 授权校验或注册结果
@@ -155,6 +158,14 @@ namespace SollaTra.Driver.Dispensers
         /// </summary>
         public void AnswerMessage(string dispensername, ButtonTypeEnum buttontype)
         {
+            DispenseJob failedjob;
+            this.retryjobs.TryRemove(dispensername, out failedjob);
+            // 可重试错误的继续即重试按钮：重新调出失败作业未完成的部分；中止则作业保持失败
+            if (buttontype == ButtonTypeEnum.Continue && failedjob != null)
+            {
+                this.Dispatch.ReTryDispenseJob(failedjob);
+                return;
+            }
             if (buttontype == ButtonTypeEnum.Continue) this.Dispatch.ContinueJob(dispensername);
             if (buttontype == ButtonTypeEnum.Suspend) this.Dispatch.AbortExecutiveJob(dispensername);
             // 等待应答的消息由RelieveThread放行；没有线程等待时这个应答被丢弃
@@ -185,6 +196,7 @@ namespace SollaTra.Driver.Dispensers
 
         private void JobDispatch_DriverInformation(object sender, DriverInformationEventArgs e)
         {
+            if (e.DispenserCode != null) this.retryjobs[e.DispenserCode] = e.ButtonType == ButtonType.ReTryButton ? e.DriverJob as DispenseJob : null;
             var messagetype = e.NoticeType == NoticeType.ErrorMsg ? MessageType.Error : e.NoticeType == NoticeType.Remind ? MessageType.Warning : MessageType.Information;
             this.MessageFeedback?.Invoke(this, new MessageFeedbackEventArgs(e.OpenOrClose, messagetype, buttontypes[e.ButtonType], e.DispenserCode, e.NoticeCode, e.NoticeText));
         }

@@ -136,6 +136,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                 execmdthread = null;
                             }
                             ReadQueue.Enqueue(CmdDefine.HandACK);
+                            busystate = false;
                         }
                         else if (cmd == CmdDefine.AbortCmd) //如果为终止命令  
                         {

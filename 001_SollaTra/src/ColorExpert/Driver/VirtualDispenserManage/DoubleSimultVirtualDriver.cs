@@ -147,6 +147,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // replies after the handshake.
                             if (this.execmdthread != null) { this.execmdthread.Abort(); this.execmdthread = null; }
                             this.ReadQueue.Enqueue(CmdDefine.HandACK);
+                            this.busystate = false;
                             continue;
                         }
                         else if (cmd == CmdDefine.AbortCmd)

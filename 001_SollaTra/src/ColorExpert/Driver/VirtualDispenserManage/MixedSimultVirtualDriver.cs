@@ -139,6 +139,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             }
 
                             this.ReadQueue.Enqueue(CmdDefine.HandACK);
+                            this.busystate = false;
                         }
                         else if (cmd == CmdDefine.AbortCmd)          //强行中止指令
                         {

@@ -109,6 +109,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                 execmdthread = null;
                             }
                             ReadQueue.Enqueue(CmdDefine.HandACK);
+                            busystate = false;
 
                         }
                         else if (cmd == CmdDefine.AbortCmd)
