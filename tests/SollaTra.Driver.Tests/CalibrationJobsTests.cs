@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using SollaTra.ColorExpert.Driver.Common;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.LanguageKeys;
 using Xunit;
@@ -80,6 +81,28 @@ namespace SollaTra.Driver.Tests
             station.Dispatch.AddDriverParamJob(read);
             MaintenanceJobsTests.Succeeded(station.NextJobDone(), JobType.ReadDriverParam);
             Assert.Equal(new[] { 12, 300, 0 }, new[] { read.SequenceParams.ValveOpenSpeed, read.SequenceParams.CleanNumber, read.SequenceParams.CleanSpeed });
+        }
+
+        [Fact]
+        public void SimultDispenserParameterBlockWrittenIsReadBack()
+        {
+            VirtualStation.Run(SimultParameters);
+        }
+
+        private static void SimultParameters()
+        {
+            VirtualStation station = new VirtualStation(MaintenanceJobsTests.Cca("Dispenser", "DispenserType", "SingleSimultDispense"));
+            // channels 1-4 enabled, back-flow off, stir 3 every 120, back-flow enabled on positions 1 and 3
+            string block = "039" + "16" + "0000000F" + "0004" + "3120" + "4834005011060" + "00000005";
+            var write = new DriverParamJob { DispenserCode = VirtualStation.Dispenser, JobType = JobType.WriteDriverParam, SimultParams = new SimultDriverParams(), SimultDriverCmd = CmdDefine.BuildVirtualCmd("WP" + block) };
+            station.Dispatch.AddDriverParamJob(write);
+            MaintenanceJobsTests.Succeeded(station.NextJobDone(), JobType.WriteDriverParam);
+
+            var read = new DriverParamJob { DispenserCode = VirtualStation.Dispenser, JobType = JobType.ReadDriverParam };
+            station.Dispatch.AddDriverParamJob(read);
+            MaintenanceJobsTests.Succeeded(station.NextJobDone(), JobType.ReadDriverParam);
+            Assert.Equal(new[] { 0, 3, 120 }, new[] { read.SimultParams.BackFlowEnabled, read.SimultParams.StirTime, read.SimultParams.StirInterval });
+            Assert.Equal(new[] { "1:1", "1:0", "1:1", "1:0", "0:0" }, read.SimultParams.PumpParams.OrderBy(p => p.PosId).Take(5).Select(p => p.ChannelEnabled + ":" + p.BackFlowEnabled));
         }
     }
 }

@@ -135,6 +135,10 @@ namespace SollaTra.ColorExpert.Driver.Common
         /// </summary>
         public static readonly string ReadSequenceParameter = BuildCmd("RD");
         /// <summary>
+        /// 读同时模式参数块(回复SRP+3位长度+内容)
+        /// </summary>
+        public static readonly string ReadSimultParameter = BuildCmd("RP");
+        /// <summary>
         /// 读版本(回复SVR...)
         /// </summary>
         public static readonly string ReadVersionNumber = BuildCmd("VR");

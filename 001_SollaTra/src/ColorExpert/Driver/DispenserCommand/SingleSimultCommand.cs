@@ -153,10 +153,11 @@ namespace SollaTra.ColorExpert.Driver.DispenserCommand
         {
             List<string> cmds = new List<string>();
             // Replies are collected into a fresh parameter set; the blocking words 60 and 61 fill
-            // its pump list.
+            // its pump list and the RP block the rest.
             job.SimultParams = new SimultDriverParams();
             cmds.Add(CmdDefine.ReadDispenserParameter("60"));
             cmds.Add(CmdDefine.ReadDispenserParameter("61"));
+            cmds.Add(CmdDefine.ReadSimultParameter);
             return cmds;
         }
 
