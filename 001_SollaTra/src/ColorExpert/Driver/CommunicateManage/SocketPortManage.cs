@@ -50,15 +50,20 @@ namespace SollaTra.ColorExpert.Driver.CommunicateManage
             bool openflag = false;
             try
             {
-                // Set before Connect, so a failed Connect still leaves isopent true. It only
-                // matters once a receive thread exists.
-                isopent = true;
+                isopent = false;
                 startreceive = false;
                 sockettimer.Enabled = false;
                 if (socketpot != null && socketpot.Connected)
                 {
                     socketpot.Close();
                 }
+                if (socketthread != null && socketthread != Thread.CurrentThread)
+                {
+                    socketthread.Join();
+                }
+                // Set before Connect, so a failed Connect still leaves isopent true. It only
+                // matters once a receive thread exists.
+                isopent = true;
                 cmdbuff = new StringBuilder();
                 // Only IPv4 sockets are created, so an IPv6 endpoint fails at Connect and Open
                 // returns false.
