@@ -271,10 +271,9 @@ namespace SollaTra.ColorExpert.Driver.Config
             double minamount = 0.015;
             if (_channelset != null)
             {
-                // Min throws InvalidOperationException when no channel has this canister id or
-                // those channels have no calibration points, so the 0.015 fallback covers only a
-                // null channel set.
-                minamount = _channelset.Where(s => s.CanisterId == canisterid).SelectMany(s => s.CalibrationDatas).Min(s => s.Amount);
+                // When no channel has this canister id or those channels have no calibration
+                // points, the 0.015 fallback is returned.
+                minamount = _channelset.Where(s => s.CanisterId == canisterid).SelectMany(s => s.CalibrationDatas).Select(s => s.Amount).DefaultIfEmpty(minamount).Min();
             }
             return minamount;
         }
@@ -297,14 +296,15 @@ namespace SollaTra.ColorExpert.Driver.Config
                 return result;
             }
             XElement channelsxe = driverfiles.CcaXdoc.Root.Element("Channels");
+            XElement savedchannelsxe = new XElement(channelsxe);
             // Only the parts that changed are written into the document before the one save.
             if (channelsbasechanged) SetChannelsBaseDatas(channelsxe);
             if (_channelset.Exists(s => s.ChannelChanged)) SetChannelSetDatas(channelsxe);
-            // If CcaSave fails, base values and changed channels are reloaded from CcaXdoc;
-            // because they were just written into that document, the reload keeps the new values,
-            // and only the change flags are cleared either way.
+            // If CcaSave fails, the document is put back as it was and the changed values and
+            // their change flags are kept, so a later save writes them again.
             result = driverfiles.CcaSave();
-            CancelSaveChannels(!result);
+            if (result) CancelSaveChannels(false);
+            else channelsxe.ReplaceWith(savedchannelsxe);
             return result;
         }
 
