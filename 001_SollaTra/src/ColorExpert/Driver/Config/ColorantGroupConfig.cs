@@ -162,9 +162,8 @@ namespace SollaTra.ColorExpert.Driver.Config
             var flag = false;
 
             flag = _colorantgroupset.RemoveAll(s => s.GroupId == groupid) > 0;
-            // A failed delete overwrites the flag with false, clearing any earlier unsaved group
-            // change.
-            colorantgroupschanged = flag;
+            // A failed delete leaves any earlier unsaved group change marked.
+            colorantgroupschanged |= flag;
 
             return flag;
         }
@@ -177,8 +176,8 @@ namespace SollaTra.ColorExpert.Driver.Config
             var flag = false;
 
             flag = _colorantgroupset.Count > 0;
-            // Clearing an already empty set also resets the flag to false.
-            colorantgroupschanged = flag;
+            // Clearing an already empty set leaves the flag as it was.
+            colorantgroupschanged |= flag;
 
             _colorantgroupset.Clear();
 
