@@ -499,11 +499,17 @@ namespace SollaTra.ColorExpert.Driver.Config
                 //check the params is right or not
                 int layercount = XmlHelper.GetItemValue(xemc, "LayerCount", 0);
                 Dictionary<int, int> columncountdict = GetColumnCountDict(xemc.Element("ColumnCounts"));
-                // Same range rule as the list version; this path has no duplicate check, so a
-                // canister or slot already stored here can be added again.
+                // Same range rule as the list version; a canister or slot already stored here is
+                // rejected below.
                 if (barrelpos.LayerIndex < 1 || barrelpos.LayerIndex > layercount || barrelpos.ColumnIndex < 1 || barrelpos.ColumnIndex > columncountdict[barrelpos.LayerIndex])
                 {
                     XmlHelper.WriteSystemLog("Assign barrel positions:Some bucket positions are out of range.");
+                    goto Done;
+                }
+                //check duplicate bucket id or position index
+                if (xemc.Element("BarrelPositions").Elements("BarrelPosition").Any(s => s.Value.StartsWith(barrelpos.CanisterId.ToString() + ";") || s.Value.EndsWith(";" + barrelpos.LayerIndex.ToString() + ";" + barrelpos.ColumnIndex.ToString())))
+                {
+                    XmlHelper.WriteSystemLog("Assign barrel positions:The bucket or position is repeatting.");
                     goto Done;
                 }
                 //assign bucket position
