@@ -68,12 +68,16 @@ namespace SollaTra.ColorExpert.Driver.Config
             else
             {
                 //PumpTypesConfig
+                XElement savedroot = new XElement(driverfiles.PtXdoc.Root);
                 SetPumpTypeInfos();
                 // Writes the edited elements back into the document first, so the file save below
                 // includes them.
                 retflag = driverfiles.PtSave();
                 ////恢复标志位状态
-                CancelSave(!retflag);
+                if (retflag)
+                { CancelSave(false); }
+                else
+                { driverfiles.PtXdoc.Root.ReplaceWith(savedroot); }
             }
 
             return retflag;
@@ -122,7 +126,7 @@ namespace SollaTra.ColorExpert.Driver.Config
         /// </summary>
         private void CancelSave(bool flag)
         {
-            // A failed save passes true here, so changed items are reloaded from the document and
+            // CancelSaveConfig passes true here, so changed items are reloaded from the document and
             // memory matches it again.
             if (flag)
             {
@@ -132,8 +136,6 @@ namespace SollaTra.ColorExpert.Driver.Config
                 {
                     if (item.PumpTypeChanged)
                     {
-                        // The element found here is the one the same items were written into
-                        // before the save, so a failed save reloads their written values.
                         XElement itemxe = itemxes.FirstOrDefault(s => XmlHelper.GetItemValue(s, "TypeCode", "") == item.TypeCode);
                         item.ReLoadPumpTypeInfo(itemxe);
                     }
