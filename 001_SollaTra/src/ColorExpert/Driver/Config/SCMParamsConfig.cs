@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Xml.Linq;
 using SollaTra.ColorExpert.Driver;
 using SollaTra.Common.Utility;
@@ -541,6 +542,23 @@ namespace SollaTra.ColorExpert.Driver.Config
             LoadSCMParams(null);
         }
         /// <summary>
+        /// 仅使用内置默认值构造
+        /// </summary>
+        private SCMParamsConfig(bool builtindefaults)
+        {
+        }
+        /// <summary>
+        /// 将所有字段恢复为内置默认值
+        /// </summary>
+        private void ResetToBuiltInDefaults()
+        {
+            SCMParamsConfig defaults = new SCMParamsConfig(true);
+            foreach (FieldInfo field in typeof(SCMParamsConfig).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                field.SetValue(this, field.GetValue(defaults));
+            }
+        }
+        /// <summary>
         /// 获取下位机参数驱动类实例
         /// </summary>
         public static SCMParamsConfig Instance
@@ -576,6 +594,7 @@ namespace SollaTra.ColorExpert.Driver.Config
             // file again.
             if (currentdrivercode != dispensercode)
             {
+                ResetToBuiltInDefaults();
                 XDocument scmpxd = null;
                 try
                 {
@@ -591,8 +610,8 @@ namespace SollaTra.ColorExpert.Driver.Config
                     scmpxd = null;
                     currentdrivercode = null;
                 }
-                // Fields not present in the file keep their current values, so a partial file
-                // overlays the previous dispenser's settings, not the built-in defaults.
+                // Fields were reset to the built-in defaults above, so a partial file overlays
+                // the built-in defaults, not the previous dispenser's settings.
                 LoadSCMParams(scmpxd);
             }
         }
