@@ -464,6 +464,7 @@ namespace SollaTra.ColorExpert.Driver.DispenserManage
             catch (Exception ex)
             {
                 CommUtility.WriteErrorLog(ex);
+                result.IsQualified = false;
             }
             return result;
         }
