@@ -424,10 +424,10 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                 if (vacuumminstep > 0)
                 {
                     // Per-stroke vacuum floor: pads ExtraSteps so dispense, extra and home steps
-                    // together reach VacuumMinStep. Home steps count in the sum even on non-first
-                    // strokes, where HomeSteps is set to 0. Example: floor 500, 300 dispense, 50
-                    // extra, 100 home gives 50 added extra steps.
-                    int step = vacuumminstep - steps - extrasteps - homesteps;
+                    // together reach VacuumMinStep. Only the home steps this stroke carries count,
+                    // so non-first strokes, where HomeSteps is 0, add none. Example: floor 500, 300
+                    // dispense, 50 extra, 100 home gives 50 added extra steps.
+                    int step = vacuumminstep - steps - extrasteps - info.HomeSteps;
                     if (step > 00)
                     {
                         info.ExtraSteps += step;
