@@ -328,9 +328,12 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
                         CommUtility.WriteSystemLog("Receive Tare Cmd-1:" + data);
                         if (data == akcmd)
                         {
-                            // Waits without a time limit for the second line. Only StopScale,
+                            weight = 0;
+                            this.OperationStatus = 0;
+                            DateTime deadline = DateTime.Now.AddMilliseconds(config.ReadTimeout);
+                            // Waits up to ReadTimeout for an optional second line. StopScale,
                             // which clears scalestate, ends the wait early.
-                            while (scalestate && this.scaleport.BytesToRead <= 0)
+                            while (scalestate && this.scaleport.BytesToRead <= 0 && DateTime.Now < deadline)
                             {
                                 Thread.Sleep(50);
                             }
@@ -401,7 +404,10 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
                         CommUtility.WriteSystemLog("Receive Zero Cmd-1:" + data);
                         if (data == akcmd)
                         {
-                            while (scalestate && this.scaleport.BytesToRead <= 0)
+                            result = true;
+                            this.OperationStatus = 0;
+                            DateTime deadline = DateTime.Now.AddMilliseconds(config.ReadTimeout);
+                            while (scalestate && this.scaleport.BytesToRead <= 0 && DateTime.Now < deadline)
                             {
                                 Thread.Sleep(50);
                             }
