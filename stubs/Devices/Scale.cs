@@ -116,6 +116,7 @@ namespace Devices
                 case "Sartorius": return new[] { "N     " + sign + value.PadLeft(8) + " g  " };
                 case "Kern_Scale": return new[] { Format(net).PadLeft(9) + "  g " };
                 case "And_Scale": return new[] { "ST," + sign + value.PadLeft(8, '0') + "  g" };
+                case "Denver_Scale": return new[] { "ST,GS," + Format(net).PadLeft(9) + " g" };
                 case "Radwag_Scale": return new[] { "S A", "S    " + (sign.Replace("+", "") + value).PadLeft(10) + " g  " };
                 case "T_Scale":
                     List<string> lines = new List<string>();

@@ -255,7 +255,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
                     //ST,GS,    0.50 g
                     if (data.Length >= 7)
                     {
-                        data = data.Trim();
+                        data = data.Substring(data.LastIndexOf(",") + 1).Trim();
                         weight = Double.Parse(data.Substring(0, data.IndexOf(" ")), numformat);
                         this.OperationStatus = 0;
                     }
