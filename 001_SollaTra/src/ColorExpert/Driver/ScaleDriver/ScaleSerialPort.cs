@@ -111,13 +111,14 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
             lock (lockobj)
             {
                 //端口共用 计数减1
-                if (CalibratorConfig.Instance.PortMultiplexing != 1 ||
+                bool shared = sportdict.ContainsKey(PortName) && sportdict[PortName] == this;
+                if (CalibratorConfig.Instance.PortMultiplexing != 1 || !shared ||
                     (portcountdict.ContainsKey(PortName) && portcountdict[PortName] == 1))
                 {
                     base.Close();
                 }
                 //端口共用
-                if (sportdict.ContainsKey(PortName))
+                if (shared)
                 {
                     portcountdict[PortName] -= 1;
                     if (portcountdict[PortName] <= 0)
