@@ -111,6 +111,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmd = WriteQueue.Dequeue();
@@ -246,6 +247,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         /// </summary>
         public void FeedbackError(string errorcode)
         {
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 ExeQueue.Clear();
@@ -256,6 +258,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     execmdthread.Abort();
                     execmdthread = null;
                 }
+                busystate = false;
                 ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch { }
@@ -344,7 +347,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 // The cup-present reply comes first so the host sees it before any step replies.
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 // Blocks until ContinueCmd or an abort. Only Terminated ends the dispense; any
                 // other result goes on to replay the steps.
@@ -364,19 +367,19 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     // replay between steps.
                     Thread.Sleep(1000);
                     string curcmd = cmdlist.First();
-                    ReadQueue.Enqueue(curcmd);
+                    lock (readqueue) ReadQueue.Enqueue(curcmd);
                     cmdlist.RemoveAt(0);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     busystate = false;
                     // Cup-removed reply comes 2 s after TaskDone so the host handles the
                     // completion first.
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -398,13 +401,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 {
                     Thread.Sleep(1000);
                     string curcmd = cmdlist.First();
-                    ReadQueue.Enqueue(curcmd);
+                    lock (readqueue) ReadQueue.Enqueue(curcmd);
                     cmdlist.RemoveAt(0);
                 }
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch { }
@@ -420,7 +423,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 //执行指令
                 List<string> cmdlist = CreateBackStepCmds();
@@ -428,17 +431,17 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 {
                     Thread.Sleep(1000);
                     string curcmd = cmdlist.First();
-                    ReadQueue.Enqueue(curcmd);
+                    lock (readqueue) ReadQueue.Enqueue(curcmd);
                     cmdlist.RemoveAt(0);
                 }
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -455,13 +458,14 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
                     //执行指令
-                    string curcmd = ExeQueue.Dequeue();
+                    string curcmd;
+                    lock (exequeue) curcmd = ExeQueue.Dequeue();
                     if (curcmd.StartsWith("PK"))
                     {
                         // Expects the repeat count as two decimal digits starting at index 4; each
@@ -470,7 +474,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         while (IsRun && pipecleancount > 0)
                         {
                             pipecleancount--;
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
@@ -479,11 +483,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -503,7 +507,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     //执行指令
-                    string curcmd = ExeQueue.Dequeue();
+                    string curcmd;
+                    lock (exequeue) curcmd = ExeQueue.Dequeue();
                     //RCccuuuuuuuuuuuuuuuuuuuuuuuuu
                     if (curcmd.StartsWith("RC"))
                     {                        
@@ -513,13 +518,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if (scmparmdict.ContainsKey(sccmd))
                         {
                             string scmparam = scmparmdict[sccmd];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + scmparam));  
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + scmparam));  
                         }
                     }
                     //RD02aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa
                     else if (curcmd.StartsWith("RD"))
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + sequenceparams));  
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + sequenceparams));  
                     }
                     //XCccvvvv
                     else if (curcmd.StartsWith("XC"))
@@ -532,7 +537,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             scmparmdict[sccmd] = scmparam;  
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));  
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));  
                     }
                     //WD02aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa
                     else if (curcmd.StartsWith("WD"))
@@ -540,23 +545,23 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         // Everything after WD is kept, so a later RD returns exactly the payload
                         // that was written.
                         sequenceparams = curcmd.Substring(2);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));  
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));  
                     }
                     //MN1xxxxxxxxxxxxxx
                     else if (curcmd.StartsWith("MN1"))
                     {
                         machinenumber = curcmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));
                     }
                     Thread.Sleep(100);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch { }
@@ -575,7 +580,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // discarded.
             while (ExeQueue.Count > 0)
             {
-                string curcmd = ExeQueue.Dequeue();
+                string curcmd;
+                lock (exequeue) curcmd = ExeQueue.Dequeue();
                 //GTxxxPYyyyyyWHzzzzz
                 if (curcmd.StartsWith("GT"))
                 {
