@@ -120,6 +120,9 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue)
+                    lock (readqueue)
+                    lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmd = WriteQueue.Dequeue();
@@ -260,15 +263,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // machine's reply.
             try
             {
-                ExeQueue.Clear();
-                WriteQueue.Clear();
+                lock (exequeue) ExeQueue.Clear();
+                lock (writequeue) WriteQueue.Clear();
                 myautoreset.Set(-1);
                 if (execmdthread != null)
                 {
                     execmdthread.Abort();
                     execmdthread = null;
                 }
-                ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
+                busystate = false;
+                lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
             { }
@@ -324,7 +328,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 if (dispenseztstate)
                 {
@@ -342,21 +346,21 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     cmds.RemoveAt(0);
                     while (IsRun && cmdlist.Count > 0)
                     {
-                        ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     Thread.Sleep(500);
-                    ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     busystate = false;
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -383,7 +387,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     cmds.RemoveAt(0);
                     while (IsRun && cmdlist.Count > 0)
                     {
-                        ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -391,9 +395,9 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     Thread.Sleep(500);
-                    ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                 }
             }
             catch
@@ -412,7 +416,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 var cmds = CreateBackStepCmds();
                 while (IsRun && cmds.Count > 0)
@@ -422,7 +426,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     cmds.RemoveAt(0);
                     while (IsRun && cmdlist.Count > 0)
                     {
-                        ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -430,13 +434,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     Thread.Sleep(500);
-                    ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -456,12 +460,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 //查询位置状态
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
-                    var curcmd = ExeQueue.Dequeue();
+                    string curcmd;
+                    lock (exequeue) curcmd = ExeQueue.Dequeue();
                     if (curcmd.StartsWith("PK"))
                     {
                         // Characters 4 to 5 of a PK command give the number of SPK replies, for
@@ -470,18 +475,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         while (IsRun && backstep > 0)
                         {
                             backstep--;
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -500,7 +505,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while (IsRun && ExeQueue.Count > 0)
                 {
-                    var curcmd = ExeQueue.Dequeue();
+                    string curcmd;
+                    lock (exequeue) curcmd = ExeQueue.Dequeue();
                     if (curcmd.StartsWith("RC"))
                     {
                         // Two-character parameter key; an unknown key gets no reply at all, unlike
@@ -509,12 +515,12 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if (scmparmdict.ContainsKey(scm))
                         {
                             string retcmd = scmparmdict[scm];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + retcmd)); 
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + retcmd)); 
                         }
                     }
                     else if (curcmd.StartsWith("RP"))
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP"+simultparam));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP"+simultparam));
                     }
                     else if (curcmd.StartsWith("XC"))
                     {
@@ -526,24 +532,24 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // but not stored.
                             scmparmdict[scm] = param;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd)); 
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd)); 
                     }
                     else if (curcmd.StartsWith("MN1"))
                     {
                         // Everything after MN1 becomes the new number, which a later MN0 then
                         // reports.
                         machinenumber = curcmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));
                     }
                     Thread.Sleep(100);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch
@@ -565,7 +571,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             string gt = "";
             while(ExeQueue.Count>0)
             {
-                var curcmd = ExeQueue.Dequeue();
+                string curcmd;
+                lock (exequeue) curcmd = ExeQueue.Dequeue();
                 if (curcmd.StartsWith("GT"))
                 {
                     gt = curcmd.Substring(2, 3);
