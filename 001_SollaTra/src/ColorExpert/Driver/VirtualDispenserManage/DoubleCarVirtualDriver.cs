@@ -40,6 +40,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 }
             }
         }
+        private void EnqueueReply(string reply)
+        {
+            lock (readqueue)
+            {
+                readqueue.Enqueue(reply);
+            }
+        }
         Queue<string> exequeue;
         private Queue<string> ExeQueue
         {
@@ -100,6 +107,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmdstr = WriteQueue.Dequeue();
@@ -117,7 +125,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                 execmdthread.Abort();
                                 execmdthread = null;
                             }
-                            ReadQueue.Enqueue(CmdDefine.HandACK);
+                            busystate = false;
+                            EnqueueReply(CmdDefine.HandACK);
                         }
                         else if (cmdstr == CmdDefine.AbortCmd)
                         {
@@ -131,7 +140,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                 execmdthread.Abort();
                                 execmdthread = null;
                             }
-                            ReadQueue.Enqueue(CmdDefine.HandACK);
+                            EnqueueReply(CmdDefine.HandACK);
                             busystate = false;
                         }
                         else if (cmdstr == CmdDefine.ContinueCmd)
@@ -139,16 +148,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             dispenseztstate = false;
                             spstate = false;
                             myautoreset.Set(1);
-                            ReadQueue.Enqueue(CmdDefine.HandACK);
+                            EnqueueReply(CmdDefine.HandACK);
                         }
                         else if (cmdstr == CmdDefine.HandIfOnline)
                         {
-                            ReadQueue.Enqueue(CmdDefine.HandIsOnline);
+                            EnqueueReply(CmdDefine.HandIsOnline);
                         }
                         else if (cmdstr == CmdDefine.HandBYE)
                         {
                             busystate = true;
-                            ReadQueue.Enqueue(CmdDefine.HandACK);
+                            EnqueueReply(CmdDefine.HandACK);
                             // MR or EW before BYE makes BYE discard the queued work. No thread is
                             // started and busystate is released right away.
                             if (agitationstate)
@@ -173,12 +182,12 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // refused with HandBusy until the job thread clears busystate.
                             if (tmpcmd.StartsWith("VR"))
                             {
-                                ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SVRSANAZ00M030000"));
+                                EnqueueReply(CmdDefine.BuildVirtualCmd("SVRSANAZ00M030000"));
                                 continue;
                             }
                             if (tmpcmd.StartsWith("MN0"))
                             {
-                                ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN" + machinenumber));
+                                EnqueueReply(CmdDefine.BuildVirtualCmd("SMN" + machinenumber));
                                 continue;
                             }
                             if (tmpcmd.StartsWith("JS"))
@@ -187,7 +196,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                 dispenseztstate = false;
                                 spstate = false;
                                 myautoreset.Set(1);
-                                ReadQueue.Enqueue(CmdDefine.HandACK);
+                                EnqueueReply(CmdDefine.HandACK);
                                 continue;
                             }
                             // Mode and flag commands (PB03, MR, EW, WM, SP) are only recorded. All
@@ -227,11 +236,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                     }
                                     ExeQueue.Enqueue(tmpcmd);
                                 }
-                                ReadQueue.Enqueue(CmdDefine.HandACK);
+                                EnqueueReply(CmdDefine.HandACK);
                             }
                             else
                             {
-                                ReadQueue.Enqueue(CmdDefine.HandBusy);
+                                EnqueueReply(CmdDefine.HandBusy);
                             }
                         }
                     }
@@ -245,7 +254,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         public void FeedbackError(string errorcode)
         {
             // Same cleanup as an abort, but the reply is the given error code instead of HandACK.
-            // busystate is left as it was.
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 ExeQueue.Clear();
@@ -256,7 +265,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     execmdthread.Abort();
                     execmdthread = null;
                 }
-                ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
+                busystate = false;
+                EnqueueReply(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
             {
@@ -358,15 +368,15 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     // The SSS09/SSS08 pair is sent only when exactly one GT is queued.
                     if (beforehandquantity == 1)
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS09"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SSS09"));
                         System.Threading.Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS08"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SSS08"));
                     }
                     if (checkcanpos)
                     {
                         //入杯
                         System.Threading.Thread.Sleep(50);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SSS06"));
                     }
                 }
                 if (dispenseztstate)
@@ -384,7 +394,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 {
                     System.Threading.Thread.Sleep(1000);
                     string backcmd = dispensecmds.First();
-                    ReadQueue.Enqueue(backcmd);
+                    EnqueueReply(backcmd);
                     dispensecmds.RemoveAt(0);
                     // In SP mode each STC message pauses playback. The loop holds until spstate is
                     // cleared by a continue, JS or SYN command, or until isspcmd or IsRun turns
@@ -400,7 +410,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    EnqueueReply(CmdDefine.TaskDone);
                     busystate = false;
                     isspcmd = false;
                     spstate = false;
@@ -410,7 +420,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     {
                         System.Threading.Thread.Sleep(2000);
                         //出杯
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -431,13 +441,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 {
                     System.Threading.Thread.Sleep(1000);
                     string backcmd = calibratorcmds.First();
-                    ReadQueue.Enqueue(backcmd);
+                    EnqueueReply(backcmd);
                     calibratorcmds.RemoveAt(0);
                 }
                 if (IsRun)
                 {
                     System.Threading.Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    EnqueueReply(CmdDefine.TaskDone);
                 }
             }
             catch
@@ -453,24 +463,24 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun && checkcanpos)
                 {
                     //缸子到位
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    EnqueueReply(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 List<string> purgecmds = CreateBackStepCmds();
                 while (IsRun && purgecmds.Count > 0)
                 {
                     System.Threading.Thread.Sleep(1000);
                     string backcmd = purgecmds.First();
-                    ReadQueue.Enqueue(backcmd);
+                    EnqueueReply(backcmd);
                     purgecmds.RemoveAt(0);
                 }
                 if (IsRun)
                 {
                     System.Threading.Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    EnqueueReply(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         System.Threading.Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -487,14 +497,15 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun && checkcanpos)
                 {
                     //缸子到位
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    EnqueueReply(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 // Only PK commands produce output here; other queued commands are dequeued and
                 // dropped.
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     System.Threading.Thread.Sleep(100);
-                    string subcmd = ExeQueue.Dequeue();
+                    string subcmd;
+                    lock (exequeue) subcmd = ExeQueue.Dequeue();
                     if (subcmd.StartsWith("PK"))
                     {
                         // The repeat count is the two decimal digits at positions 4–5. One SPK is
@@ -503,18 +514,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         while (IsRun && count > 0)
                         {
                             count--;
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            EnqueueReply(CmdDefine.BuildVirtualCmd("SPK"));
                             System.Threading.Thread.Sleep(100);
                         }
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    EnqueueReply(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         System.Threading.Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -530,7 +541,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while (IsRun && ExeQueue.Count > 0)
                 {
-                    string subcmd = ExeQueue.Dequeue();
+                    string subcmd;
+                    lock (exequeue) subcmd = ExeQueue.Dequeue();
                     if (subcmd.StartsWith("RC"))
                     {
                         string scmpos = subcmd.Substring(2, 2);
@@ -539,12 +551,12 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if (scmparmdict.ContainsKey(scmpos))
                         {
                             string scmvalue = scmparmdict[scmpos];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + subcmd + scmvalue));
+                            EnqueueReply(CmdDefine.BuildVirtualCmd("S" + subcmd + scmvalue));
                         }
                     }
                     else if (subcmd.StartsWith("RD"))
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + subcmd + sequenceparams));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("S" + subcmd + sequenceparams));
                     }
                     else if (subcmd.StartsWith("XC"))
                     {
@@ -556,32 +568,32 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             scmparmdict[scmpos] = scmvalue;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + subcmd));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("S" + subcmd));
                     }
                     else if (subcmd.StartsWith("WD"))
                     {
                         // Everything after WD replaces the sequence block, with no length check.
                         // Later RD replies return it as given.
                         sequenceparams = subcmd.Substring(2);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + subcmd));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("S" + subcmd));
                     }
                     else if (subcmd.StartsWith("MN1"))
                     {
                         // The new machine number is the rest of the command after MN1. The
                         // acknowledgement carries no number.
                         machinenumber = subcmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
                         // Any unrecognised command is echoed back with an S prefix.
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + subcmd));
+                        EnqueueReply(CmdDefine.BuildVirtualCmd("S" + subcmd));
                     }
                     System.Threading.Thread.Sleep(100);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    EnqueueReply(CmdDefine.TaskDone);
                 }
             }
             catch
@@ -599,7 +611,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // other prefixes are discarded without output.
             while (ExeQueue.Count > 0)
             {
-                string lsubcmd = ExeQueue.Dequeue();
+                string lsubcmd;
+                lock (exequeue) lsubcmd = ExeQueue.Dequeue();
                 if (lsubcmd.StartsWith("DN"))
                 {
                     tieqi = lsubcmd.Substring(2, 2);
