@@ -94,6 +94,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmd = WriteQueue.Dequeue();
@@ -175,6 +176,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         /// <param name="errorcode"></param>
         public void FeedbackError(string errorcode)
         {
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 ExeQueue.Clear();
@@ -187,6 +189,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     execmdthread.Abort();
                     execmdthread = null;
                 }
+                busystate = false;
                 ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
@@ -242,7 +245,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 //0.查询位置状态
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                     Thread.Sleep(50);
                 }
                 // Runs only once, because of the break at the end; the loop is there to let the
@@ -256,6 +259,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     }
                     while (IsRun && ExeQueue.Count > 0)
                     {
+                        lock (readqueue) lock (exequeue)
+                        {
                         var curcmd = ExeQueue.Dequeue();
                         if (curcmd == "VR")
                         {
@@ -293,16 +298,17 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd)); 
                         }
+                        }
                         // Pause between replies, so the host sees one answer every 80 ms.
                         Thread.Sleep(80);
                     }
                     if (IsRun)
                     {
-                        ReadQueue.Enqueue(CmdDefine.TaskDone);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                         if (checkcanpos)
                         {
                             Thread.Sleep(2000);
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                             // Cleared here so the next run skips the position check unless SS03 is
                             // sent again.
                             checkcanpos = false;
