@@ -79,6 +79,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (this.WriteQueue.Count > 0)
                     {
                         string cmd = this.WriteQueue.Dequeue();
@@ -158,12 +159,14 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         /// <param name="errorcode"></param>
         public void FeedbackError(string errorcode)
         {
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 this.ExeQueue.Clear();
                 this.WriteQueue.Clear();
                 this.stopstate = false;
                 if (this.execmdthread != null) { this.execmdthread.Abort(); this.execmdthread = null; }
+                this.busystate = false;
                 this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch { }
@@ -206,7 +209,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (this.IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
                     Thread.Sleep(50);
                 }
                 // Waits here until ContinueCmd, abort, error or shutdown clears the pause.
@@ -216,12 +219,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 }
                 while (this.IsRun && this.ExeQueue.Count > 0)
                 {
-                    string cmd = this.ExeQueue.Dequeue();
+                    string cmd;
+                    lock (exequeue) cmd = this.ExeQueue.Dequeue();
                     if (cmd=="VR")
                     {
                         // Handled only in the worker here. The simultaneous model answers VR
                         // directly in its polling loop.
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SVRSANAZ00M030000"));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SVRSANAZ00M030000"));
                     }
                     else if (cmd.StartsWith("RC"))
                     {
@@ -229,7 +233,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if (this.scmparmdict.ContainsKey(subcmd))
                         {
                             string subresult = this.scmparmdict[subcmd];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd + subresult));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd + subresult));
                         }
                     }
                     else if (cmd.StartsWith("XC"))
@@ -240,20 +244,20 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             this.scmparmdict[subcmd] = subparam;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
                     }
                     else if (cmd.StartsWith("MN0"))
                     {
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN" + this.machinenumber));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN" + this.machinenumber));
                     }
                     else if (cmd.StartsWith("MN1"))
                     {
                         this.machinenumber = cmd.Substring(3);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
                     }
                     // After each command, the worker checks again for a pause that arrived
                     // mid-run, so execution can stop between commands.
@@ -265,12 +269,12 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 }
                 if (this.IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     //如果点色前检查到位，则在点色完成后需要遍历指定到位
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
                         this.checkcanpos = false;
                     }
                 }
