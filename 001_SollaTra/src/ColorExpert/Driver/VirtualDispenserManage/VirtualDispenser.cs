@@ -111,8 +111,14 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         {
             IsOpen = false;
             virtualdriver.IsRun = false;
-            readqueue.Clear();
-            writequeue.Clear();
+            lock (readqueue)
+            {
+                readqueue.Clear();
+            }
+            lock (writequeue)
+            {
+                writequeue.Clear();
+            }
         }
 
         public void Write(string cmd)
@@ -138,8 +144,14 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         {
             if(IsOpen)
             {
-                readqueue.Clear();
-                writequeue.Clear();
+                lock (readqueue)
+                {
+                    readqueue.Clear();
+                }
+                lock (writequeue)
+                {
+                    writequeue.Clear();
+                }
             }
         }
 
