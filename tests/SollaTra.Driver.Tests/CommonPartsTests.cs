@@ -152,6 +152,10 @@ namespace SollaTra.Driver.Tests
             Assert.Empty(upload.GetUpLoadLogs().Elements());
             entry.InputBackFlow(new BackFlowLog { DispenserCode = "D1", CanisterId = 4, BFTimes = 1, InputDate = now });
             Assert.Single(upload.GetUpLoadLogs().Elements());
+            // that batch is not sent: an adding-colour upload after it leaves the back-flow row to send
+            upload.GetAddingColorUpLoadLogs();
+            upload.UpdateMaxIds();
+            Assert.Single(upload.GetUpLoadLogs().Elements());
         }
 
         /// <summary>

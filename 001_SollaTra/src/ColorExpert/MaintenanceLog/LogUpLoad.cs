@@ -106,8 +106,10 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         /// </summary>
         public XElement GetAddingColorUpLoadLogs()
         {
-            // Packs only AddingColor rows. The other two max ids are left as they were, so any
-            // pending PumpPurge or BackFlow values still stand.
+            // Packs only AddingColor rows. The other two max ids are cleared, since their rows are
+            // not part of this batch.
+            pumpPurgeMaxId = 0;
+            backFlowMaxId = 0;
             XElement xeUploadLogs = new XElement("Logs");
             try
             {
