@@ -127,31 +127,33 @@ namespace SollaTra.Common.Utility
         /// <returns></returns>
         public static double MillimeterToPixeld(double value, int xy)
         {
-            Panel p = new Panel();
-            Graphics g = Graphics.FromHwnd(p.Handle);
-
-            if (xy == 0)
+            using (Panel p = new Panel())
+            using (Graphics g = Graphics.FromHwnd(p.Handle))
             {
-                return MillimeterToInch(value) * g.DpiX;
-            }
-            else
-            {
-                return MillimeterToInch(value) * g.DpiY;
+                if (xy == 0)
+                {
+                    return MillimeterToInch(value) * g.DpiX;
+                }
+                else
+                {
+                    return MillimeterToInch(value) * g.DpiY;
+                }
             }
         }
 
         public static int MillimeterToPixel(double value, int xy)
         {
-            Panel p = new Panel();
-            Graphics g = Graphics.FromHwnd(p.Handle);
-
-            if (xy == 0)
+            using (Panel p = new Panel())
+            using (Graphics g = Graphics.FromHwnd(p.Handle))
             {
-                return (int)Math.Round(MillimeterToInch(value) * g.DpiX, 0);
-            }
-            else
-            {
-                return (int)Math.Round(MillimeterToInch(value) * g.DpiY, 0);
+                if (xy == 0)
+                {
+                    return (int)Math.Round(MillimeterToInch(value) * g.DpiX, 0);
+                }
+                else
+                {
+                    return (int)Math.Round(MillimeterToInch(value) * g.DpiY, 0);
+                }
             }
         }
 
@@ -174,15 +176,17 @@ namespace SollaTra.Common.Utility
         /// <returns></returns>
         public static double PixelToMillimeter(double value, int xy)
         {
-            Panel p = new Panel();
-            Graphics g = Graphics.FromHwnd(p.Handle);
-            if (xy == 0)
+            using (Panel p = new Panel())
+            using (Graphics g = Graphics.FromHwnd(p.Handle))
             {
-                return Math.Round(InchToMillimeter(value / g.DpiX), 2);
-            }
-            else
-            {
-                return Math.Round(InchToMillimeter(value / g.DpiY), 2);
+                if (xy == 0)
+                {
+                    return Math.Round(InchToMillimeter(value / g.DpiX), 2);
+                }
+                else
+                {
+                    return Math.Round(InchToMillimeter(value / g.DpiY), 2);
+                }
             }
         }
         #endregion
