@@ -394,15 +394,17 @@ namespace SollaTra.Common.Utility {
         /// <param name="bit">保留小数位数</param>
         /// <returns></returns>
         public static double ConvertStringToDoubleWithSelf(string value, int bit) {
-            // The bit argument is applied only on the dot-only and neither-mark branches. The
-            // comma branches return the parsed value without rounding.
+            // The bit argument is applied on every branch when it is zero or more.
             if (value.Contains(",") && value.Contains(".")) {
                 int i1 = value.IndexOf(',');
                 int i2 = value.IndexOf('.');
-                return i1 > i2 ? ConvertStringToDoubleWithCurentDotAndT(value, ",", ".") : ConvertStringToDoubleWithCurentDotAndT(value, ".", ",");
+                double d = i1 > i2 ? ConvertStringToDoubleWithCurentDotAndT(value, ",", ".") : ConvertStringToDoubleWithCurentDotAndT(value, ".", ",");
+                return bit >= 0 ? Math.Round(d, bit) : d;
             }
-            if (value.Contains(","))
-                return ConvertStringToDoubleWithCurentDot(value, ",");
+            if (value.Contains(",")) {
+                double c = ConvertStringToDoubleWithCurentDot(value, ",");
+                return bit >= 0 ? Math.Round(c, bit) : c;
+            }
             if (value.Contains("."))
                 return ConvertStringToDoubleWithEn(value, bit);
             return ConvertStringToDoubleWithSystem(value, bit);
