@@ -321,10 +321,23 @@ namespace Drasator
                 return;
             }
 
+            if (this.nanoV1ProfilePath == null)
+            {
+                throw new InvalidOperationException("Resource path has not been set.");
+            }
+
             IntPtr intPtr = cmsOpenProfileFromFile(this.nanoV1ProfilePath, "r");
             IntPtr intPtr2 = cmsOpenProfileFromFile(this.nanoV2ProfilePath, "r");
             IntPtr intPtr3 = cmsCreateLab4Profile(IntPtr.Zero);
             IntPtr intPtr4 = cmsOpenProfileFromFile(this.cmykProfilePath, "r");
+            if (intPtr == IntPtr.Zero || intPtr2 == IntPtr.Zero || intPtr3 == IntPtr.Zero || intPtr4 == IntPtr.Zero)
+            {
+                cmsCloseProfile(intPtr);
+                cmsCloseProfile(intPtr2);
+                cmsCloseProfile(intPtr3);
+                cmsCloseProfile(intPtr4);
+                throw new InvalidOperationException("Unable to open CMS profile.");
+            }
             IntPtr v1Transform = cmsCreateTransform(intPtr, 4456472u, intPtr4, 4587552u, 3u, 64u);
             this.nanoV1CmykTransform = v1Transform;
             IntPtr v2Transform = cmsCreateTransform(intPtr2, 4456472u, intPtr4, 4587552u, 3u, 64u);
@@ -335,6 +348,11 @@ namespace Drasator
             cmsCloseProfile(intPtr2);
             cmsCloseProfile(intPtr3);
             cmsCloseProfile(intPtr4);
+            if (v1Transform == IntPtr.Zero || v2Transform == IntPtr.Zero || labTransform == IntPtr.Zero)
+            {
+                this.nanoV1CmykTransform = IntPtr.Zero;
+                throw new InvalidOperationException("Unable to create CMS transform.");
+            }
         }
 
         public CxCMYKColor transformNanoRGBToICCProfiledCMYK(CxRGBColor nanoRgbColor, int nanoModel)
