@@ -58,8 +58,8 @@ namespace Drasator
 
 	public class ImageByteChangedEventArgs : EventArgs
 	{
-		private readonly byte[] ImageByte;
-		private readonly byte[] ImageByteProfiled;
+		public readonly byte[] ImageByte;
+		public readonly byte[] ImageByteProfiled;
 
 		public ImageByteChangedEventArgs(byte[] newValue, byte[] newValueProfiled)
 		{
