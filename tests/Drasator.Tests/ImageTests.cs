@@ -48,6 +48,18 @@ public class ImageTests
         Assert.Equal(new[] { 40, 50, 58 }, new[] { colours[0].Red, colours[0].Green, colours[0].Blue }.Select(v => (int) Math.Round(v)));
     }
 
+    [X64Fact]
+    public void A_white_picture_gives_white()
+    {
+        TestSupport.Icc();
+        var picture = new Bitmap(224, 224);
+        using (var graphics = Graphics.FromImage(picture)) graphics.Clear(Color.White);
+
+        var colours = CxImage.GetMainColorsFromUiImage(picture, 1);
+
+        Assert.Equal(new[] { 255, 255, 255 }, new[] { colours.Single().Red, colours.Single().Green, colours.Single().Blue }.Select(v => (int) Math.Round(v)));
+    }
+
     [Fact]
     public void Medium_colour_between_two_points_of_a_raw_image()
     {

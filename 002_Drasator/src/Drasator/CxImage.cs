@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using OpenCvSharp;
 
 #endregion
@@ -51,6 +52,7 @@ namespace Drasator
 
 		private byte[] _imageBuffer;
 		private int[] _imageBufferInt;
+		private GCHandle _imageBufferHandle;
 		private int _channelCount;
 		private RawMatrixStartType _rawMatrixStartType;
 		private int _dirX;
@@ -80,6 +82,8 @@ namespace Drasator
 		{
 			try
 			{
+				if (_imageBufferHandle.IsAllocated)
+					_imageBufferHandle.Free();
 				GC.Collect();
 			}
 			catch (Exception e)
@@ -96,6 +100,13 @@ namespace Drasator
 		{
 			get { return _imageChannelDataArrays; }
 			set { _imageChannelDataArrays = value; }
+		}
+
+		private void _PinImageBuffer()
+		{
+			if (_imageBufferHandle.IsAllocated)
+				_imageBufferHandle.Free();
+			_imageBufferHandle = GCHandle.Alloc(_imageBufferInt, GCHandleType.Pinned);
 		}
 
 		unsafe private int _GetImageChannelData(int x, int y)
@@ -154,6 +165,7 @@ namespace Drasator
 			}
 
 			_imageBufferInt = new int[MWidth * MHeight];
+			_PinImageBuffer();
 			fixed (int* ptr = _imageBufferInt)
 			{
 				for (var i = 0; i < MHeight; i++)
@@ -180,6 +192,7 @@ namespace Drasator
 			_channelCount = 4;
 
 			_imageBufferInt = new int[MWidth * MHeight * _channelCount];
+			_PinImageBuffer();
 			fixed (int* ptr = _imageBufferInt)
 			{
 				for (var i = 0; i < MHeight; i++)
@@ -553,7 +566,7 @@ namespace Drasator
 			int channel;
 
 			// Set the ranges, 0 - 255.
-			Rangef[] histRange = {new Rangef(0, 255)};
+			Rangef[] histRange = {new Rangef(0, 256)};
 
 			Mat boolImg = cvImage;
 			// Calculate the histograms for the R, G, B and gray channels.
@@ -654,7 +667,7 @@ namespace Drasator
 						{
 							events[channelNb, rgbVal] = events[channelNb, rgbVal] + "3";
 							peakStarted[channelNb] = PeakState.Peaked;
-							vertBarsPos[channelNb, nbPeaks[channelNb]] = previousIndex[channelNb];
+							vertBarsPos[channelNb, Math.Min(19, nbPeaks[channelNb])] = previousIndex[channelNb];
 
 							// vertBarL is the steepest rise walking left from the peak. Height
 							// divided by that slope estimates the peak half-width in bins. For
@@ -672,7 +685,7 @@ namespace Drasator
 									break;
 								}
 							}
-							vertBarsH[channelNb, nbPeaks[channelNb]] = Math.Ceiling(dataHisto[channelNb, previousIndex[channelNb]]/vertBarL);
+							vertBarsH[channelNb, Math.Min(19, nbPeaks[channelNb])] = Math.Ceiling(dataHisto[channelNb, previousIndex[channelNb]]/vertBarL);
 							// Caps the count at 20, the size of the vertBars arrays.
 							nbPeaks[channelNb] = Math.Min(20, nbPeaks[channelNb] + 1);
 							minValue[channelNb] = value[channelNb];
