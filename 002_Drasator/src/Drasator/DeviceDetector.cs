@@ -159,8 +159,7 @@ namespace Drasator
 
         /// <summary>
         /// Runs for every new PnP entity, not only USB ones. Each run reopens all devices under
-        /// every known GUID and appends them to DeviceList, so a device that is already tracked is
-        /// added again.
+        /// every known GUID and appends to DeviceList those whose DeviceId is not already tracked.
         /// </summary>
         private void arrivalEvent(object sender, EventArrivedEventArgs e)
         {
@@ -180,6 +179,12 @@ namespace Drasator
 
                     if (!usb.Open((byte) j))
                     {
+                        continue;
+                    }
+
+                    if (DeviceList.Find(findDevice(usb.DeviceId)) != null)
+                    {
+                        usb.Dispose();
                         continue;
                     }
 
