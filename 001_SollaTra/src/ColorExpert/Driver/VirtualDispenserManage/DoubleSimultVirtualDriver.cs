@@ -129,6 +129,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (this.WriteQueue.Count > 0)
                     {
                         string cmd = this.WriteQueue.Dequeue();
@@ -282,13 +283,14 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         public void FeedbackError(string errorcode)
         {
             // Clears everything like an abort but reports the given error code instead of HandACK.
-            // busystate is not reset here.
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 this.ExeQueue.Clear();
                 this.WriteQueue.Clear();
                 this.myautoreset.Set(-1);
                 if (this.execmdthread != null) { this.execmdthread.Abort(); this.execmdthread = null; }
+                this.busystate = false;
                 this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch { }
@@ -345,7 +347,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 // was not turned off by PB03.
                 if (this.IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
                 }
                 if (this.dispenseztstate) //非吸取状态
                 {
@@ -366,20 +368,20 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmdlist.RemoveAt(0);
                     while (this.IsRun && cmdlist.Count > 0)
                     {
-                        this.ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) this.ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (this.IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
                     Thread.Sleep(50);
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (this.suckbackstate)
                     {
                         Thread.Sleep(500);
-                        this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);//手动吸回
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);//手动吸回
                     }
                     // Cleared before the optional 2 s position-end delay so the host can send new
                     // commands during it.
@@ -387,7 +389,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
                     }
                 }
             }
@@ -412,20 +414,20 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmdlist.RemoveAt(0);
                     while (this.IsRun && cmdlist.Count > 0)
                     {
-                        this.ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) this.ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (this.IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
                     Thread.Sleep(50);
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (this.suckbackstate)
                     {
                         Thread.Sleep(500);
-                        this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);//手动吸回
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);//手动吸回
                     }
                 }
             }
@@ -442,7 +444,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (this.IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
                 }
                 List<List<string>> totalcmdlist = this.CreateBackStepCmds();
                 while (this.IsRun && totalcmdlist.Count > 0)
@@ -452,25 +454,25 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmdlist.RemoveAt(0);
                     while (this.IsRun && cmdlist.Count > 0)
                     {
-                        this.ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) this.ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (this.IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
                     Thread.Sleep(50);
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (this.suckbackstate)
                     {
                         Thread.Sleep(500);
-                        this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);//手动吸回
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);//手动吸回
                     }
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
                     }
                 }
             }
@@ -487,14 +489,15 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (this.IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));//返回指定到位指令
                 }
                 // Only PK commands produce output here. Other queued commands are consumed
                 // silently.
                 while (this.IsRun && this.ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
-                    string cmd = this.ExeQueue.Dequeue();
+                    string cmd;
+                    lock (exequeue) cmd = this.ExeQueue.Dequeue();
                     if (cmd.StartsWith("PK"))
                     {
                         // The two digits after the first four characters give how many SPK replies
@@ -503,20 +506,20 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         while (this.IsRun && count > 0)
                         {
                             count--;
-                            this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
                 }
                 if (this.IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPC002004000000"));//灌装完成
                     Thread.Sleep(50);
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));//返回到位结束
                     }
                 }
             }
@@ -533,7 +536,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while (this.IsRun && this.ExeQueue.Count > 0)
                 {
-                    string cmd = this.ExeQueue.Dequeue();
+                    string cmd;
+                    lock (exequeue) cmd = this.ExeQueue.Dequeue();
                     // RC with an unknown key produces no reply at all. Other commands always
                     // produce one.
                     if (cmd.StartsWith("RC"))
@@ -542,12 +546,12 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if (this.scmparmdict.ContainsKey(subcmd))
                         {
                             string subresult = this.scmparmdict[subcmd];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd + subresult));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd + subresult));
                         }
                     }
                     else if (cmd.StartsWith("RP"))//上传配色参数
                     {
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP" + this.simultparam));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP" + this.simultparam));
                     }
                     else if (cmd.StartsWith("XC"))
                     {
@@ -557,24 +561,24 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             this.scmparmdict[subcmd] = subparam;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
                     }
                     else if (cmd.StartsWith("MN1"))
                     {
                         // The rest of the command after "MN1" becomes the new machine number,
                         // which later MN0 queries return.
                         this.machinenumber = cmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
                     }
                     Thread.Sleep(100);
                 }
                 if (this.IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch { }
@@ -593,7 +597,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             string combono = "";
             while (this.ExeQueue.Count > 0)
             {
-                string cmd = this.ExeQueue.Dequeue();
+                string cmd;
+                lock (exequeue) cmd = this.ExeQueue.Dequeue();
                 if (cmd.StartsWith("GT"))
                 {
                     // A GT command names the colorant that the following DS applies to.

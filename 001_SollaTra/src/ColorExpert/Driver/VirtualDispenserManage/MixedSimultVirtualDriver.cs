@@ -119,6 +119,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (this.WriteQueue.Count > 0)
                     {
                         string cmd = this.WriteQueue.Dequeue();               //提取队首指令
@@ -275,6 +276,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         /// </summary>
         public void FeedbackError(string errorcode)
         {
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 this.ExeQueue.Clear();
@@ -288,6 +290,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     this.execmdthread = null;
                 }
 
+                this.busystate = false;
                 this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch { }
@@ -351,7 +354,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 // can-position checking is on; PB03 turns it off until the next SYN.
                 if (IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 if (this.dispenseztstate)
                 {
@@ -375,7 +378,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     backstepcmds.RemoveAt(0);
                     while (IsRun && backstepcmd.Count > 0)
                     {
-                        this.ReadQueue.Enqueue(backstepcmd.First());
+                        lock (readqueue) this.ReadQueue.Enqueue(backstepcmd.First());
                         backstepcmd.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -383,11 +386,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
 
                 if (IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if(suckbackstate)
                     {
                         Thread.Sleep(500);
-                        this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                     // Busy is cleared before the closing SSS07, so new commands are accepted
                     // during the final 2 s wait.
@@ -396,7 +399,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -426,7 +429,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     backstepcmds.RemoveAt(0);
                     while (IsRun && backstepcmd.Count > 0)
                     {
-                        this.ReadQueue.Enqueue(backstepcmd.First());
+                        lock (readqueue) this.ReadQueue.Enqueue(backstepcmd.First());
                         backstepcmd.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -435,11 +438,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                 }
             }
@@ -463,7 +466,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
 
                 if (IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
 
                 var backstepcmds = this.CreateBackStepCmds();
@@ -474,7 +477,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     backstepcmds.RemoveAt(0);
                     while (IsRun && backstepcmd.Count > 0)
                     {
-                        this.ReadQueue.Enqueue(backstepcmd.First());
+                        lock (readqueue) this.ReadQueue.Enqueue(backstepcmd.First());
                         backstepcmd.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -483,17 +486,17 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
 
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -514,13 +517,14 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && this.checkcanpos)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
 
                 while (IsRun && this.ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
-                    string cmd = this.ExeQueue.Dequeue();
+                    string cmd;
+                    lock (exequeue) cmd = this.ExeQueue.Dequeue();
                     if (cmd.StartsWith("PK"))
                     {
                         // The pump count is the two digits at index 4. One SPK message is sent per
@@ -529,7 +533,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         while(IsRun && pumpnumber>0)
                         {
                             pumpnumber--;
-                            this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
@@ -537,11 +541,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
 
                 if (IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (this.checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -562,7 +566,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while(IsRun && ExeQueue.Count>0)
                 {
-                    string cmd = this.ExeQueue.Dequeue();
+                    string cmd;
+                    lock (exequeue) cmd = this.ExeQueue.Dequeue();
                     if (cmd.StartsWith("RC"))
                     {
                         string code = cmd.Substring(2, 2);
@@ -570,13 +575,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if(this.scmparmdict.ContainsKey(code))
                         {
                             string parm = this.scmparmdict[code];
-                            this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S"+cmd+parm));
+                            lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S"+cmd+parm));
                         }
 
                     }
                     else if (cmd.StartsWith("RP"))
                     {
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP"+simultparam));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP"+simultparam));
                     }
                     else if (cmd.StartsWith("XC"))
                     {
@@ -588,18 +593,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // when the code is unknown.
                             scmparmdict[code] = parm;
                         }
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
                     }
                     else if (cmd.StartsWith("MN1"))
                     {
                         // Everything after MN1 becomes the machine number returned by later MN0
                         // queries.
                         this.machinenumber = cmd.Substring(3);
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
+                        lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + cmd));
                     }
                     // The 100 ms gap keeps the replies in order and paced, one per queued command.
                     Thread.Sleep(100);
@@ -608,7 +613,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 // TaskDone is skipped when the driver is stopped mid-batch.
                 if(IsRun)
                 {
-                    this.ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) this.ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
 
             }
@@ -637,7 +642,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // if it is not GT or DS.
             while (this.ExeQueue.Count > 0)
             {
-                string cmd = this.ExeQueue.Dequeue();
+                string cmd;
+                lock (exequeue) cmd = this.ExeQueue.Dequeue();
                 //GT指令
                 if (cmd.StartsWith("GT"))
                 {

@@ -90,6 +90,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmd = WriteQueue.Dequeue();
@@ -241,6 +242,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         /// </summary>
         public void FeedbackError(string errorcode)
         {
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 ExeQueue.Clear();
@@ -251,6 +253,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     execmdthread.Abort();
                     execmdthread = null;
                 }
+                busystate = false;
                 ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
@@ -306,7 +309,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 // set (a PB03 command clears it).
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 if (dispenseztstate)
                 {
@@ -326,18 +329,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmds.RemoveAt(0);
                     while (IsRun && exeexecmds.Count > 0)
                     {
-                        ReadQueue.Enqueue(exeexecmds.First());
+                        lock (readqueue) ReadQueue.Enqueue(exeexecmds.First());
                         exeexecmds.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                     // Busy is cleared before the 2 s SSS07 delay, so the host can send new
                     // commands during that wait.
@@ -345,7 +348,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -368,7 +371,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmds.RemoveAt(0);
                     while (IsRun && exeexecmds.Count > 0)
                     {
-                        ReadQueue.Enqueue(exeexecmds.First());
+                        lock (readqueue) ReadQueue.Enqueue(exeexecmds.First());
                         exeexecmds.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -376,11 +379,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                 }
             }
@@ -398,7 +401,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 var totalcmds = CreateBackStepCmds();
                 while (IsRun && totalcmds.Count > 0)
@@ -408,7 +411,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmds.RemoveAt(0);
                     while (IsRun && exeexecmds.Count > 0)
                     {
-                        ReadQueue.Enqueue(exeexecmds.First());
+                        lock (readqueue) ReadQueue.Enqueue(exeexecmds.First());
                         exeexecmds.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -416,16 +419,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -442,12 +445,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
-                    var execmd = ExeQueue.Dequeue();
+                    string execmd;
+                    lock (exequeue) execmd = ExeQueue.Dequeue();
                     if (execmd.StartsWith("PK"))
                     {
                         // Characters 4 and 5 of the PK command give the repeat count; one SPK
@@ -455,18 +459,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         int pkcount = int.Parse(execmd.Substring(4, 2));
                         while (IsRun && (pkcount--) > 0)
                         {
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -488,19 +492,20 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while (IsRun && ExeQueue.Count > 0)
                 {
-                    var execmd = ExeQueue.Dequeue();
+                    string execmd;
+                    lock (exequeue) execmd = ExeQueue.Dequeue();
                     if (execmd.StartsWith("RC"))
                     {
                         string cmdindex = execmd.Substring(2, 2);
                         if (scmparmdict.ContainsKey(cmdindex))
                         {
                             var result = scmparmdict[cmdindex];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd + result));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd + result));
                         }
                     }
                     else if(execmd.StartsWith("RP"))
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP" +simultparam));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP" +simultparam));
                     }
                     else if (execmd.StartsWith("XC"))
                     {
@@ -510,23 +515,23 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             scmparmdict[cmdindex] =cmdparm;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
                     }
                     else if (execmd.StartsWith("MN1"))
                     {
                         machinenumber = execmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
                     }
                     
                     Thread.Sleep(100);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch
@@ -546,7 +551,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             string tempcmd = "";
             while (ExeQueue.Count > 0)
             {
-                string strcmd = ExeQueue.Dequeue();
+                string strcmd;
+                lock (exequeue) strcmd = ExeQueue.Dequeue();
                 if (strcmd.StartsWith("GT"))
                 {
                     tempcmd = strcmd.Substring(2, 2);
