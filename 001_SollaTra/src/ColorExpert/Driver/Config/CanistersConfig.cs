@@ -637,8 +637,9 @@ namespace SollaTra.ColorExpert.Driver.Config
             }
 
             // The Cca document is edited in memory first and only written by CcaSave below. A
-            // failing write therefore leaves the document holding the edited values.
+            // failing write puts the document back as it was.
             var canistersxe = driverfiles.CcaXdoc.Root.Element("Canisters");
+            var savedcanistersxe = new XElement(canistersxe);
 
             if (canistersbasechanged)
             {
@@ -655,9 +656,10 @@ namespace SollaTra.ColorExpert.Driver.Config
             issaved = driverfiles.CcaSave();
 
             // After a successful save the in-memory values already match the file, so only the
-            // change flags are cleared. After a failed save the values are read back from the Cca
-            // document before the flags are cleared.
-            CancelSave(!issaved);
+            // change flags are cleared. After a failed save the edits and their flags are kept, so
+            // a later save writes them again.
+            if (issaved) CancelSave(false);
+            else canistersxe.ReplaceWith(savedcanistersxe);
 
             return issaved;
         }

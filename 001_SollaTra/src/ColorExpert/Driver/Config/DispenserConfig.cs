@@ -1574,6 +1574,7 @@ namespace SollaTra.ColorExpert.Driver.Config
             }
             else
             {
+                XElement savedroot = new XElement(this.driverfiles.CcaXdoc.Root);
                 if (dispenserchanged)
                 {
                     // 将设置写入到Xml中 (driver文件)
@@ -1603,9 +1604,10 @@ namespace SollaTra.ColorExpert.Driver.Config
                 // file is saved once. Any one section's changes are therefore written together
                 // with the others or not at all.
                 result = this.driverfiles.CcaSave();
-                // After a failed save, CancelSave reloads the changed sections. After a successful
-                // one, it only clears the flags. The flags are always cleared either way.
-                CancelSave(!result);
+                // After a successful save, CancelSave only clears the flags. After a failed one,
+                // the document is put back and the edits and their flags are kept.
+                if (result) CancelSave(false);
+                else this.driverfiles.CcaXdoc.Root.ReplaceWith(savedroot);
             }
             return result;
         }
