@@ -326,28 +326,28 @@ namespace Drasator
                 throw new InvalidOperationException("Resource path has not been set.");
             }
 
-            IntPtr intPtr = cmsOpenProfileFromFile(this.nanoV1ProfilePath, "r");
-            IntPtr intPtr2 = cmsOpenProfileFromFile(this.nanoV2ProfilePath, "r");
-            IntPtr intPtr3 = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr intPtr4 = cmsOpenProfileFromFile(this.cmykProfilePath, "r");
-            if (intPtr == IntPtr.Zero || intPtr2 == IntPtr.Zero || intPtr3 == IntPtr.Zero || intPtr4 == IntPtr.Zero)
+            IntPtr nanoV1Profile = cmsOpenProfileFromFile(this.nanoV1ProfilePath, "r");
+            IntPtr nanoV2Profile = cmsOpenProfileFromFile(this.nanoV2ProfilePath, "r");
+            IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+            IntPtr cmykProfile = cmsOpenProfileFromFile(this.cmykProfilePath, "r");
+            if (nanoV1Profile == IntPtr.Zero || nanoV2Profile == IntPtr.Zero || labProfile == IntPtr.Zero || cmykProfile == IntPtr.Zero)
             {
-                cmsCloseProfile(intPtr);
-                cmsCloseProfile(intPtr2);
-                cmsCloseProfile(intPtr3);
-                cmsCloseProfile(intPtr4);
+                cmsCloseProfile(nanoV1Profile);
+                cmsCloseProfile(nanoV2Profile);
+                cmsCloseProfile(labProfile);
+                cmsCloseProfile(cmykProfile);
                 throw new InvalidOperationException("Unable to open CMS profile.");
             }
-            IntPtr v1Transform = cmsCreateTransform(intPtr, 4456472u, intPtr4, 4587552u, 3u, 64u);
+            IntPtr v1Transform = cmsCreateTransform(nanoV1Profile, 4456472u, cmykProfile, 4587552u, 3u, 64u);
             this.nanoV1CmykTransform = v1Transform;
-            IntPtr v2Transform = cmsCreateTransform(intPtr2, 4456472u, intPtr4, 4587552u, 3u, 64u);
+            IntPtr v2Transform = cmsCreateTransform(nanoV2Profile, 4456472u, cmykProfile, 4587552u, 3u, 64u);
             this.nanoV2CmykTransform = v2Transform;
-            IntPtr labTransform = cmsCreateTransform(intPtr3, 4849688u, intPtr4, 4587552u, 3u, 64u);
+            IntPtr labTransform = cmsCreateTransform(labProfile, 4849688u, cmykProfile, 4587552u, 3u, 64u);
             this.labToCmykTransform = labTransform;
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            cmsCloseProfile(intPtr3);
-            cmsCloseProfile(intPtr4);
+            cmsCloseProfile(nanoV1Profile);
+            cmsCloseProfile(nanoV2Profile);
+            cmsCloseProfile(labProfile);
+            cmsCloseProfile(cmykProfile);
             if (v1Transform == IntPtr.Zero || v2Transform == IntPtr.Zero || labTransform == IntPtr.Zero)
             {
                 this.nanoV1CmykTransform = IntPtr.Zero;
@@ -414,11 +414,11 @@ namespace Drasator
         {
             if (this.labToSrgbTransform == IntPtr.Zero)
             {
-                IntPtr val = cmsCreate_sRGBProfile();
-                IntPtr val2 = cmsCreateLab4Profile(IntPtr.Zero);
-                this.labToSrgbTransform = cmsCreateTransform(val2, 4849688u, val, 4456472u, 3u, 64u);
-                cmsCloseProfile(val);
-                cmsCloseProfile(val2);
+                IntPtr srgbProfile = cmsCreate_sRGBProfile();
+                IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+                this.labToSrgbTransform = cmsCreateTransform(labProfile, 4849688u, srgbProfile, 4456472u, 3u, 64u);
+                cmsCloseProfile(srgbProfile);
+                cmsCloseProfile(labProfile);
             }
             double[] array = new double[3];
             array[0] = labColor.L;
@@ -471,47 +471,47 @@ namespace Drasator
         /// </summary>
         private static IntPtr CreateSRGBTransform(string iccPath, uint format)
         {
-            IntPtr intPtr = cmsOpenProfileFromFile(iccPath, "r");
-            IntPtr intPtr2 = cmsCreate_sRGBProfile();
-            IntPtr intPtr3 = cmsCreateTransform(intPtr, format, intPtr2, format, 3u, 64u);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
+            IntPtr srgbProfile = cmsCreate_sRGBProfile();
+            IntPtr transform = cmsCreateTransform(deviceProfile, format, srgbProfile, format, 3u, 64u);
+            if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
             }
 
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            return intPtr3;
+            cmsCloseProfile(deviceProfile);
+            cmsCloseProfile(srgbProfile);
+            return transform;
         }
 
         private static IntPtr CreateLabTransform(string iccPath, uint inputFormat, uint outputFormat)
         {
-            IntPtr intPtr = cmsOpenProfileFromFile(iccPath, "r");
-            IntPtr intPtr2 = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr intPtr3 = cmsCreateTransform(intPtr, inputFormat, intPtr2, outputFormat, 3u, 64u);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
+            IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+            IntPtr transform = cmsCreateTransform(deviceProfile, inputFormat, labProfile, outputFormat, 3u, 64u);
+            if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
             }
 
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            return intPtr3;
+            cmsCloseProfile(deviceProfile);
+            cmsCloseProfile(labProfile);
+            return transform;
         }
 
         private static IntPtr CreateFromLabTransform(string iccPath, uint inputFormat, uint outputFormat)
         {
-            IntPtr intPtr = cmsOpenProfileFromFile(iccPath, "r");
-            IntPtr intPtr2 = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr intPtr3 = cmsCreateTransform(intPtr2, inputFormat, intPtr, outputFormat, 3u, 64u);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
+            IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+            IntPtr transform = cmsCreateTransform(labProfile, inputFormat, deviceProfile, outputFormat, 3u, 64u);
+            if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
             }
 
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            return intPtr3;
+            cmsCloseProfile(deviceProfile);
+            cmsCloseProfile(labProfile);
+            return transform;
         }
 
         /// <summary>
