@@ -105,22 +105,22 @@ namespace Drasator
             uint pixelCount = (uint)(imageSize * imageSize);
             // Pinning stops the garbage collector from moving the array while native code reads
             // it.
-            GCHandle gCHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
+            GCHandle inputHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
             if (this.nanoV1ImageTransform == IntPtr.Zero)
             {
                 // Built once and reused; later path changes do not rebuild it.
                 this.nanoV1ImageTransform = CreateSRGBTransform(this.nanoV1ProfilePath, 278681u);
             }
-            byte[] array = new byte[(int)pixelCount * 4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1ImageTransform, addrOfPinnedObject, addrOfPinnedObject2, pixelCount);
+            byte[] output = new byte[(int)pixelCount * 4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1ImageTransform, inputPtr, outputPtr, pixelCount);
             // Handles are freed only on normal return; an exception from the native call would
             // leave both arrays pinned.
-            gCHandle.Free();
-            gCHandle2.Free();
-            return array;
+            inputHandle.Free();
+            outputHandle.Free();
+            return output;
         }
 
         /// <summary>
@@ -129,19 +129,19 @@ namespace Drasator
         private byte[] TransformNanoV2Image(byte[] image, int imageSize)
         {
             uint pixelCount = (uint)(imageSize * imageSize);
-            GCHandle gCHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
+            GCHandle inputHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
             if (this.nanoV2ImageTransform == IntPtr.Zero)
             {
                 this.nanoV2ImageTransform = CreateSRGBTransform(this.nanoV2ProfilePath, 278681u);
             }
-            byte[] array = new byte[(int)pixelCount * 4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2ImageTransform, addrOfPinnedObject, addrOfPinnedObject2, pixelCount);
-            gCHandle.Free();
-            gCHandle2.Free();
-            return array;
+            byte[] output = new byte[(int)pixelCount * 4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2ImageTransform, inputPtr, outputPtr, pixelCount);
+            inputHandle.Free();
+            outputHandle.Free();
+            return output;
         }
 
         public CxRGBColor transformNanoRGBToICCProfiledsRGB(CxRGBColor nanoRGBColor, int nanoModel)
@@ -159,20 +159,20 @@ namespace Drasator
             {
                 this.nanoV1RgbTransform = CreateSRGBTransform(this.nanoV1ProfilePath, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRGBColor.R / 255.0;
-            array[1] = nanoRGBColor.G / 255.0;
-            array[2] = nanoRGBColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1RgbTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRGBColor.R / 255.0;
+            input[1] = nanoRGBColor.G / 255.0;
+            input[2] = nanoRGBColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1RgbTransform, inputPtr, outputPtr, 1u);
             // The clamp keeps out-of-gamut results within 0..255.
-            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, array2[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[2] * 255.0)));
-            gCHandle.Free();
-            gCHandle2.Free();
+            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, output[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[2] * 255.0)));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -182,19 +182,19 @@ namespace Drasator
             {
                 this.nanoV2RgbTransform = CreateSRGBTransform(this.nanoV2ProfilePath, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRGBColor.R / 255.0;
-            array[1] = nanoRGBColor.G / 255.0;
-            array[2] = nanoRGBColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2RgbTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
-            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, array2[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[2] * 255.0)));
-            gCHandle.Free();
-            gCHandle2.Free();
+            double[] input = new double[3];
+            input[0] = nanoRGBColor.R / 255.0;
+            input[1] = nanoRGBColor.G / 255.0;
+            input[2] = nanoRGBColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2RgbTransform, inputPtr, outputPtr, 1u);
+            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, output[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[2] * 255.0)));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -212,22 +212,22 @@ namespace Drasator
             {
                 this.nanoV1LabTransform = CreateLabTransform(this.nanoV1ProfilePath, 4456472u, 4849688u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1LabTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1LabTransform, inputPtr, outputPtr, 1u);
             CxLABColor result = default(CxLABColor);
-            result.L = Math.Min(100.0, Math.Max(0.0, array2[0]));
-            result.A = Math.Min(128.0, Math.Max(-128.0, array2[1]));
-            result.B = Math.Min(128.0, Math.Max(-128.0, array2[2]));
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.L = Math.Min(100.0, Math.Max(0.0, output[0]));
+            result.A = Math.Min(128.0, Math.Max(-128.0, output[1]));
+            result.B = Math.Min(128.0, Math.Max(-128.0, output[2]));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -237,22 +237,22 @@ namespace Drasator
             {
                 this.nanoV2LabTransform = CreateLabTransform(this.nanoV2ProfilePath, 4456472u, 4849688u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2LabTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2LabTransform, inputPtr, outputPtr, 1u);
             CxLABColor result = default(CxLABColor);
-            result.L = Math.Min(100.0, Math.Max(0.0, array2[0]));
-            result.A = Math.Min(128.0, Math.Max(-128.0, array2[1]));
-            result.B = Math.Min(128.0, Math.Max(-128.0, array2[2]));
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.L = Math.Min(100.0, Math.Max(0.0, output[0]));
+            result.A = Math.Min(128.0, Math.Max(-128.0, output[1]));
+            result.B = Math.Min(128.0, Math.Max(-128.0, output[2]));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -271,19 +271,19 @@ namespace Drasator
             {
                 this.labToNanoV1Transform = CreateFromLabTransform(this.nanoV1ProfilePath, 4849688u, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToNanoV1Transform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
-            CxRGBColor result = new CxRGBColor(array2[0] * 255.0, array2[1] * 255.0, array2[2] * 255.0);
-            gCHandle.Free();
-            gCHandle2.Free();
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToNanoV1Transform, inputPtr, outputPtr, 1u);
+            CxRGBColor result = new CxRGBColor(output[0] * 255.0, output[1] * 255.0, output[2] * 255.0);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -293,19 +293,19 @@ namespace Drasator
             {
                 this.labToNanoV2Transform = CreateFromLabTransform(this.nanoV2ProfilePath, 4849688u, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToNanoV2Transform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
-            CxRGBColor result = new CxRGBColor(array2[0] * 255.0, array2[1] * 255.0, array2[2] * 255.0);
-            gCHandle.Free();
-            gCHandle2.Free();
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToNanoV2Transform, inputPtr, outputPtr, 1u);
+            CxRGBColor result = new CxRGBColor(output[0] * 255.0, output[1] * 255.0, output[2] * 255.0);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -363,47 +363,47 @@ namespace Drasator
         private CxCMYKColor TransformNanoV1RGBToCMYK(CxRGBColor nanoRgbColor)
         {
             EnsureCmykTransforms();
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1CmykTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1CmykTransform, inputPtr, outputPtr, 1u);
             CxCMYKColor result = default(CxCMYKColor);
             // Rounded to whole numbers; Little CMS reports double CMYK on a 0..100 scale.
-            result.C = Math.Round(array2[0]);
-            result.M = Math.Round(array2[1]);
-            result.Y = Math.Round(array2[2]);
-            result.K = Math.Round(array2[3]);
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.C = Math.Round(output[0]);
+            result.M = Math.Round(output[1]);
+            result.Y = Math.Round(output[2]);
+            result.K = Math.Round(output[3]);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
         private CxCMYKColor TransformNanoV2RGBToCMYK(CxRGBColor nanoRgbColor)
         {
             EnsureCmykTransforms();
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2CmykTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2CmykTransform, inputPtr, outputPtr, 1u);
             CxCMYKColor result = default(CxCMYKColor);
-            result.C = Math.Round(array2[0]);
-            result.M = Math.Round(array2[1]);
-            result.Y = Math.Round(array2[2]);
-            result.K = Math.Round(array2[3]);
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.C = Math.Round(output[0]);
+            result.M = Math.Round(output[1]);
+            result.Y = Math.Round(output[2]);
+            result.K = Math.Round(output[3]);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -420,22 +420,22 @@ namespace Drasator
                 cmsCloseProfile(srgbProfile);
                 cmsCloseProfile(labProfile);
             }
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToSrgbTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToSrgbTransform, inputPtr, outputPtr, 1u);
             CxRGBColor result = default(CxRGBColor);
-            result.R = array2[0] * 255.0;
-            result.G = array2[1] * 255.0;
-            result.B = array2[2] * 255.0;
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.R = output[0] * 255.0;
+            result.G = output[1] * 255.0;
+            result.B = output[2] * 255.0;
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -445,23 +445,23 @@ namespace Drasator
         public CxCMYKColor transformLabToICCProfiledCMYK(CxLABColor labColor)
         {
             EnsureCmykTransforms();
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToCmykTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToCmykTransform, inputPtr, outputPtr, 1u);
             CxCMYKColor result = default(CxCMYKColor);
-            result.C = Math.Round(array2[0]);
-            result.M = Math.Round(array2[1]);
-            result.Y = Math.Round(array2[2]);
-            result.K = Math.Round(array2[3]);
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.C = Math.Round(output[0]);
+            result.M = Math.Round(output[1]);
+            result.Y = Math.Round(output[2]);
+            result.K = Math.Round(output[3]);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
