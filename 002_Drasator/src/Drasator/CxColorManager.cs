@@ -575,10 +575,10 @@ namespace Drasator
             fx = ((!(fx > 0.008856)) ? (7.787 * fx + 16d / 116d) : Math.Pow(fx, 1d / 3d));
             fy = ((!(fy > 0.008856)) ? (7.787 * fy + 16d / 116d) : Math.Pow(fy, 1d / 3d));
             fz = ((!(fz > 0.008856)) ? (7.787 * fz + 16d / 116d) : Math.Pow(fz, 1d / 3d));
-            double a = 116d * fy - 16d;
-            double b = 500d * (fx - fy);
-            double c = 200d * (fy - fz);
-            return new CxLABColor(a, b, c);
+            double l = 116d * fy - 16d;
+            double a = 500d * (fx - fy);
+            double b = 200d * (fy - fz);
+            return new CxLABColor(l, a, b);
         }
 
         public static CxLCHColor transformSRGBColorToCIELCHColorOBS2D65(CxRGBColor rgbColor)
