@@ -29,13 +29,11 @@ namespace Drasator
         private string nanoV2ProfilePath;
         private string cmykProfilePath;
         /// <summary>
-        /// Value passed as the intent argument to cmsCreateTransform; the calls below use the
-        /// literal 3u.
+        /// Value passed as the intent argument to cmsCreateTransform.
         /// </summary>
         private const int AbsoluteColorimetricIntent = 3;
         /// <summary>
-        /// Value passed as the flags argument to cmsCreateTransform; the calls below use the
-        /// literal 64u.
+        /// Value passed as the flags argument to cmsCreateTransform.
         /// </summary>
         private const int NoCacheFlag = 64;
         /// <summary>
@@ -338,11 +336,11 @@ namespace Drasator
                 cmsCloseProfile(cmykProfile);
                 throw new InvalidOperationException("Unable to open CMS profile.");
             }
-            IntPtr v1Transform = cmsCreateTransform(nanoV1Profile, 4456472u, cmykProfile, 4587552u, 3u, 64u);
+            IntPtr v1Transform = cmsCreateTransform(nanoV1Profile, 4456472u, cmykProfile, 4587552u, AbsoluteColorimetricIntent, NoCacheFlag);
             this.nanoV1CmykTransform = v1Transform;
-            IntPtr v2Transform = cmsCreateTransform(nanoV2Profile, 4456472u, cmykProfile, 4587552u, 3u, 64u);
+            IntPtr v2Transform = cmsCreateTransform(nanoV2Profile, 4456472u, cmykProfile, 4587552u, AbsoluteColorimetricIntent, NoCacheFlag);
             this.nanoV2CmykTransform = v2Transform;
-            IntPtr labTransform = cmsCreateTransform(labProfile, 4849688u, cmykProfile, 4587552u, 3u, 64u);
+            IntPtr labTransform = cmsCreateTransform(labProfile, 4849688u, cmykProfile, 4587552u, AbsoluteColorimetricIntent, NoCacheFlag);
             this.labToCmykTransform = labTransform;
             cmsCloseProfile(nanoV1Profile);
             cmsCloseProfile(nanoV2Profile);
@@ -416,7 +414,7 @@ namespace Drasator
             {
                 IntPtr srgbProfile = cmsCreate_sRGBProfile();
                 IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
-                this.labToSrgbTransform = cmsCreateTransform(labProfile, 4849688u, srgbProfile, 4456472u, 3u, 64u);
+                this.labToSrgbTransform = cmsCreateTransform(labProfile, 4849688u, srgbProfile, 4456472u, AbsoluteColorimetricIntent, NoCacheFlag);
                 cmsCloseProfile(srgbProfile);
                 cmsCloseProfile(labProfile);
             }
@@ -473,7 +471,7 @@ namespace Drasator
         {
             IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
             IntPtr srgbProfile = cmsCreate_sRGBProfile();
-            IntPtr transform = cmsCreateTransform(deviceProfile, format, srgbProfile, format, 3u, 64u);
+            IntPtr transform = cmsCreateTransform(deviceProfile, format, srgbProfile, format, AbsoluteColorimetricIntent, NoCacheFlag);
             if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
@@ -488,7 +486,7 @@ namespace Drasator
         {
             IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
             IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr transform = cmsCreateTransform(deviceProfile, inputFormat, labProfile, outputFormat, 3u, 64u);
+            IntPtr transform = cmsCreateTransform(deviceProfile, inputFormat, labProfile, outputFormat, AbsoluteColorimetricIntent, NoCacheFlag);
             if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
@@ -503,7 +501,7 @@ namespace Drasator
         {
             IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
             IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr transform = cmsCreateTransform(labProfile, inputFormat, deviceProfile, outputFormat, 3u, 64u);
+            IntPtr transform = cmsCreateTransform(labProfile, inputFormat, deviceProfile, outputFormat, AbsoluteColorimetricIntent, NoCacheFlag);
             if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
