@@ -79,10 +79,9 @@ namespace Drasator
         /// </summary>
         public void SetResourcePath(string resourcePath)
         {
-            string path = resourcePath;
-            this.nanoV1ProfilePath = Path.Combine(path, "DRASATOR_NANO_V1.icc");
-            this.nanoV2ProfilePath = Path.Combine(path, "DRASATOR_NANO_V2.icc");
-            this.cmykProfilePath = Path.Combine(path, "GRACoL2006_Coated1v2.icc");
+            this.nanoV1ProfilePath = Path.Combine(resourcePath, "DRASATOR_NANO_V1.icc");
+            this.nanoV2ProfilePath = Path.Combine(resourcePath, "DRASATOR_NANO_V2.icc");
+            this.cmykProfilePath = Path.Combine(resourcePath, "GRACoL2006_Coated1v2.icc");
         }
 
         /// <summary>
@@ -591,8 +590,7 @@ namespace Drasator
             // 360, not 0.
             hue = ((!(hue > 0.0)) ? (360d - Math.Abs(hue) / Math.PI * 180.0) : (hue / Math.PI * 180.0));
             double c = Math.Sqrt(Math.Pow(color.A, 2.0) + Math.Pow(color.B, 2.0));
-            double h = hue;
-            return new CxLCHColor(color.L, c, h);
+            return new CxLCHColor(color.L, c, hue);
         }
 
         /// <summary>
