@@ -1298,9 +1298,9 @@ namespace Drasator
 
                 // The confirmation byte is 4 when switching on and 34 when switching off, found 2
                 // bytes from the end of the reply.
-                var answerimage = WaitOnAnswerFromDevice(ledstate ? (byte)4 : (byte)34, 2);
+                var answerled = WaitOnAnswerFromDevice(ledstate ? (byte)4 : (byte)34, 2);
 
-                if (answerimage == null)
+                if (answerled == null)
                 {
                     Log("[LedOnOff] ERROR : Led did not switch OFF or ON", 2);
                     _isledon = !_isledon;
