@@ -833,7 +833,7 @@ namespace Drasator
                         case "GetNanoInfos":
                             if (State == CxDefinitions.DeviceState.DeviceStateDisconnected) continue;
 
-                            var myModelnumber = "31";
+                            var identityMarkerOffset = "31";
                             var ListReverseIndex = new List<int>
                             {
                                 4,
@@ -856,7 +856,7 @@ namespace Drasator
                                 continue;
                             }
 
-                            var answerversion = WaitOnAnswerFromDevice(66, Convert.ToInt32(myModelnumber));
+                            var answerversion = WaitOnAnswerFromDevice(66, Convert.ToInt32(identityMarkerOffset));
 
                             if (answerversion == null)
                             {
