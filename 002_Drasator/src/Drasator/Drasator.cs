@@ -47,7 +47,7 @@ namespace Drasator
         private MessageQueue _nanoPacket;
         private List<CxColorcatchColor> _lstColors;
         private UsbDeviceWrapper _cyUSBDevice;
-        private BulkEndpoint xmitOutBuffer;
+        private BulkEndpoint _currentEndpoint;
         private Bitmap _OriginalImage;
         private Bitmap _ProfiledImage;
         private byte[] _rgbintarray2;
@@ -995,7 +995,7 @@ namespace Drasator
 
             Store = new NanoStore(_resourcePath);
             _nanoPacket = new MessageQueue();
-            xmitOutBuffer = null;
+            _currentEndpoint = null;
             _cyUSBDevice = null;
             _isledon = false;
             _yuvintarray2 = new byte[50176];
@@ -1357,7 +1357,7 @@ namespace Drasator
             // reads, the text is ignored.
             if (text.Length == 0) text = "55 04 00 38 00 00 C4"; // Get Camera MetaData
 
-            xmitOutBuffer = fromIn ? _cyUSBDevice.InEndPt : _cyUSBDevice.OutEndPt;
+            _currentEndpoint = fromIn ? _cyUSBDevice.InEndPt : _cyUSBDevice.OutEndPt;
 
             // For a write, the byte count is the number of space-separated tokens. For a read, it
             // is the maximum of 512 bytes.
@@ -1365,7 +1365,7 @@ namespace Drasator
 
             _answer = new byte[_answernumber];
 
-            if (!xmitOutBuffer.IsIn())
+            if (!_currentEndpoint.IsIn())
             {
                 var valeursArray = text.Split(' ');
                 var offset = 0;
@@ -1398,9 +1398,9 @@ namespace Drasator
                 }
             }
 
-            xmitOutBuffer.SetTimeOut(800u);
+            _currentEndpoint.SetTimeOut(800u);
 
-            var outEndPt = (IBulkTransfer)xmitOutBuffer;
+            var outEndPt = (IBulkTransfer)_currentEndpoint;
 
             var xfer = false;
             try
