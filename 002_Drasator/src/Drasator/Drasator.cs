@@ -2091,14 +2091,14 @@ namespace Drasator
              * then the sum is taken in two's complement and its last byte
              * is compared to the received checksum.
              */
-            var test = listOfBytes.ToList();
-            var lengthChecksum = new List<byte>(test);
+            var payload = listOfBytes.ToList();
+            var frame = new List<byte>(payload);
 
             // removing header and checksum separately
-            test.RemoveAt(0);
-            test.RemoveAt(test.Count - 1);
+            payload.RemoveAt(0);
+            payload.RemoveAt(payload.Count - 1);
 
-            var myCS = test.Sum(c => c); //STEP 1
+            var myCS = payload.Sum(c => c); //STEP 1
             myCS = ~myCS; //STEP 2
             myCS = myCS + 1; //STEP 3
             var cs = myCS.ToString("X");
@@ -2110,7 +2110,7 @@ namespace Drasator
             }
             cs = cs.Substring(cs.Length - 2);
 
-            return string.Format("{0:X2}", lengthChecksum[lengthChecksum.Count - 1]) ==
+            return string.Format("{0:X2}", frame[frame.Count - 1]) ==
                    cs.Substring(cs.Length - 2);
         }
 
