@@ -1892,18 +1892,18 @@ namespace Drasator
                 {
                     var y = values[i];
                     var u = values[i + 1];
-                    var v = values[i + 2];
-                    var i2 = values[i + 3];
+                    var y2 = values[i + 2];
+                    var v = values[i + 3];
 
-                    var vn = i2 - 128;
+                    var vn = v - 128;
                     var un = u - 128;
                     var r = (int)(y + 1.402 * vn);
                     var g = (int)(y - 0.344 * un - 0.714 * vn);
                     var b = (int)(y + 1.772 * un);
 
-                    var r2 = (int)(v + 1.402 * vn);
-                    var g2 = (int)(v - 0.344 * un - 0.714 * vn);
-                    var b2 = (int)(v + 1.772 * un);
+                    var r2 = (int)(y2 + 1.402 * vn);
+                    var g2 = (int)(y2 - 0.344 * un - 0.714 * vn);
+                    var b2 = (int)(y2 + 1.772 * un);
                     _yuv?.SetRGBColor(r < 0 ? 0 : r > 255 ? 255 : r,
                         g < 0 ? 0 : g > 255 ? 255 : g, b < 0 ? 0 : b > 255 ? 255 : b, i / 2);
                     _yuv?.SetRGBColor(r2 < 0 ? 0 : r2 > 255 ? 255 : r2,
