@@ -1477,8 +1477,7 @@ namespace Drasator
         private string GetCompteur()
         {
             var temp = _compteur.ToString("X");
-            var temp2 = temp.PadLeft(4, '0').Insert(2, " ");
-            return temp2;
+            return temp.PadLeft(4, '0').Insert(2, " ");
         }
 
         /// <summary>
@@ -1488,8 +1487,7 @@ namespace Drasator
         private string GetImageType()
         {
             var temp = _dim.ToString("X");
-            var temp2 = temp.PadLeft(4, '0').Insert(2, " ");
-            return temp2;
+            return temp.PadLeft(4, '0').Insert(2, " ");
         }
 
         /// <summary>
@@ -2075,8 +2073,7 @@ namespace Drasator
         private static string ConvertToHexa(int value, int size)
         {
             var realhexa = value.ToString("X");
-            var realform = realhexa.PadLeft(size, '0').Insert(2, "_");
-            return realform;
+            return realhexa.PadLeft(size, '0').Insert(2, "_");
         }
 
         /// <summary>
@@ -2133,8 +2130,7 @@ namespace Drasator
         {
             var asm = typeof(Drasator).Assembly;
             var assemblyName = asm.GetName();
-            var version = assemblyName.Version;
-            return version;
+            return assemblyName.Version;
         }
 
 
