@@ -1201,7 +1201,7 @@ namespace Drasator
                     Thread.Sleep(100);
                     return null;
                 }
-                if (!CheckConformChecksum(tampon.ToArray()))
+                if (!CheckConformChecksum(tampon))
                 {
                     Log("[GetImageBytesManual] Bad checksum for image byte", 2);
                     AdditionalCommand("00", "42",
@@ -1400,7 +1400,7 @@ namespace Drasator
 
             _currentEndpoint.SetTimeOut(800u);
 
-            var outEndPt = (IBulkTransfer)_currentEndpoint;
+            var outEndPt = _currentEndpoint;
 
             var xfer = false;
             try
@@ -1969,7 +1969,7 @@ namespace Drasator
 
                     // The register write is confirmed by a reply whose byte 11 positions from the
                     // end is 66.
-                    var response = WaitOnAnswerFromDevice(66, Convert.ToInt32("11"));
+                    var response = WaitOnAnswerFromDevice(66, 11);
 
                     if (response == null)
                     {
