@@ -1372,24 +1372,12 @@ namespace Drasator
 
                 foreach (var valeur in valeursArray)
                 {
-                    string tampon;
-                    try
-                    {
-                        tampon = valeur;
-                    }
-                    catch (Exception ex)
-                    {
-                        Log("[ExecuteStatement] Error in ExecuteStatement: " + ex, 3);
-
-                        tampon = string.Empty;
-                    }
-
-                    if (tampon.Length <= 0)
+                    if (valeur.Length <= 0)
                         continue;
 
                     try
                     {
-                        _answer[offset++] = (byte)Convert.ToInt32(tampon, 16);
+                        _answer[offset++] = (byte)Convert.ToInt32(valeur, 16);
                     }
                     catch (Exception ex)
                     {
