@@ -654,10 +654,10 @@ namespace Drasator
                 Compteur_Increase();
 
                 string checkSumModelVersion = ChecksumCalculator.ComputeChecksum("55 07 00 43 " + GetCompteur() +
-                                                                        " " + GetImageType() + " 80");
+                                                                        " " + GetImageType() + " " + GetInfoCommand);
 
                 string ScriptModelVersion = "55 07 00 43 " + GetCompteur() +
-                                                " " + GetImageType() + " 80 " + checkSumModelVersion;
+                                                " " + GetImageType() + " " + GetInfoCommand + " " + checkSumModelVersion;
 
                 _nanoPacket.Enqueue(new[] { "GetNanoInfos", ScriptModelVersion, "false" });
             }
@@ -1113,12 +1113,12 @@ namespace Drasator
                 Compteur_Increase();
                 // Demande d'image sous format Bayer
                 string imageCheckSum = ChecksumCalculator.ComputeChecksum("55 07 00 43 " + GetCompteur() +
-                                                                 " " + GetImageType() + " 83");
+                                                                 " " + GetImageType() + " " + GetImageCommand);
                 // The frame has the layout 55, length, 00 43, counter (2 bytes), image type (2
                 // bytes), opcode, checksum. The checksum is computed over the frame without its
                 // trailing checksum byte.
                 ExecuteStatement("55 07 00 43 " + GetCompteur() +
-                    " " + GetImageType() + " 83 " + imageCheckSum, false);
+                    " " + GetImageType() + " " + GetImageCommand + " " + imageCheckSum, false);
 
 
                 // Waiting for ack from device after asking for an image
@@ -1936,11 +1936,11 @@ namespace Drasator
             Compteur_Increase();
 
             string checkSum16BitReg = ChecksumCalculator.ComputeChecksum("55 0B 00 43 " + GetCompteur() +
-                                                                " " + GetImageType() + " 91 " + p + " " + v + " " +
+                                                                " " + GetImageType() + " " + SetRegister16Command + " " + p + " " + v + " " +
                                                                 r16 + " " + r14);
 
             var myScript16BitReg = "55 0B 00 43 " + GetCompteur() +
-                                        " " + GetImageType() + " 91 " + p + " " + v + " " + r16 + " " + r14 + " " +
+                                        " " + GetImageType() + " " + SetRegister16Command + " " + p + " " + v + " " + r16 + " " + r14 + " " +
                                         checkSum16BitReg;
             var myreverseindex = new List<int>
             {
@@ -1983,10 +1983,10 @@ namespace Drasator
                 var p = param.Split('_').GetValue(0);
                 var v = param.Split('_').GetValue(1);
                 string checkSum8BitReg = ChecksumCalculator.ComputeChecksum("55 07 00 43 " + GetCompteur() +
-                                                                   " " + GetImageType() + " 92 " + p + " " + v + " " +
+                                                                   " " + GetImageType() + " " + SetRegister8Command + " " + p + " " + v + " " +
                                                                    value);
                 var myScript8BitReg = "55 07 00 43 " + GetCompteur() +
-                                           " " + GetImageType() + " 92 " + checkSum8BitReg;
+                                           " " + GetImageType() + " " + SetRegister8Command + " " + checkSum8BitReg;
 
                 ExecuteStatement(myScript8BitReg, false);
 
