@@ -818,22 +818,22 @@ namespace Drasator
 				return colorsList;
 			}
 
-			using (var cvImageHSV = new Mat())
+			using (var cvImageLab = new Mat())
 			{
 				// Converts to Lab and clusters on the a and b channels only, so lightness does not
 				// separate clusters.
-				Cv2.CvtColor(cvImage, cvImageHSV, ColorConversionCodes.RGB2Lab);
-				using (var kmeansTmpMat = new Mat(cvImageHSV.Rows*cvImageHSV.Cols, 2, MatType.CV_32F, Scalar.All(0)))
+				Cv2.CvtColor(cvImage, cvImageLab, ColorConversionCodes.RGB2Lab);
+				using (var kmeansTmpMat = new Mat(cvImageLab.Rows*cvImageLab.Cols, 2, MatType.CV_32F, Scalar.All(0)))
 				{
-					for (var py = 0; py < cvImageHSV.Rows; py++)
+					for (var py = 0; py < cvImageLab.Rows; py++)
 					{
-						for (var px = 0; px < cvImageHSV.Cols; px++)
+						for (var px = 0; px < cvImageLab.Cols; px++)
 						{
 							for (var cy = 1; cy < 3; cy++)
 							{
 								// Sample row py + px*Rows must match the label lookup below.
-								kmeansTmpMat.Set<float>(py + px*cvImageHSV.Rows, cy - 1,
-									(float) cvImageHSV.Get<Vec3b>(py, px)[cy]);
+								kmeansTmpMat.Set<float>(py + px*cvImageLab.Rows, cy - 1,
+									(float) cvImageLab.Get<Vec3b>(py, px)[cy]);
 							}
 						}
 					}
@@ -867,7 +867,7 @@ namespace Drasator
 						var nbPix = (int) nbPixelsFromCluster.Get<float>(clusterIdx);
 						// Empty clusters are skipped, since a 1×0 Mat cannot be built.
 						if (nbPix <= 0) continue;
-						var image = new Mat(1, nbPix, cvImageHSV.Type(), Scalar.All(0));
+						var image = new Mat(1, nbPix, cvImageLab.Type(), Scalar.All(0));
 						var maskReceiver = new Mat(1, nbPix, boolImg.Type(), Scalar.All(0));
 
 						var pos = 0;
