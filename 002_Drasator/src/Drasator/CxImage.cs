@@ -713,10 +713,10 @@ namespace Drasator
 			// strip.
 			if ((m > 0) && (iterator > 1) && ((totalNbPixels/iterator) < 2000) || (m > 1))
 			{
-				var b = new List<CxColorcatchColor>();
+				var colors = new List<CxColorcatchColor>();
 				var r = 0d;
 				var g = 0d;
-				double blue = 0d;
+				double b = 0d;
 				var c = 0;
 				for (var py = 0; py < cvImage.Rows; py++)
 				{
@@ -725,19 +725,19 @@ namespace Drasator
 						var outVec3B = cvImage.Get<Vec3b>(py, px);
 						r = r + outVec3B.Item0;
 						g = g + outVec3B.Item1;
-						blue = blue + outVec3B.Item2;
+						b = b + outVec3B.Item2;
 						c++;
 					}
 				}
 
 				r = r/c;
 				g = g/c;
-				blue = blue/c;
+				b = b/c;
 				var color = new CxColorcatchColor();
-				color.InitCc4ColorWithRed(r, g, blue, NanoV);
+				color.InitCc4ColorWithRed(r, g, b, NanoV);
 
-				b.Add(color);
-				return b;
+				colors.Add(color);
+				return colors;
 			}
 			// A single but wide peak (half-width over 25 bins) is treated as two colours, forcing
 			// a split.
@@ -755,7 +755,7 @@ namespace Drasator
 
 				var r = 0d;
 				var g = 0d;
-				double blue = 0d;
+				double b = 0d;
 
 				var c = 0;
 				for (var py = 0; py < cvImage.Rows; py++)
@@ -782,7 +782,7 @@ namespace Drasator
 						{
 							r = r + pix.Item0;
 							g = g + pix.Item1;
-							blue = blue + pix.Item2;
+							b = b + pix.Item2;
 
 							c++;
 						}
@@ -791,7 +791,7 @@ namespace Drasator
 
 				r = r/c;
 				g = g/c;
-				blue = blue/c;
+				b = b/c;
 
 				// Channels whose peak half-width exceeds 6 are raised by that width, capped at +25
 				// and at 255.
@@ -808,11 +808,11 @@ namespace Drasator
 				var bColorBump = vertBarsH[2, 0];
 				if (bColorBump > 6)
 				{
-					blue = Math.Min(255, blue + Math.Min(25, bColorBump));
+					b = Math.Min(255, b + Math.Min(25, bColorBump));
 				}
 
 				var color = new CxColorcatchColor();
-				color.InitCc4ColorWithRed(r, g, blue, NanoV);
+				color.InitCc4ColorWithRed(r, g, b, NanoV);
 
 				colorsList.Add(color);
 				return colorsList;
