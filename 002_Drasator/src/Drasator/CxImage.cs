@@ -706,12 +706,12 @@ namespace Drasator
 
 			// The largest peak count over the four channels sets the number of clusters, with a
 			// minimum of 1.
-			var iterator = Math.Max(1, Math.Max(nbPeaks[0], Math.Max(nbPeaks[1], Math.Max(nbPeaks[2], nbPeaks[3]))));
+			var clusterCount = Math.Max(1, Math.Max(nbPeaks[0], Math.Max(nbPeaks[1], Math.Max(nbPeaks[2], nbPeaks[3]))));
 
 			// && binds tighter than ||, so depth 2 always stops here. Depth 1 stops when several
 			// peaks would leave under 2000 pixels per cluster. The result is the plain mean of the
 			// strip.
-			if ((m > 0) && (iterator > 1) && ((totalNbPixels/iterator) < 2000) || (m > 1))
+			if ((m > 0) && (clusterCount > 1) && ((totalNbPixels/clusterCount) < 2000) || (m > 1))
 			{
 				var colors = new List<CxColorcatchColor>();
 				var r = 0d;
@@ -741,15 +741,15 @@ namespace Drasator
 			}
 			// A single but wide peak (half-width over 25 bins) is treated as two colours, forcing
 			// a split.
-			if ((iterator == 1) && (((vertBarsH[0, 0] > 25) || (vertBarsH[1, 0] > 25) || (vertBarsH[2, 0] > 25))
+			if ((clusterCount == 1) && (((vertBarsH[0, 0] > 25) || (vertBarsH[1, 0] > 25) || (vertBarsH[2, 0] > 25))
 				|| (vertBarsH[3, 0] > 25)))
 			{
-				iterator = 2;
+				clusterCount = 2;
 			}
 
 			// One colour: averages only the pixels lying inside every channel's peak band. If none
 			// qualify, c is 0 and the means are NaN.
-			if (iterator == 1)
+			if (clusterCount == 1)
 			{
 				var colorsList = new List<CxColorcatchColor>();
 
@@ -844,25 +844,25 @@ namespace Drasator
 
 					// Runs 5 attempts with k-means++ seeding and keeps the best. bestLabels holds
 					// one int cluster index per sample.
-					Cv2.Kmeans(kmeansTmpMat, iterator, bestLabels,
+					Cv2.Kmeans(kmeansTmpMat, clusterCount, bestLabels,
 						new TermCriteria(CriteriaTypes.Eps | CriteriaTypes.MaxIter, 10000, 0.0001), 5,
 						KMeansFlags.PpCenters, centers);
 
 					var nbPixelsFromCluster = new Mat();
-					if (iterator > 1)
+					if (clusterCount > 1)
 					{
 						var channelsExtraction = 0;
 						// Counts pixels per cluster by histogramming the labels. The 8-bit
-						// conversion holds because iterator is at most 20.
-						histSize[0] = iterator;
+						// conversion holds because clusterCount is at most 20.
+						histSize[0] = clusterCount;
 						bestLabels.ConvertTo(labels, MatType.CV_8UC1);
 
 						Cv2.CalcHist(new[] {labels}, new[] {channelsExtraction}, null, nbPixelsFromCluster, 1, histSize,
-							new[] {new Rangef(0, iterator)});
+							new[] {new Rangef(0, clusterCount)});
 					}
 
-					var colorTmp = new List<CxColorcatchColor>(iterator);
-					for (var clusterIdx = 0; clusterIdx < iterator; clusterIdx++)
+					var colorTmp = new List<CxColorcatchColor>(clusterCount);
+					for (var clusterIdx = 0; clusterIdx < clusterCount; clusterIdx++)
 					{
 						var nbPix = (int) nbPixelsFromCluster.Get<float>(clusterIdx);
 						// Empty clusters are skipped, since a 1×0 Mat cannot be built.
