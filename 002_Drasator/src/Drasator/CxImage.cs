@@ -545,11 +545,11 @@ namespace Drasator
 		}
 
 		/// <summary>
-		/// Recursively finds the main colours of a 1×N pixel strip. cvImage is RGB and boolImgList
+		/// Recursively finds the main colours of a 1×N pixel strip. cvImage is RGB and grayStrip
 		/// is the matching gray strip. m is the recursion depth and widens the smoothing and peak
 		/// thresholds at each level.
 		/// </summary>
-		private static List<CxColorcatchColor> ExtractColorsFromListOfPixels(Mat cvImage, Mat boolImgList, int m,
+		private static List<CxColorcatchColor> ExtractColorsFromListOfPixels(Mat cvImage, Mat grayStrip, int m,
 			int nbColors, int NanoV)
 		{
 			// Each histogram bin is averaged over [v-k, v+k), clipped at 0 and 256. With m=0 this
@@ -568,7 +568,7 @@ namespace Drasator
 			// Set the ranges, 0 - 255.
 			Rangef[] histRange = {new Rangef(0, 256)};
 
-			Mat boolImg = cvImage;
+			Mat histogramSource = cvImage;
 			// Calculate the histograms for the R, G, B and gray channels.
 			double[] biggestValueInHisto = new double[4];
 			int[] nbPeaks = new int[4];
@@ -593,10 +593,10 @@ namespace Drasator
 				if (channelNb == 3)
 				{
 					channel = 0;
-					boolImg = boolImgList;
+					histogramSource = grayStrip;
 				}
 
-				Cv2.CalcHist(new[] {boolImg}, new[] {channel}, null, histos[channelNb], 1, histSize, histRange);
+				Cv2.CalcHist(new[] {histogramSource}, new[] {channel}, null, histos[channelNb], 1, histSize, histRange);
 
 				for (var rgbVal = 0; rgbVal < histSize[0]; rgbVal++)
 				{
@@ -763,7 +763,7 @@ namespace Drasator
 					for (var px = 0; px < cvImage.Cols; px++)
 					{
 						var pix = cvImage.Get<Vec3b>(py, px);
-						var boolpix = boolImgList.Get<byte>(py, px);
+						var boolpix = grayStrip.Get<byte>(py, px);
 
 
 						var isRedPresent = ((Math.Max(0, vertBarsPos[0, 0] - vertBarsH[0, 0]) <= pix.Item0)
@@ -868,7 +868,7 @@ namespace Drasator
 						// Empty clusters are skipped, since a 1×0 Mat cannot be built.
 						if (nbPix <= 0) continue;
 						var image = new Mat(1, nbPix, cvImageLab.Type(), Scalar.All(0));
-						var maskReceiver = new Mat(1, nbPix, boolImg.Type(), Scalar.All(0));
+						var maskReceiver = new Mat(1, nbPix, histogramSource.Type(), Scalar.All(0));
 
 						var pos = 0;
 						for (var py = 0; py < cvImage.Rows; py++)
@@ -879,7 +879,7 @@ namespace Drasator
 								if (currentCluster != clusterIdx) continue;
 								{
 									image.Set<Vec3b>(0, pos, cvImage.Get<Vec3b>(py, px));
-									maskReceiver.Set<byte>(0, pos, boolImgList.Get<byte>(py, px));
+									maskReceiver.Set<byte>(0, pos, grayStrip.Get<byte>(py, px));
 									pos++;
 								}
 							}
@@ -923,8 +923,8 @@ namespace Drasator
 						// Blurs the cropped view in place, which also writes into cvImageTmp.
 						Cv2.GaussianBlur(cvImage, cvImage, new OpenCvSharp.Size(9, 9), 1.2, 1.2);
 
-						var boolImg = new Mat(1, nbPix, MatType.CV_8UC3, Scalar.All(0));
-						var boolImgTmp = new Mat(1, nbPix, MatType.CV_8UC1, Scalar.All(0));
+						var rgbStrip = new Mat(1, nbPix, MatType.CV_8UC3, Scalar.All(0));
+						var grayStrip = new Mat(1, nbPix, MatType.CV_8UC1, Scalar.All(0));
 						var counter = 0;
 						// Flattens column by column into 1×N strips. Gray uses the Rec. 601
 						// weights with Item0 as red.
@@ -934,15 +934,15 @@ namespace Drasator
 							{
 								var pix = cvImage.Get<Vec3b>(j, i);
 								var gray = (int) ((pix.Item0*0.299) + (pix.Item1*0.587) + (pix.Item2*0.114));
-								boolImg.Set<Vec3b>(0, counter, pix);
-								boolImgTmp.Set<byte>(0, counter, (byte) gray);
+								rgbStrip.Set<Vec3b>(0, counter, pix);
+								grayStrip.Set<byte>(0, counter, (byte) gray);
 								counter++;
 							}
 						}
 
 						try
 						{
-							colors = ExtractColorsFromListOfPixels(boolImg, boolImgTmp, 0, 0, nanoVersion);
+							colors = ExtractColorsFromListOfPixels(rgbStrip, grayStrip, 0, 0, nanoVersion);
 
 							// A single colour darker than 60 on all channels is replaced by the
 							// mean of the central 40×40 window. The cropped image must be at least
@@ -990,9 +990,9 @@ namespace Drasator
 							colors = new List<CxColorcatchColor>();
 							return colors;
 						}
-						boolImgTmp.Dispose();
-						boolImg.Dispose();
-						boolImgTmp.Dispose();
+						grayStrip.Dispose();
+						rgbStrip.Dispose();
+						grayStrip.Dispose();
 						return colors;
 					}
 					catch (Exception e)
