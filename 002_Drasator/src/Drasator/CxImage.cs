@@ -907,7 +907,7 @@ namespace Drasator
 		public static List<CxColorcatchColor> GetMainColorsFromUiImage(Bitmap image, int nanoVersion)
 		{
 			var allBlackImage = false;
-			var nbPix = (int) ((image.Width - 10)*(image.Height - 10));
+			var nbPix = (image.Width - 10)*(image.Height - 10);
 
 			using (var cvImageTmp = ConvertBitMapToMat(image, image.Width, image.Height, MatType.CV_8UC3,
 				Scalar.All(0)))
