@@ -279,8 +279,7 @@ namespace Drasator
 				}
 			}
 
-			var color = new CxRGBColor(totalBayerR/countBayerR, totalBayerG/countBayerG, totalBayerB/countBayerB);
-			return color;
+			return new CxRGBColor(totalBayerR/countBayerR, totalBayerG/countBayerG, totalBayerB/countBayerB);
 		}
 
 		/// <summary>
