@@ -1388,12 +1388,10 @@ namespace Drasator
 
             _currentEndpoint.SetTimeOut(800u);
 
-            var outEndPt = _currentEndpoint;
-
             var xfer = false;
             try
             {
-                xfer = outEndPt.Write(ref _answer, ref _answernumber);
+                xfer = _currentEndpoint.Write(ref _answer, ref _answernumber);
             }
             catch (Exception e)
             {
