@@ -3162,13 +3162,13 @@ namespace SollaTra.ColorExpert.Driver.JobManage
 
         private void CheckAddWriteParamJob(DispenserConfig driverconfig)
         {
-            var chitp21 = driverconfig.DispenserType == DispenserType.DoubleSequenceDispense || driverconfig.DispenserType == DispenserType.DiffSequenceDispense;
+            var issequencepair = driverconfig.DispenserType == DispenserType.DoubleSequenceDispense || driverconfig.DispenserType == DispenserType.DiffSequenceDispense;
             // Parameters are written only for double- and different-sequence machines, or for
             // double-car machines that are not semiautomatic mode 1 and not the fully automatic
             // single-outjection setup.
-            var chpenbj = driverconfig.DispenserType == DispenserType.DoubleCarDispense && driverconfig.Semiautomatic != 1 && !(driverconfig.Semiautomatic == 0 && driverconfig.Canisters.MultipleOutjection == 0);
+            var isdoublecarwithparams = driverconfig.DispenserType == DispenserType.DoubleCarDispense && driverconfig.Semiautomatic != 1 && !(driverconfig.Semiautomatic == 0 && driverconfig.Canisters.MultipleOutjection == 0);
 
-            if (!chitp21 && !chpenbj)
+            if (!issequencepair && !isdoublecarwithparams)
             {
                 CommUtility.WriteSystemLog("It is not need writting enable status SCM params for [" + driverconfig.DispenserCode + "]");
                 return;
