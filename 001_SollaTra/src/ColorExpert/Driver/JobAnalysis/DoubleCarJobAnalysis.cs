@@ -139,11 +139,11 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                     if (isaccumulator)
                     {
                         int pmode;
-                        var becausedset = CommUtility.ComputeBigAndSmallAmount(driverconfig, ci.CanisterId, amount, out pmode);
-                        if (becausedset.Key > 0)
-                            DispenseAnalysisInfos.Add(CreateDispenseAnalysis(ci.TaskId, ci.CanisterId, ci.ComponentCode,becausedset.Key, 2, pmode));
-                        if (becausedset.Value > 0)
-                            DispenseAnalysisInfos.Add(CreateDispenseAnalysis(ci.TaskId, ci.CanisterId, ci.ComponentCode, becausedset.Value, 1, 0));
+                        var amountset = CommUtility.ComputeBigAndSmallAmount(driverconfig, ci.CanisterId, amount, out pmode);
+                        if (amountset.Key > 0)
+                            DispenseAnalysisInfos.Add(CreateDispenseAnalysis(ci.TaskId, ci.CanisterId, ci.ComponentCode,amountset.Key, 2, pmode));
+                        if (amountset.Value > 0)
+                            DispenseAnalysisInfos.Add(CreateDispenseAnalysis(ci.TaskId, ci.CanisterId, ci.ComponentCode, amountset.Value, 1, 0));
                     }
                     else
                     {
