@@ -697,16 +697,16 @@ namespace SollaTra.ColorExpert.Driver.Config
                         // returns false.
                         kvp.Key.SetCurrentAmount(kvp.Value);
 
-                        var leveleached = levcanistersxe.Elements("Canister").FirstOrDefault(s => XmlHelper.GetItemValue(s, "CanisterId", 0) == kvp.Key.CanisterId);
+                        var levcanisterxe = levcanistersxe.Elements("Canister").FirstOrDefault(s => XmlHelper.GetItemValue(s, "CanisterId", 0) == kvp.Key.CanisterId);
 
-                        if (leveleached == null)
+                        if (levcanisterxe == null)
                         {
                             // A canister missing from the Lev file gets a new entry, created with
                             // amount 0 and overwritten just below.
-                            leveleached = new XElement("Canister", new XElement("CanisterId", kvp.Key.CanisterId), new XElement("CurrentAmount", 0));
-                            levcanistersxe.Add(leveleached);
+                            levcanisterxe = new XElement("Canister", new XElement("CanisterId", kvp.Key.CanisterId), new XElement("CurrentAmount", 0));
+                            levcanistersxe.Add(levcanisterxe);
                         }
-                        XmlHelper.SetItemValue(leveleached, "CurrentAmount", kvp.Value, true);
+                        XmlHelper.SetItemValue(levcanisterxe, "CurrentAmount", kvp.Value, true);
 
                         issaved = true;
                     }
@@ -800,7 +800,7 @@ namespace SollaTra.ColorExpert.Driver.Config
             {
                 // Canisters are matched across the two files by CanisterId, with 0 as the id read
                 // from an element that has none.
-                var leveleached = levcanisterxes.FirstOrDefault(s => XmlHelper.GetItemValue(s, "CanisterId", 0) == XmlHelper.GetItemValue(ccae, "CanisterId", 0));
+                var levcanisterxe = levcanisterxes.FirstOrDefault(s => XmlHelper.GetItemValue(s, "CanisterId", 0) == XmlHelper.GetItemValue(ccae, "CanisterId", 0));
 
                 CanisterConfig c = new CanisterConfig(ccae);
                 // Each canister gets this delegate so it can persist its own current amount to the
@@ -808,7 +808,7 @@ namespace SollaTra.ColorExpert.Driver.Config
                 c.SaveCurrentAmount = SaveCurrentAmount;
                 // The amount stored in the Lev file overrides the one built from the Cca element.
                 // The canister's existing amount is passed as the fallback value.
-                c.SetCurrentAmount(XmlHelper.GetItemValue(leveleached, "CurrentAmount", c.CurrentAmount));
+                c.SetCurrentAmount(XmlHelper.GetItemValue(levcanisterxe, "CurrentAmount", c.CurrentAmount));
 
                 _canisterset.Add(c);
             }
