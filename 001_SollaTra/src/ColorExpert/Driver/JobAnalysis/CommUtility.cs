@@ -1050,8 +1050,8 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
             {
                 // Shortest rule: the target nearest to currentcan on the ring.
                 var gnodes = CreateGNodes(posidset, currentcan, driverconfig.PosCount);
-                var mixrank = gnodes.First(g => g.NodeId == currentcan).DNodes.Min(d => d.Rank);
-                posid = gnodes.First(g => g.NodeId == currentcan).DNodes.First(d => d.Rank == mixrank).NodeId;
+                var minrank = gnodes.First(g => g.NodeId == currentcan).DNodes.Min(d => d.Rank);
+                posid = gnodes.First(g => g.NodeId == currentcan).DNodes.First(d => d.Rank == minrank).NodeId;
             }
             return posid;
         }
@@ -1107,8 +1107,8 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
                 // currentid must exist as a node. The start node always does, and every later id
                 // comes from canids, which all have nodes.
                 var gnode = gnodes.First(g => g.NodeId == currentid);
-                var mixrank = gnode.DNodes.Min(d => d.Rank);
-                currentid = gnode.DNodes.First(d => d.Rank == mixrank).NodeId;
+                var minrank = gnode.DNodes.Min(d => d.Rank);
+                currentid = gnode.DNodes.First(d => d.Rank == minrank).NodeId;
                 // Removal is by position id, so two ingredients sharing a PosId collapse into one
                 // node. After the first is visited the second can no longer be reached, and a
                 // later Min over an empty list throws.
