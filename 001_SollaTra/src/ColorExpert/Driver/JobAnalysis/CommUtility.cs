@@ -1136,15 +1136,15 @@ namespace SollaTra.ColorExpert.Driver.JobAnalysis
             var tempconfigs = (from a in driverconfig.Channels.ChannelSet
                                join p in canisters on a.CanisterId equals p.CanisterId
                                select a).OrderBy(s => s.LastDispenseTime).ToList();
-            var cognfigs = new List<ChannelConfig>();
+            var configs = new List<ChannelConfig>();
             foreach (var cc in tempconfigs)
             {
-                if (!cognfigs.Exists(s => s.CanisterId == cc.CanisterId && s.Pos == cc.Pos))
+                if (!configs.Exists(s => s.CanisterId == cc.CanisterId && s.Pos == cc.Pos))
                 {
-                    cognfigs.Add(cc);
+                    configs.Add(cc);
                 }
             }
-            return cognfigs;
+            return configs;
         }
 
         /// <summary>
