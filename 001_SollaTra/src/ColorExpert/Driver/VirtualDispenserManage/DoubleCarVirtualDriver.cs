@@ -701,11 +701,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             }
             // Commands longer than 20 characters carry a three-character station id, otherwise two
             // characters, which matches the GT rule.
-            string gognweistr = cmdstr.Substring(2, cmdstr.Length > 20 ? 3 : 2);
+            string gongweistr = cmdstr.Substring(2, cmdstr.Length > 20 ? 3 : 2);
             // Both are inserted at index 0, STC2 first. This leaves STC1 at the head, so the
             // replayed pair reads STC1 then STC2 before the remaining steps.
-            dispensecmds.Insert(0, CmdDefine.BuildVirtualCmd("STC2" + gognweistr));
-            dispensecmds.Insert(0, CmdDefine.BuildVirtualCmd("STC1" + gognweistr));
+            dispensecmds.Insert(0, CmdDefine.BuildVirtualCmd("STC2" + gongweistr));
+            dispensecmds.Insert(0, CmdDefine.BuildVirtualCmd("STC1" + gongweistr));
         }
         #endregion
     }
