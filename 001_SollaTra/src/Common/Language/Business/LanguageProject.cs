@@ -273,7 +273,7 @@ namespace SollaTra.Common.Language.Business
 
                 module.Add(new XElement(LanguageUtility.LangForm,
                         new XAttribute(LanguageUtility.Name, dict.DictName),
-                        new XAttribute(LanguageUtility.LangFormTitle, string.IsNullOrEmpty(dict.Title) ? string.Empty : (string)dict.Title)));
+                        new XAttribute(LanguageUtility.LangFormTitle, string.IsNullOrEmpty(dict.Title) ? string.Empty : dict.Title)));
 
 
 
