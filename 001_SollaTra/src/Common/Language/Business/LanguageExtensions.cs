@@ -13,8 +13,7 @@ namespace SollaTra.Common.Language.Business
     {
         public static LanguageKindModel LanguageToModel(String languageName)
         {
-            LanguageKindModel lkm = new LanguageKindModel() { Name = languageName, DisplayName = LanguageLocal.GetLanguageDisplayName(languageName) };
-            return lkm;
+            return new LanguageKindModel() { Name = languageName, DisplayName = LanguageLocal.GetLanguageDisplayName(languageName) };
         }
 
         public static XDocument CreateLanguage(string languageName, string fontName)
