@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using SollaTra.ColorExpert.Driver.Common;
+using SollaTra.ColorExpert.Driver.Model;
 
 namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
 {
@@ -56,7 +57,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         //2=清洗
         //3=排气
         //其他=基础指令
-        private int workmodel = 4;
+        private int workmodel = (int)WorkModel.BaseCommand;
         //线程锁
         private Queue<String> WriteQueue
         {
@@ -132,7 +133,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // worker, so a new session starts from a known state.
                             checkcanpos = true;
                             dispenseztstate = true;
-                            workmodel = 4;
+                            workmodel = (int)WorkModel.BaseCommand;
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -232,7 +233,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                         {
                                             // A PK command forces exhaust mode whatever WM
                                             // selected before.
-                                            workmodel = 3;
+                                            workmodel = (int)WorkModel.PipeClean;
                                         }
                                         ExeQueue.Enqueue(tocmd); //存入命令队列
                                     }
@@ -299,16 +300,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // the run already started.
             switch (workmodel)
             {
-                case 0:
+                case (int)WorkModel.Dispense:
                     Dispense();
                     break;
-                case 1:
+                case (int)WorkModel.Calibrator:
                     Calibrator();
                     break;
-                case 2:
+                case (int)WorkModel.Purge:
                     Purge();
                     break;
-                case 3:
+                case (int)WorkModel.PipeClean:
                     ExhaustAir();
                     break;
                 default:

@@ -99,7 +99,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             }
         }
         //工作模式(0-Dispensor;1-Calibration;2-Purge;3-Prime|ExhaustAir;4-Normal)
-        private int workmodel = 4;
+        private int workmodel = (int)WorkModel.BaseCommand;
         //检查是否支持位置返回
         private bool checkcanpos = true;
         #endregion
@@ -113,7 +113,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             this.busystate = false;
             this.checkcanpos = true;
             this.suckbackstate = false;
-            this.workmodel = 4;
+            this.workmodel = (int)WorkModel.BaseCommand;
             this.IsRun = false;
             this.InitSCMParams();
         }
@@ -143,7 +143,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             this.checkcanpos = true;
                             this.suckbackstate = true;
                             this.dispenseztstate = true;
-                            this.workmodel = 4;//重置为普通模式;
+                            this.workmodel = (int)WorkModel.BaseCommand;//重置为普通模式;
                             // Any worker still running is aborted so it cannot keep writing
                             // replies after the handshake.
                             if (this.execmdthread != null) { this.execmdthread.Abort(); this.execmdthread = null; }
@@ -257,7 +257,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                     // so ExhaustAir can read its repeat count.
                                     if (subcmd.StartsWith("PK"))//排气模式
                                     {
-                                        this.workmodel = 3;
+                                        this.workmodel = (int)WorkModel.PipeClean;
                                     }
                                     this.ExeQueue.Enqueue(subcmd);
                                 }
@@ -317,16 +317,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // Values other than 0 to 3 fall through to BaseDisposal, including the normal mode 4.
             switch (this.workmodel)
             {
-                case 0://分色点色
+                case (int)WorkModel.Dispense://分色点色
                     this.Dispense();
                     break;
-                case 1://校色模式
+                case (int)WorkModel.Calibrator://校色模式
                     this.Calibrator();
                     break;
-                case 2://清洗
+                case (int)WorkModel.Purge://清洗
                     this.Purge();
                     break;
-                case 3://排气
+                case (int)WorkModel.PipeClean://排气
                     this.ExhaustAir();
                     break;
                 default://普通模式

@@ -1,4 +1,5 @@
 using SollaTra.ColorExpert.Driver.Common;
+using SollaTra.ColorExpert.Driver.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +58,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         private bool agitationstate;
         private bool suckbackstate;
         private bool dispenseztstate;
-        private int workmodel = 4;
+        private int workmodel = (int)WorkModel.BaseCommand;
         private string machinenumber;
         Thread execmdthread;
         MyAutoResetEvent myautoreset;
@@ -74,7 +75,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             busystate = false;
             checkcanpos = true;
             suckbackstate = false;
-            workmodel = 4;
+            workmodel = (int)WorkModel.BaseCommand;
             IsRun = false;
             InitSCMParams();
 
@@ -103,7 +104,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             checkcanpos = true;
                             suckbackstate = true;
                             dispenseztstate = true;
-                            workmodel = 4;
+                            workmodel = (int)WorkModel.BaseCommand;
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -215,7 +216,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                     {
                                         // PK always switches to air-bleed mode, whatever WM set
                                         // before.
-                                        workmodel = 3;
+                                        workmodel = (int)WorkModel.PipeClean;
                                     }
                                     ExeQueue.Enqueue(processcmd);
                                 }
@@ -282,16 +283,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         {
             switch (workmodel)
             {
-                case 0:
+                case (int)WorkModel.Dispense:
                     Dispense();
                     break;
-                case 1:
+                case (int)WorkModel.Calibrator:
                     Calibrator();
                     break;
-                case 2:
+                case (int)WorkModel.Purge:
                     Purge();
                     break;
-                case 3:
+                case (int)WorkModel.PipeClean:
                     ExhaustAir();
                     break;
                 default:
