@@ -148,7 +148,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             WriteQueue.Clear();
                             // Passing -1 wakes a Dispense that is waiting for continue and makes
                             // it return without moving.
-                            myautoreset.Set(-1);
+                            myautoreset.Set(WorkState.Terminated);
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -162,7 +162,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             dispenseztstate = false;
                             // Passing 1 releases the waiting Dispense; since dispenseztstate is
                             // cleared first, later dispenses in this session do not wait.
-                            myautoreset.Set(1);
+                            myautoreset.Set(WorkState.Continue);
                             ReadQueue.Enqueue(CmdDefine.HandACK);
                         }
                         else if (cmd == CmdDefine.HandIfOnline) //如果为握手的点
@@ -266,7 +266,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 lock (exequeue) ExeQueue.Clear();
                 lock (writequeue) WriteQueue.Clear();
-                myautoreset.Set(-1);
+                myautoreset.Set(WorkState.Terminated);
                 if (execmdthread != null)
                 {
                     execmdthread.Abort();

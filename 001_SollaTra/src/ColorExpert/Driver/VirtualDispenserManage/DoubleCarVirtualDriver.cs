@@ -134,7 +134,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // dispense with -1 so it returns instead of continuing.
                             ExeQueue.Clear();
                             WriteQueue.Clear();
-                            myautoreset.Set(-1);
+                            myautoreset.Set(WorkState.Terminated);
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -147,7 +147,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             dispenseztstate = false;
                             spstate = false;
-                            myautoreset.Set(1);
+                            myautoreset.Set(WorkState.Continue);
                             EnqueueReply(CmdDefine.HandACK);
                         }
                         else if (cmdstr == CmdDefine.HandIfOnline)
@@ -195,7 +195,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                 SetRepairCmd(tmpcmd);
                                 dispenseztstate = false;
                                 spstate = false;
-                                myautoreset.Set(1);
+                                myautoreset.Set(WorkState.Continue);
                                 EnqueueReply(CmdDefine.HandACK);
                                 continue;
                             }
@@ -259,7 +259,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 ExeQueue.Clear();
                 WriteQueue.Clear();
-                myautoreset.Set(-1);
+                myautoreset.Set(WorkState.Terminated);
                 if (execmdthread != null)
                 {
                     execmdthread.Abort();

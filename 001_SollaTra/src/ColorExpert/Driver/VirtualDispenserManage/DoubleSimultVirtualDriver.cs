@@ -157,7 +157,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // on myautoreset with a negative result before the thread is killed.
                             this.ExeQueue.Clear();
                             this.WriteQueue.Clear();
-                            this.myautoreset.Set(-1);
+                            this.myautoreset.Set(WorkState.Terminated);
                             if (this.execmdthread != null) { this.execmdthread.Abort(); this.execmdthread = null; }
                             this.ReadQueue.Enqueue(CmdDefine.HandACK);
                             this.busystate = false;
@@ -168,7 +168,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // There is no continue here, so the loop goes on to the 10 ms sleep
                             // like any other command.
                             this.dispenseztstate = false;
-                            this.myautoreset.Set(1);
+                            this.myautoreset.Set(WorkState.Continue);
                             this.ReadQueue.Enqueue(CmdDefine.HandACK);
                         }
                         else if (cmd == CmdDefine.HandIfOnline)
@@ -288,7 +288,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 this.ExeQueue.Clear();
                 this.WriteQueue.Clear();
-                this.myautoreset.Set(-1);
+                this.myautoreset.Set(WorkState.Terminated);
                 if (this.execmdthread != null) { this.execmdthread.Abort(); this.execmdthread = null; }
                 this.busystate = false;
                 this.ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));

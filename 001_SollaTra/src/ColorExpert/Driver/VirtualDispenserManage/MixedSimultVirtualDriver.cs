@@ -150,7 +150,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             this.WriteQueue.Clear();                         //清空队列
                             // Set(-1) releases a dispense job blocked in WaitOne with a negative
                             // result, so it returns without sending TaskDone.
-                            this.myautoreset.Set(-1);
+                            this.myautoreset.Set(WorkState.Terminated);
 
                             //任务停止
                             if (this.execmdthread != null)
@@ -166,7 +166,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             this.dispenseztstate = false;
                             // Set(1) lets a waiting dispense job go on to emit its steps.
-                            this.myautoreset.Set(1);
+                            this.myautoreset.Set(WorkState.Continue);
                             this.ReadQueue.Enqueue(CmdDefine.HandACK);
                         }
                         else if (cmd == CmdDefine.HandIfOnline)       //确认在线
@@ -281,7 +281,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 this.ExeQueue.Clear();
                 this.WriteQueue.Clear();                         //清空队列
-                this.myautoreset.Set(-1);
+                this.myautoreset.Set(WorkState.Terminated);
 
                 //任务停止
                 if (this.execmdthread != null)

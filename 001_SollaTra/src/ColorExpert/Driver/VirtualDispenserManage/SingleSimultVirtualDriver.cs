@@ -120,7 +120,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             WriteQueue.Clear();
                             // A negative result wakes a job that is waiting in Dispense and makes
                             // it return without dispensing.
-                            myautoreset.Set(-1);
+                            myautoreset.Set(WorkState.Terminated);
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -134,7 +134,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             dispenseztstate = false;
                             // A positive result releases the waiting Dispense. Clearing
                             // dispenseztstate means the next dispense runs without waiting.
-                            myautoreset.Set(1);
+                            myautoreset.Set(WorkState.Continue);
                             ReadQueue.Enqueue(CmdDefine.HandACK);
 
                         }
@@ -248,7 +248,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 ExeQueue.Clear();
                 WriteQueue.Clear();
-                myautoreset.Set(-1);
+                myautoreset.Set(WorkState.Terminated);
                 if (execmdthread != null)
                 {
                     execmdthread.Abort();
