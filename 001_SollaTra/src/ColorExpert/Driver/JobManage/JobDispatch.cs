@@ -2,6 +2,7 @@ using SollaTra.Common.Utility;
 using SollaTra.ColorExpert.Driver.Common;
 using SollaTra.ColorExpert.Driver.Config;
 using SollaTra.ColorExpert.Driver.DispenserManage;
+using SollaTra.ColorExpert.Driver.JobAnalysis;
 using SollaTra.ColorExpert.Driver.Model;
 using SollaTra.ColorExpert.LanguageKeys;
 using SollaTra.ColorExpert.MaintenanceLog;
@@ -2258,15 +2259,15 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                     case 0: //no sort rule
                         sortcolors = coloringds;
                         break;
-                    case 1:
-                    case 2:
+                    case (int)dDispenseOrderRule.MaxFirst:
+                    case (int)dDispenseOrderRule.MaxLast:
                         // Rules 1 and 2 move the largest ingredient first or last and keep the
                         // rest in their order. Rule 3 sorts descending and rule 4 ascending. These
                         // rules change the passed list in place.
                         var maxingred = coloringds.First(s => s.PreferredAmount == coloringds.Max(c => c.PreferredAmount));
                         coloringds.Remove(maxingred);
                         sortcolors = coloringds;
-                        if (driverconfig.Canisters.DispenseOrderRule == 1)
+                        if (driverconfig.Canisters.DispenseOrderRule == (int)dDispenseOrderRule.MaxFirst)
                         {
                             sortcolors.Insert(0, maxingred);
                         }
@@ -2275,10 +2276,10 @@ namespace SollaTra.ColorExpert.Driver.JobManage
                             sortcolors.Add(maxingred);
                         }
                         break;
-                    case 3:
+                    case (int)dDispenseOrderRule.DescSort:
                         sortcolors = coloringds.OrderByDescending(s => s.PreferredAmount).ToList();
                         break;
-                    case 4:
+                    case (int)dDispenseOrderRule.AscSort:
                         sortcolors = coloringds.OrderBy(s => s.PreferredAmount).ToList();
                         break;
                     default:
