@@ -1105,7 +1105,7 @@ namespace SollaTra.ColorExpert.Driver.DispenserManage
         private static KeyValuePair<int, double> AnalysisRepairAmount(DispenserConfig driverconfig, ColorIngredient ingred, double leftamount, out double oneamount)
         {
             double percent = driverconfig.GetRepairPercent(leftamount);
-            int posttype = driverconfig.PreRepairType != 3 || leftamount <= driverconfig.IterationAmount || percent >= 1 ? 2 : 1;
+            int posttype = driverconfig.PreRepairType != (int)dPreRepairType.ApChnPercent || leftamount <= driverconfig.IterationAmount || percent >= 1 ? 2 : 1;
             // For this channel type, volumes go through the pump's step calibration. One step or
             // fewer cannot be split, so the status moves straight to 3. A partial step under 2
             // steps, or equal to the full step count, is run as the final step.
