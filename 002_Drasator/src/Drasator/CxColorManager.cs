@@ -29,13 +29,11 @@ namespace Drasator
         private string nanoV2ProfilePath;
         private string cmykProfilePath;
         /// <summary>
-        /// Value passed as the intent argument to cmsCreateTransform; the calls below use the
-        /// literal 3u.
+        /// Value passed as the intent argument to cmsCreateTransform.
         /// </summary>
         private const int AbsoluteColorimetricIntent = 3;
         /// <summary>
-        /// Value passed as the flags argument to cmsCreateTransform; the calls below use the
-        /// literal 64u.
+        /// Value passed as the flags argument to cmsCreateTransform.
         /// </summary>
         private const int NoCacheFlag = 64;
         /// <summary>
@@ -81,10 +79,9 @@ namespace Drasator
         /// </summary>
         public void SetResourcePath(string resourcePath)
         {
-            string path = resourcePath;
-            this.nanoV1ProfilePath = Path.Combine(path, "DRASATOR_NANO_V1.icc");
-            this.nanoV2ProfilePath = Path.Combine(path, "DRASATOR_NANO_V2.icc");
-            this.cmykProfilePath = Path.Combine(path, "GRACoL2006_Coated1v2.icc");
+            this.nanoV1ProfilePath = Path.Combine(resourcePath, "DRASATOR_NANO_V1.icc");
+            this.nanoV2ProfilePath = Path.Combine(resourcePath, "DRASATOR_NANO_V2.icc");
+            this.cmykProfilePath = Path.Combine(resourcePath, "GRACoL2006_Coated1v2.icc");
         }
 
         /// <summary>
@@ -105,22 +102,22 @@ namespace Drasator
             uint pixelCount = (uint)(imageSize * imageSize);
             // Pinning stops the garbage collector from moving the array while native code reads
             // it.
-            GCHandle gCHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
+            GCHandle inputHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
             if (this.nanoV1ImageTransform == IntPtr.Zero)
             {
                 // Built once and reused; later path changes do not rebuild it.
                 this.nanoV1ImageTransform = CreateSRGBTransform(this.nanoV1ProfilePath, 278681u);
             }
-            byte[] array = new byte[(int)pixelCount * 4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1ImageTransform, addrOfPinnedObject, addrOfPinnedObject2, pixelCount);
+            byte[] output = new byte[(int)pixelCount * 4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1ImageTransform, inputPtr, outputPtr, pixelCount);
             // Handles are freed only on normal return; an exception from the native call would
             // leave both arrays pinned.
-            gCHandle.Free();
-            gCHandle2.Free();
-            return array;
+            inputHandle.Free();
+            outputHandle.Free();
+            return output;
         }
 
         /// <summary>
@@ -129,19 +126,19 @@ namespace Drasator
         private byte[] TransformNanoV2Image(byte[] image, int imageSize)
         {
             uint pixelCount = (uint)(imageSize * imageSize);
-            GCHandle gCHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
+            GCHandle inputHandle = GCHandle.Alloc(image, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
             if (this.nanoV2ImageTransform == IntPtr.Zero)
             {
                 this.nanoV2ImageTransform = CreateSRGBTransform(this.nanoV2ProfilePath, 278681u);
             }
-            byte[] array = new byte[(int)pixelCount * 4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2ImageTransform, addrOfPinnedObject, addrOfPinnedObject2, pixelCount);
-            gCHandle.Free();
-            gCHandle2.Free();
-            return array;
+            byte[] output = new byte[(int)pixelCount * 4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2ImageTransform, inputPtr, outputPtr, pixelCount);
+            inputHandle.Free();
+            outputHandle.Free();
+            return output;
         }
 
         public CxRGBColor transformNanoRGBToICCProfiledsRGB(CxRGBColor nanoRGBColor, int nanoModel)
@@ -159,20 +156,20 @@ namespace Drasator
             {
                 this.nanoV1RgbTransform = CreateSRGBTransform(this.nanoV1ProfilePath, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRGBColor.R / 255.0;
-            array[1] = nanoRGBColor.G / 255.0;
-            array[2] = nanoRGBColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1RgbTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRGBColor.R / 255.0;
+            input[1] = nanoRGBColor.G / 255.0;
+            input[2] = nanoRGBColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1RgbTransform, inputPtr, outputPtr, 1u);
             // The clamp keeps out-of-gamut results within 0..255.
-            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, array2[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[2] * 255.0)));
-            gCHandle.Free();
-            gCHandle2.Free();
+            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, output[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[2] * 255.0)));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -182,19 +179,19 @@ namespace Drasator
             {
                 this.nanoV2RgbTransform = CreateSRGBTransform(this.nanoV2ProfilePath, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRGBColor.R / 255.0;
-            array[1] = nanoRGBColor.G / 255.0;
-            array[2] = nanoRGBColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2RgbTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
-            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, array2[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, array2[2] * 255.0)));
-            gCHandle.Free();
-            gCHandle2.Free();
+            double[] input = new double[3];
+            input[0] = nanoRGBColor.R / 255.0;
+            input[1] = nanoRGBColor.G / 255.0;
+            input[2] = nanoRGBColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2RgbTransform, inputPtr, outputPtr, 1u);
+            CxRGBColor result = new CxRGBColor(Math.Min(255.0, Math.Max(0.0, output[0] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[1] * 255.0)), Math.Min(255.0, Math.Max(0.0, output[2] * 255.0)));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -212,22 +209,22 @@ namespace Drasator
             {
                 this.nanoV1LabTransform = CreateLabTransform(this.nanoV1ProfilePath, 4456472u, 4849688u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1LabTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1LabTransform, inputPtr, outputPtr, 1u);
             CxLABColor result = default(CxLABColor);
-            result.L = Math.Min(100.0, Math.Max(0.0, array2[0]));
-            result.A = Math.Min(128.0, Math.Max(-128.0, array2[1]));
-            result.B = Math.Min(128.0, Math.Max(-128.0, array2[2]));
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.L = Math.Min(100.0, Math.Max(0.0, output[0]));
+            result.A = Math.Min(128.0, Math.Max(-128.0, output[1]));
+            result.B = Math.Min(128.0, Math.Max(-128.0, output[2]));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -237,22 +234,22 @@ namespace Drasator
             {
                 this.nanoV2LabTransform = CreateLabTransform(this.nanoV2ProfilePath, 4456472u, 4849688u);
             }
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2LabTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2LabTransform, inputPtr, outputPtr, 1u);
             CxLABColor result = default(CxLABColor);
-            result.L = Math.Min(100.0, Math.Max(0.0, array2[0]));
-            result.A = Math.Min(128.0, Math.Max(-128.0, array2[1]));
-            result.B = Math.Min(128.0, Math.Max(-128.0, array2[2]));
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.L = Math.Min(100.0, Math.Max(0.0, output[0]));
+            result.A = Math.Min(128.0, Math.Max(-128.0, output[1]));
+            result.B = Math.Min(128.0, Math.Max(-128.0, output[2]));
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -271,19 +268,19 @@ namespace Drasator
             {
                 this.labToNanoV1Transform = CreateFromLabTransform(this.nanoV1ProfilePath, 4849688u, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToNanoV1Transform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
-            CxRGBColor result = new CxRGBColor(array2[0] * 255.0, array2[1] * 255.0, array2[2] * 255.0);
-            gCHandle.Free();
-            gCHandle2.Free();
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToNanoV1Transform, inputPtr, outputPtr, 1u);
+            CxRGBColor result = new CxRGBColor(output[0] * 255.0, output[1] * 255.0, output[2] * 255.0);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -293,19 +290,19 @@ namespace Drasator
             {
                 this.labToNanoV2Transform = CreateFromLabTransform(this.nanoV2ProfilePath, 4849688u, 4456472u);
             }
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToNanoV2Transform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
-            CxRGBColor result = new CxRGBColor(array2[0] * 255.0, array2[1] * 255.0, array2[2] * 255.0);
-            gCHandle.Free();
-            gCHandle2.Free();
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToNanoV2Transform, inputPtr, outputPtr, 1u);
+            CxRGBColor result = new CxRGBColor(output[0] * 255.0, output[1] * 255.0, output[2] * 255.0);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -321,20 +318,38 @@ namespace Drasator
                 return;
             }
 
-            IntPtr intPtr = cmsOpenProfileFromFile(this.nanoV1ProfilePath, "r");
-            IntPtr intPtr2 = cmsOpenProfileFromFile(this.nanoV2ProfilePath, "r");
-            IntPtr intPtr3 = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr intPtr4 = cmsOpenProfileFromFile(this.cmykProfilePath, "r");
-            IntPtr v1Transform = cmsCreateTransform(intPtr, 4456472u, intPtr4, 4587552u, 3u, 64u);
+            if (this.nanoV1ProfilePath == null)
+            {
+                throw new InvalidOperationException("Resource path has not been set.");
+            }
+
+            IntPtr nanoV1Profile = cmsOpenProfileFromFile(this.nanoV1ProfilePath, "r");
+            IntPtr nanoV2Profile = cmsOpenProfileFromFile(this.nanoV2ProfilePath, "r");
+            IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+            IntPtr cmykProfile = cmsOpenProfileFromFile(this.cmykProfilePath, "r");
+            if (nanoV1Profile == IntPtr.Zero || nanoV2Profile == IntPtr.Zero || labProfile == IntPtr.Zero || cmykProfile == IntPtr.Zero)
+            {
+                cmsCloseProfile(nanoV1Profile);
+                cmsCloseProfile(nanoV2Profile);
+                cmsCloseProfile(labProfile);
+                cmsCloseProfile(cmykProfile);
+                throw new InvalidOperationException("Unable to open CMS profile.");
+            }
+            IntPtr v1Transform = cmsCreateTransform(nanoV1Profile, 4456472u, cmykProfile, 4587552u, AbsoluteColorimetricIntent, NoCacheFlag);
             this.nanoV1CmykTransform = v1Transform;
-            IntPtr v2Transform = cmsCreateTransform(intPtr2, 4456472u, intPtr4, 4587552u, 3u, 64u);
+            IntPtr v2Transform = cmsCreateTransform(nanoV2Profile, 4456472u, cmykProfile, 4587552u, AbsoluteColorimetricIntent, NoCacheFlag);
             this.nanoV2CmykTransform = v2Transform;
-            IntPtr labTransform = cmsCreateTransform(intPtr3, 4849688u, intPtr4, 4587552u, 3u, 64u);
+            IntPtr labTransform = cmsCreateTransform(labProfile, 4849688u, cmykProfile, 4587552u, AbsoluteColorimetricIntent, NoCacheFlag);
             this.labToCmykTransform = labTransform;
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            cmsCloseProfile(intPtr3);
-            cmsCloseProfile(intPtr4);
+            cmsCloseProfile(nanoV1Profile);
+            cmsCloseProfile(nanoV2Profile);
+            cmsCloseProfile(labProfile);
+            cmsCloseProfile(cmykProfile);
+            if (v1Transform == IntPtr.Zero || v2Transform == IntPtr.Zero || labTransform == IntPtr.Zero)
+            {
+                this.nanoV1CmykTransform = IntPtr.Zero;
+                throw new InvalidOperationException("Unable to create CMS transform.");
+            }
         }
 
         public CxCMYKColor transformNanoRGBToICCProfiledCMYK(CxRGBColor nanoRgbColor, int nanoModel)
@@ -345,47 +360,47 @@ namespace Drasator
         private CxCMYKColor TransformNanoV1RGBToCMYK(CxRGBColor nanoRgbColor)
         {
             EnsureCmykTransforms();
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV1CmykTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV1CmykTransform, inputPtr, outputPtr, 1u);
             CxCMYKColor result = default(CxCMYKColor);
             // Rounded to whole numbers; Little CMS reports double CMYK on a 0..100 scale.
-            result.C = Math.Round(array2[0]);
-            result.M = Math.Round(array2[1]);
-            result.Y = Math.Round(array2[2]);
-            result.K = Math.Round(array2[3]);
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.C = Math.Round(output[0]);
+            result.M = Math.Round(output[1]);
+            result.Y = Math.Round(output[2]);
+            result.K = Math.Round(output[3]);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
         private CxCMYKColor TransformNanoV2RGBToCMYK(CxRGBColor nanoRgbColor)
         {
             EnsureCmykTransforms();
-            double[] array = new double[3];
-            array[0] = nanoRgbColor.R / 255.0;
-            array[1] = nanoRgbColor.G / 255.0;
-            array[2] = nanoRgbColor.B / 255.0;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.nanoV2CmykTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = nanoRgbColor.R / 255.0;
+            input[1] = nanoRgbColor.G / 255.0;
+            input[2] = nanoRgbColor.B / 255.0;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.nanoV2CmykTransform, inputPtr, outputPtr, 1u);
             CxCMYKColor result = default(CxCMYKColor);
-            result.C = Math.Round(array2[0]);
-            result.M = Math.Round(array2[1]);
-            result.Y = Math.Round(array2[2]);
-            result.K = Math.Round(array2[3]);
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.C = Math.Round(output[0]);
+            result.M = Math.Round(output[1]);
+            result.Y = Math.Round(output[2]);
+            result.K = Math.Round(output[3]);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -396,28 +411,28 @@ namespace Drasator
         {
             if (this.labToSrgbTransform == IntPtr.Zero)
             {
-                IntPtr val = cmsCreate_sRGBProfile();
-                IntPtr val2 = cmsCreateLab4Profile(IntPtr.Zero);
-                this.labToSrgbTransform = cmsCreateTransform(val2, 4849688u, val, 4456472u, 3u, 64u);
-                cmsCloseProfile(val);
-                cmsCloseProfile(val2);
+                IntPtr srgbProfile = cmsCreate_sRGBProfile();
+                IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+                this.labToSrgbTransform = cmsCreateTransform(labProfile, 4849688u, srgbProfile, 4456472u, AbsoluteColorimetricIntent, NoCacheFlag);
+                cmsCloseProfile(srgbProfile);
+                cmsCloseProfile(labProfile);
             }
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[3];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToSrgbTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[3];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToSrgbTransform, inputPtr, outputPtr, 1u);
             CxRGBColor result = default(CxRGBColor);
-            result.R = array2[0] * 255.0;
-            result.G = array2[1] * 255.0;
-            result.B = array2[2] * 255.0;
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.R = output[0] * 255.0;
+            result.G = output[1] * 255.0;
+            result.B = output[2] * 255.0;
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -427,23 +442,23 @@ namespace Drasator
         public CxCMYKColor transformLabToICCProfiledCMYK(CxLABColor labColor)
         {
             EnsureCmykTransforms();
-            double[] array = new double[3];
-            array[0] = labColor.L;
-            array[1] = labColor.A;
-            array[2] = labColor.B;
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-            double[] array2 = new double[4];
-            GCHandle gCHandle2 = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            IntPtr addrOfPinnedObject2 = gCHandle2.AddrOfPinnedObject();
-            cmsDoTransform(this.labToCmykTransform, addrOfPinnedObject, addrOfPinnedObject2, 1u);
+            double[] input = new double[3];
+            input[0] = labColor.L;
+            input[1] = labColor.A;
+            input[2] = labColor.B;
+            GCHandle inputHandle = GCHandle.Alloc(input, GCHandleType.Pinned);
+            IntPtr inputPtr = inputHandle.AddrOfPinnedObject();
+            double[] output = new double[4];
+            GCHandle outputHandle = GCHandle.Alloc(output, GCHandleType.Pinned);
+            IntPtr outputPtr = outputHandle.AddrOfPinnedObject();
+            cmsDoTransform(this.labToCmykTransform, inputPtr, outputPtr, 1u);
             CxCMYKColor result = default(CxCMYKColor);
-            result.C = Math.Round(array2[0]);
-            result.M = Math.Round(array2[1]);
-            result.Y = Math.Round(array2[2]);
-            result.K = Math.Round(array2[3]);
-            gCHandle.Free();
-            gCHandle2.Free();
+            result.C = Math.Round(output[0]);
+            result.M = Math.Round(output[1]);
+            result.Y = Math.Round(output[2]);
+            result.K = Math.Round(output[3]);
+            inputHandle.Free();
+            outputHandle.Free();
             return result;
         }
 
@@ -453,47 +468,47 @@ namespace Drasator
         /// </summary>
         private static IntPtr CreateSRGBTransform(string iccPath, uint format)
         {
-            IntPtr intPtr = cmsOpenProfileFromFile(iccPath, "r");
-            IntPtr intPtr2 = cmsCreate_sRGBProfile();
-            IntPtr intPtr3 = cmsCreateTransform(intPtr, format, intPtr2, format, 3u, 64u);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
+            IntPtr srgbProfile = cmsCreate_sRGBProfile();
+            IntPtr transform = cmsCreateTransform(deviceProfile, format, srgbProfile, format, AbsoluteColorimetricIntent, NoCacheFlag);
+            if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
             }
 
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            return intPtr3;
+            cmsCloseProfile(deviceProfile);
+            cmsCloseProfile(srgbProfile);
+            return transform;
         }
 
         private static IntPtr CreateLabTransform(string iccPath, uint inputFormat, uint outputFormat)
         {
-            IntPtr intPtr = cmsOpenProfileFromFile(iccPath, "r");
-            IntPtr intPtr2 = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr intPtr3 = cmsCreateTransform(intPtr, inputFormat, intPtr2, outputFormat, 3u, 64u);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
+            IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+            IntPtr transform = cmsCreateTransform(deviceProfile, inputFormat, labProfile, outputFormat, AbsoluteColorimetricIntent, NoCacheFlag);
+            if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
             }
 
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            return intPtr3;
+            cmsCloseProfile(deviceProfile);
+            cmsCloseProfile(labProfile);
+            return transform;
         }
 
         private static IntPtr CreateFromLabTransform(string iccPath, uint inputFormat, uint outputFormat)
         {
-            IntPtr intPtr = cmsOpenProfileFromFile(iccPath, "r");
-            IntPtr intPtr2 = cmsCreateLab4Profile(IntPtr.Zero);
-            IntPtr intPtr3 = cmsCreateTransform(intPtr2, inputFormat, intPtr, outputFormat, 3u, 64u);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr deviceProfile = cmsOpenProfileFromFile(iccPath, "r");
+            IntPtr labProfile = cmsCreateLab4Profile(IntPtr.Zero);
+            IntPtr transform = cmsCreateTransform(labProfile, inputFormat, deviceProfile, outputFormat, AbsoluteColorimetricIntent, NoCacheFlag);
+            if (transform == IntPtr.Zero)
             {
                 throw new InvalidOperationException("Unable to create CMS transform.");
             }
 
-            cmsCloseProfile(intPtr);
-            cmsCloseProfile(intPtr2);
-            return intPtr3;
+            cmsCloseProfile(deviceProfile);
+            cmsCloseProfile(labProfile);
+            return transform;
         }
 
         /// <summary>
@@ -557,10 +572,10 @@ namespace Drasator
             fx = ((!(fx > 0.008856)) ? (7.787 * fx + 16d / 116d) : Math.Pow(fx, 1d / 3d));
             fy = ((!(fy > 0.008856)) ? (7.787 * fy + 16d / 116d) : Math.Pow(fy, 1d / 3d));
             fz = ((!(fz > 0.008856)) ? (7.787 * fz + 16d / 116d) : Math.Pow(fz, 1d / 3d));
-            double a = 116d * fy - 16d;
-            double b = 500d * (fx - fy);
-            double c = 200d * (fy - fz);
-            return new CxLABColor(a, b, c);
+            double l = 116d * fy - 16d;
+            double a = 500d * (fx - fy);
+            double b = 200d * (fy - fz);
+            return new CxLABColor(l, a, b);
         }
 
         public static CxLCHColor transformSRGBColorToCIELCHColorOBS2D65(CxRGBColor rgbColor)
@@ -575,8 +590,7 @@ namespace Drasator
             // 360, not 0.
             hue = ((!(hue > 0.0)) ? (360d - Math.Abs(hue) / Math.PI * 180.0) : (hue / Math.PI * 180.0));
             double c = Math.Sqrt(Math.Pow(color.A, 2.0) + Math.Pow(color.B, 2.0));
-            double h = hue;
-            return new CxLCHColor(color.L, c, h);
+            return new CxLCHColor(color.L, c, hue);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using OpenCvSharp;
 
 #endregion
@@ -51,6 +52,7 @@ namespace Drasator
 
 		private byte[] _imageBuffer;
 		private int[] _imageBufferInt;
+		private GCHandle _imageBufferHandle;
 		private int _channelCount;
 		private RawMatrixStartType _rawMatrixStartType;
 		private int _dirX;
@@ -80,6 +82,8 @@ namespace Drasator
 		{
 			try
 			{
+				if (_imageBufferHandle.IsAllocated)
+					_imageBufferHandle.Free();
 				GC.Collect();
 			}
 			catch (Exception e)
@@ -96,6 +100,13 @@ namespace Drasator
 		{
 			get { return _imageChannelDataArrays; }
 			set { _imageChannelDataArrays = value; }
+		}
+
+		private void _PinImageBuffer()
+		{
+			if (_imageBufferHandle.IsAllocated)
+				_imageBufferHandle.Free();
+			_imageBufferHandle = GCHandle.Alloc(_imageBufferInt, GCHandleType.Pinned);
 		}
 
 		unsafe private int _GetImageChannelData(int x, int y)
@@ -154,6 +165,7 @@ namespace Drasator
 			}
 
 			_imageBufferInt = new int[MWidth * MHeight];
+			_PinImageBuffer();
 			fixed (int* ptr = _imageBufferInt)
 			{
 				for (var i = 0; i < MHeight; i++)
@@ -180,6 +192,7 @@ namespace Drasator
 			_channelCount = 4;
 
 			_imageBufferInt = new int[MWidth * MHeight * _channelCount];
+			_PinImageBuffer();
 			fixed (int* ptr = _imageBufferInt)
 			{
 				for (var i = 0; i < MHeight; i++)
@@ -266,8 +279,7 @@ namespace Drasator
 				}
 			}
 
-			var color = new CxRGBColor(totalBayerR/countBayerR, totalBayerG/countBayerG, totalBayerB/countBayerB);
-			return color;
+			return new CxRGBColor(totalBayerR/countBayerR, totalBayerG/countBayerG, totalBayerB/countBayerB);
 		}
 
 		/// <summary>
@@ -532,11 +544,11 @@ namespace Drasator
 		}
 
 		/// <summary>
-		/// Recursively finds the main colours of a 1×N pixel strip. cvImage is RGB and boolImgList
+		/// Recursively finds the main colours of a 1×N pixel strip. cvImage is RGB and grayStrip
 		/// is the matching gray strip. m is the recursion depth and widens the smoothing and peak
 		/// thresholds at each level.
 		/// </summary>
-		private static List<CxColorcatchColor> ExtractColorsFromListOfPixels(Mat cvImage, Mat boolImgList, int m,
+		private static List<CxColorcatchColor> ExtractColorsFromListOfPixels(Mat cvImage, Mat grayStrip, int m,
 			int nbColors, int NanoV)
 		{
 			// Each histogram bin is averaged over [v-k, v+k), clipped at 0 and 256. With m=0 this
@@ -553,9 +565,9 @@ namespace Drasator
 			int channel;
 
 			// Set the ranges, 0 - 255.
-			Rangef[] histRange = {new Rangef(0, 255)};
+			Rangef[] histRange = {new Rangef(0, 256)};
 
-			Mat boolImg = cvImage;
+			Mat histogramSource = cvImage;
 			// Calculate the histograms for the R, G, B and gray channels.
 			double[] biggestValueInHisto = new double[4];
 			int[] nbPeaks = new int[4];
@@ -580,10 +592,10 @@ namespace Drasator
 				if (channelNb == 3)
 				{
 					channel = 0;
-					boolImg = boolImgList;
+					histogramSource = grayStrip;
 				}
 
-				Cv2.CalcHist(new[] {boolImg}, new[] {channel}, null, histos[channelNb], 1, histSize, histRange);
+				Cv2.CalcHist(new[] {histogramSource}, new[] {channel}, null, histos[channelNb], 1, histSize, histRange);
 
 				for (var rgbVal = 0; rgbVal < histSize[0]; rgbVal++)
 				{
@@ -654,7 +666,7 @@ namespace Drasator
 						{
 							events[channelNb, rgbVal] = events[channelNb, rgbVal] + "3";
 							peakStarted[channelNb] = PeakState.Peaked;
-							vertBarsPos[channelNb, nbPeaks[channelNb]] = previousIndex[channelNb];
+							vertBarsPos[channelNb, Math.Min(19, nbPeaks[channelNb])] = previousIndex[channelNb];
 
 							// vertBarL is the steepest rise walking left from the peak. Height
 							// divided by that slope estimates the peak half-width in bins. For
@@ -672,7 +684,7 @@ namespace Drasator
 									break;
 								}
 							}
-							vertBarsH[channelNb, nbPeaks[channelNb]] = Math.Ceiling(dataHisto[channelNb, previousIndex[channelNb]]/vertBarL);
+							vertBarsH[channelNb, Math.Min(19, nbPeaks[channelNb])] = Math.Ceiling(dataHisto[channelNb, previousIndex[channelNb]]/vertBarL);
 							// Caps the count at 20, the size of the vertBars arrays.
 							nbPeaks[channelNb] = Math.Min(20, nbPeaks[channelNb] + 1);
 							minValue[channelNb] = value[channelNb];
@@ -693,17 +705,17 @@ namespace Drasator
 
 			// The largest peak count over the four channels sets the number of clusters, with a
 			// minimum of 1.
-			var iterator = Math.Max(1, Math.Max(nbPeaks[0], Math.Max(nbPeaks[1], Math.Max(nbPeaks[2], nbPeaks[3]))));
+			var clusterCount = Math.Max(1, Math.Max(nbPeaks[0], Math.Max(nbPeaks[1], Math.Max(nbPeaks[2], nbPeaks[3]))));
 
 			// && binds tighter than ||, so depth 2 always stops here. Depth 1 stops when several
 			// peaks would leave under 2000 pixels per cluster. The result is the plain mean of the
 			// strip.
-			if ((m > 0) && (iterator > 1) && ((totalNbPixels/iterator) < 2000) || (m > 1))
+			if ((m > 0) && (clusterCount > 1) && ((totalNbPixels/clusterCount) < 2000) || (m > 1))
 			{
-				var b = new List<CxColorcatchColor>();
+				var colors = new List<CxColorcatchColor>();
 				var r = 0d;
 				var g = 0d;
-				double blue = 0d;
+				double b = 0d;
 				var c = 0;
 				for (var py = 0; py < cvImage.Rows; py++)
 				{
@@ -712,37 +724,37 @@ namespace Drasator
 						var outVec3B = cvImage.Get<Vec3b>(py, px);
 						r = r + outVec3B.Item0;
 						g = g + outVec3B.Item1;
-						blue = blue + outVec3B.Item2;
+						b = b + outVec3B.Item2;
 						c++;
 					}
 				}
 
 				r = r/c;
 				g = g/c;
-				blue = blue/c;
+				b = b/c;
 				var color = new CxColorcatchColor();
-				color.InitCc4ColorWithRed(r, g, blue, NanoV);
+				color.InitCc4ColorWithRed(r, g, b, NanoV);
 
-				b.Add(color);
-				return b;
+				colors.Add(color);
+				return colors;
 			}
 			// A single but wide peak (half-width over 25 bins) is treated as two colours, forcing
 			// a split.
-			if ((iterator == 1) && (((vertBarsH[0, 0] > 25) || (vertBarsH[1, 0] > 25) || (vertBarsH[2, 0] > 25))
+			if ((clusterCount == 1) && (((vertBarsH[0, 0] > 25) || (vertBarsH[1, 0] > 25) || (vertBarsH[2, 0] > 25))
 				|| (vertBarsH[3, 0] > 25)))
 			{
-				iterator = 2;
+				clusterCount = 2;
 			}
 
 			// One colour: averages only the pixels lying inside every channel's peak band. If none
 			// qualify, c is 0 and the means are NaN.
-			if (iterator == 1)
+			if (clusterCount == 1)
 			{
 				var colorsList = new List<CxColorcatchColor>();
 
 				var r = 0d;
 				var g = 0d;
-				double blue = 0d;
+				double b = 0d;
 
 				var c = 0;
 				for (var py = 0; py < cvImage.Rows; py++)
@@ -750,7 +762,7 @@ namespace Drasator
 					for (var px = 0; px < cvImage.Cols; px++)
 					{
 						var pix = cvImage.Get<Vec3b>(py, px);
-						var boolpix = boolImgList.Get<byte>(py, px);
+						var boolpix = grayStrip.Get<byte>(py, px);
 
 
 						var isRedPresent = ((Math.Max(0, vertBarsPos[0, 0] - vertBarsH[0, 0]) <= pix.Item0)
@@ -769,7 +781,7 @@ namespace Drasator
 						{
 							r = r + pix.Item0;
 							g = g + pix.Item1;
-							blue = blue + pix.Item2;
+							b = b + pix.Item2;
 
 							c++;
 						}
@@ -778,7 +790,7 @@ namespace Drasator
 
 				r = r/c;
 				g = g/c;
-				blue = blue/c;
+				b = b/c;
 
 				// Channels whose peak half-width exceeds 6 are raised by that width, capped at +25
 				// and at 255.
@@ -795,32 +807,32 @@ namespace Drasator
 				var bColorBump = vertBarsH[2, 0];
 				if (bColorBump > 6)
 				{
-					blue = Math.Min(255, blue + Math.Min(25, bColorBump));
+					b = Math.Min(255, b + Math.Min(25, bColorBump));
 				}
 
 				var color = new CxColorcatchColor();
-				color.InitCc4ColorWithRed(r, g, blue, NanoV);
+				color.InitCc4ColorWithRed(r, g, b, NanoV);
 
 				colorsList.Add(color);
 				return colorsList;
 			}
 
-			using (var cvImageHSV = new Mat())
+			using (var cvImageLab = new Mat())
 			{
 				// Converts to Lab and clusters on the a and b channels only, so lightness does not
 				// separate clusters.
-				Cv2.CvtColor(cvImage, cvImageHSV, ColorConversionCodes.RGB2Lab);
-				using (var kmeansTmpMat = new Mat(cvImageHSV.Rows*cvImageHSV.Cols, 2, MatType.CV_32F, Scalar.All(0)))
+				Cv2.CvtColor(cvImage, cvImageLab, ColorConversionCodes.RGB2Lab);
+				using (var kmeansTmpMat = new Mat(cvImageLab.Rows*cvImageLab.Cols, 2, MatType.CV_32F, Scalar.All(0)))
 				{
-					for (var py = 0; py < cvImageHSV.Rows; py++)
+					for (var py = 0; py < cvImageLab.Rows; py++)
 					{
-						for (var px = 0; px < cvImageHSV.Cols; px++)
+						for (var px = 0; px < cvImageLab.Cols; px++)
 						{
 							for (var cy = 1; cy < 3; cy++)
 							{
 								// Sample row py + px*Rows must match the label lookup below.
-								kmeansTmpMat.Set<float>(py + px*cvImageHSV.Rows, cy - 1,
-									(float) cvImageHSV.Get<Vec3b>(py, px)[cy]);
+								kmeansTmpMat.Set<float>(py + px*cvImageLab.Rows, cy - 1,
+									(float) cvImageLab.Get<Vec3b>(py, px)[cy]);
 							}
 						}
 					}
@@ -831,31 +843,31 @@ namespace Drasator
 
 					// Runs 5 attempts with k-means++ seeding and keeps the best. bestLabels holds
 					// one int cluster index per sample.
-					Cv2.Kmeans(kmeansTmpMat, iterator, bestLabels,
+					Cv2.Kmeans(kmeansTmpMat, clusterCount, bestLabels,
 						new TermCriteria(CriteriaTypes.Eps | CriteriaTypes.MaxIter, 10000, 0.0001), 5,
 						KMeansFlags.PpCenters, centers);
 
 					var nbPixelsFromCluster = new Mat();
-					if (iterator > 1)
+					if (clusterCount > 1)
 					{
 						var channelsExtraction = 0;
 						// Counts pixels per cluster by histogramming the labels. The 8-bit
-						// conversion holds because iterator is at most 20.
-						histSize[0] = iterator;
+						// conversion holds because clusterCount is at most 20.
+						histSize[0] = clusterCount;
 						bestLabels.ConvertTo(labels, MatType.CV_8UC1);
 
 						Cv2.CalcHist(new[] {labels}, new[] {channelsExtraction}, null, nbPixelsFromCluster, 1, histSize,
-							new[] {new Rangef(0, iterator)});
+							new[] {new Rangef(0, clusterCount)});
 					}
 
-					var colorTmp = new List<CxColorcatchColor>(iterator);
-					for (var clusterIdx = 0; clusterIdx < iterator; clusterIdx++)
+					var colorTmp = new List<CxColorcatchColor>(clusterCount);
+					for (var clusterIdx = 0; clusterIdx < clusterCount; clusterIdx++)
 					{
 						var nbPix = (int) nbPixelsFromCluster.Get<float>(clusterIdx);
 						// Empty clusters are skipped, since a 1×0 Mat cannot be built.
 						if (nbPix <= 0) continue;
-						var image = new Mat(1, nbPix, cvImageHSV.Type(), Scalar.All(0));
-						var maskReceiver = new Mat(1, nbPix, boolImg.Type(), Scalar.All(0));
+						var image = new Mat(1, nbPix, cvImageLab.Type(), Scalar.All(0));
+						var maskReceiver = new Mat(1, nbPix, histogramSource.Type(), Scalar.All(0));
 
 						var pos = 0;
 						for (var py = 0; py < cvImage.Rows; py++)
@@ -866,7 +878,7 @@ namespace Drasator
 								if (currentCluster != clusterIdx) continue;
 								{
 									image.Set<Vec3b>(0, pos, cvImage.Get<Vec3b>(py, px));
-									maskReceiver.Set<byte>(0, pos, boolImgList.Get<byte>(py, px));
+									maskReceiver.Set<byte>(0, pos, grayStrip.Get<byte>(py, px));
 									pos++;
 								}
 							}
@@ -894,7 +906,7 @@ namespace Drasator
 		public static List<CxColorcatchColor> GetMainColorsFromUiImage(Bitmap image, int nanoVersion)
 		{
 			var allBlackImage = false;
-			var nbPix = (int) ((image.Width - 10)*(image.Height - 10));
+			var nbPix = (image.Width - 10)*(image.Height - 10);
 
 			using (var cvImageTmp = ConvertBitMapToMat(image, image.Width, image.Height, MatType.CV_8UC3,
 				Scalar.All(0)))
@@ -910,8 +922,8 @@ namespace Drasator
 						// Blurs the cropped view in place, which also writes into cvImageTmp.
 						Cv2.GaussianBlur(cvImage, cvImage, new OpenCvSharp.Size(9, 9), 1.2, 1.2);
 
-						var boolImg = new Mat(1, nbPix, MatType.CV_8UC3, Scalar.All(0));
-						var boolImgTmp = new Mat(1, nbPix, MatType.CV_8UC1, Scalar.All(0));
+						var rgbStrip = new Mat(1, nbPix, MatType.CV_8UC3, Scalar.All(0));
+						var grayStrip = new Mat(1, nbPix, MatType.CV_8UC1, Scalar.All(0));
 						var counter = 0;
 						// Flattens column by column into 1×N strips. Gray uses the Rec. 601
 						// weights with Item0 as red.
@@ -921,15 +933,15 @@ namespace Drasator
 							{
 								var pix = cvImage.Get<Vec3b>(j, i);
 								var gray = (int) ((pix.Item0*0.299) + (pix.Item1*0.587) + (pix.Item2*0.114));
-								boolImg.Set<Vec3b>(0, counter, pix);
-								boolImgTmp.Set<byte>(0, counter, (byte) gray);
+								rgbStrip.Set<Vec3b>(0, counter, pix);
+								grayStrip.Set<byte>(0, counter, (byte) gray);
 								counter++;
 							}
 						}
 
 						try
 						{
-							colors = ExtractColorsFromListOfPixels(boolImg, boolImgTmp, 0, 0, nanoVersion);
+							colors = ExtractColorsFromListOfPixels(rgbStrip, grayStrip, 0, 0, nanoVersion);
 
 							// A single colour darker than 60 on all channels is replaced by the
 							// mean of the central 40×40 window. The cropped image must be at least
@@ -977,9 +989,9 @@ namespace Drasator
 							colors = new List<CxColorcatchColor>();
 							return colors;
 						}
-						boolImgTmp.Dispose();
-						boolImg.Dispose();
-						boolImgTmp.Dispose();
+						grayStrip.Dispose();
+						rgbStrip.Dispose();
+						grayStrip.Dispose();
 						return colors;
 					}
 					catch (Exception e)

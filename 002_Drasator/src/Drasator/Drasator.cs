@@ -47,7 +47,7 @@ namespace Drasator
         private MessageQueue _nanoPacket;
         private List<CxColorcatchColor> _lstColors;
         private UsbDeviceWrapper _cyUSBDevice;
-        private BulkEndpoint xmitOutBuffer;
+        private BulkEndpoint _currentEndpoint;
         private Bitmap _OriginalImage;
         private Bitmap _ProfiledImage;
         private byte[] _rgbintarray2;
@@ -654,10 +654,10 @@ namespace Drasator
                 Compteur_Increase();
 
                 string checkSumModelVersion = ChecksumCalculator.ComputeChecksum("55 07 00 43 " + GetCompteur() +
-                                                                        " " + GetImageType() + " 80");
+                                                                        " " + GetImageType() + " " + GetInfoCommand);
 
                 string ScriptModelVersion = "55 07 00 43 " + GetCompteur() +
-                                                " " + GetImageType() + " 80 " + checkSumModelVersion;
+                                                " " + GetImageType() + " " + GetInfoCommand + " " + checkSumModelVersion;
 
                 _nanoPacket.Enqueue(new[] { "GetNanoInfos", ScriptModelVersion, "false" });
             }
@@ -833,7 +833,7 @@ namespace Drasator
                         case "GetNanoInfos":
                             if (State == CxDefinitions.DeviceState.DeviceStateDisconnected) continue;
 
-                            var myModelnumber = "31";
+                            var identityMarkerOffset = "31";
                             var ListReverseIndex = new List<int>
                             {
                                 4,
@@ -856,7 +856,7 @@ namespace Drasator
                                 continue;
                             }
 
-                            var answerversion = WaitOnAnswerFromDevice(66, Convert.ToInt32(myModelnumber));
+                            var answerversion = WaitOnAnswerFromDevice(66, Convert.ToInt32(identityMarkerOffset));
 
                             if (answerversion == null)
                             {
@@ -995,7 +995,7 @@ namespace Drasator
 
             Store = new NanoStore(_resourcePath);
             _nanoPacket = new MessageQueue();
-            xmitOutBuffer = null;
+            _currentEndpoint = null;
             _cyUSBDevice = null;
             _isledon = false;
             _yuvintarray2 = new byte[50176];
@@ -1113,12 +1113,12 @@ namespace Drasator
                 Compteur_Increase();
                 // Demande d'image sous format Bayer
                 string imageCheckSum = ChecksumCalculator.ComputeChecksum("55 07 00 43 " + GetCompteur() +
-                                                                 " " + GetImageType() + " 83");
+                                                                 " " + GetImageType() + " " + GetImageCommand);
                 // The frame has the layout 55, length, 00 43, counter (2 bytes), image type (2
                 // bytes), opcode, checksum. The checksum is computed over the frame without its
                 // trailing checksum byte.
                 ExecuteStatement("55 07 00 43 " + GetCompteur() +
-                    " " + GetImageType() + " 83 " + imageCheckSum, false);
+                    " " + GetImageType() + " " + GetImageCommand + " " + imageCheckSum, false);
 
 
                 // Waiting for ack from device after asking for an image
@@ -1201,7 +1201,7 @@ namespace Drasator
                     Thread.Sleep(100);
                     return null;
                 }
-                if (!CheckConformChecksum(tampon.ToArray()))
+                if (!CheckConformChecksum(tampon))
                 {
                     Log("[GetImageBytesManual] Bad checksum for image byte", 2);
                     AdditionalCommand("00", "42",
@@ -1298,9 +1298,9 @@ namespace Drasator
 
                 // The confirmation byte is 4 when switching on and 34 when switching off, found 2
                 // bytes from the end of the reply.
-                var answerimage = WaitOnAnswerFromDevice(ledstate ? (byte)4 : (byte)34, 2);
+                var answerled = WaitOnAnswerFromDevice(ledstate ? (byte)4 : (byte)34, 2);
 
-                if (answerimage == null)
+                if (answerled == null)
                 {
                     Log("[LedOnOff] ERROR : Led did not switch OFF or ON", 2);
                     _isledon = !_isledon;
@@ -1357,7 +1357,7 @@ namespace Drasator
             // reads, the text is ignored.
             if (text.Length == 0) text = "55 04 00 38 00 00 C4"; // Get Camera MetaData
 
-            xmitOutBuffer = fromIn ? _cyUSBDevice.InEndPt : _cyUSBDevice.OutEndPt;
+            _currentEndpoint = fromIn ? _cyUSBDevice.InEndPt : _cyUSBDevice.OutEndPt;
 
             // For a write, the byte count is the number of space-separated tokens. For a read, it
             // is the maximum of 512 bytes.
@@ -1365,31 +1365,19 @@ namespace Drasator
 
             _answer = new byte[_answernumber];
 
-            if (!xmitOutBuffer.IsIn())
+            if (!_currentEndpoint.IsIn())
             {
                 var valeursArray = text.Split(' ');
                 var offset = 0;
 
                 foreach (var valeur in valeursArray)
                 {
-                    string tampon;
-                    try
-                    {
-                        tampon = valeur;
-                    }
-                    catch (Exception ex)
-                    {
-                        Log("[ExecuteStatement] Error in ExecuteStatement: " + ex, 3);
-
-                        tampon = string.Empty;
-                    }
-
-                    if (tampon.Length <= 0)
+                    if (valeur.Length <= 0)
                         continue;
 
                     try
                     {
-                        _answer[offset++] = (byte)Convert.ToInt32(tampon, 16);
+                        _answer[offset++] = (byte)Convert.ToInt32(valeur, 16);
                     }
                     catch (Exception ex)
                     {
@@ -1398,14 +1386,12 @@ namespace Drasator
                 }
             }
 
-            xmitOutBuffer.SetTimeOut(800u);
-
-            var outEndPt = (IBulkTransfer)xmitOutBuffer;
+            _currentEndpoint.SetTimeOut(800u);
 
             var xfer = false;
             try
             {
-                xfer = outEndPt.Write(ref _answer, ref _answernumber);
+                xfer = _currentEndpoint.Write(ref _answer, ref _answernumber);
             }
             catch (Exception e)
             {
@@ -1477,8 +1463,7 @@ namespace Drasator
         private string GetCompteur()
         {
             var temp = _compteur.ToString("X");
-            var temp2 = temp.PadLeft(4, '0').Insert(2, " ");
-            return temp2;
+            return temp.PadLeft(4, '0').Insert(2, " ");
         }
 
         /// <summary>
@@ -1488,8 +1473,7 @@ namespace Drasator
         private string GetImageType()
         {
             var temp = _dim.ToString("X");
-            var temp2 = temp.PadLeft(4, '0').Insert(2, " ");
-            return temp2;
+            return temp.PadLeft(4, '0').Insert(2, " ");
         }
 
         /// <summary>
@@ -1892,18 +1876,18 @@ namespace Drasator
                 {
                     var y = values[i];
                     var u = values[i + 1];
-                    var v = values[i + 2];
-                    var i2 = values[i + 3];
+                    var y2 = values[i + 2];
+                    var v = values[i + 3];
 
-                    var vn = i2 - 128;
+                    var vn = v - 128;
                     var un = u - 128;
                     var r = (int)(y + 1.402 * vn);
                     var g = (int)(y - 0.344 * un - 0.714 * vn);
                     var b = (int)(y + 1.772 * un);
 
-                    var r2 = (int)(v + 1.402 * vn);
-                    var g2 = (int)(v - 0.344 * un - 0.714 * vn);
-                    var b2 = (int)(v + 1.772 * un);
+                    var r2 = (int)(y2 + 1.402 * vn);
+                    var g2 = (int)(y2 - 0.344 * un - 0.714 * vn);
+                    var b2 = (int)(y2 + 1.772 * un);
                     _yuv?.SetRGBColor(r < 0 ? 0 : r > 255 ? 255 : r,
                         g < 0 ? 0 : g > 255 ? 255 : g, b < 0 ? 0 : b > 255 ? 255 : b, i / 2);
                     _yuv?.SetRGBColor(r2 < 0 ? 0 : r2 > 255 ? 255 : r2,
@@ -1950,11 +1934,11 @@ namespace Drasator
             Compteur_Increase();
 
             string checkSum16BitReg = ChecksumCalculator.ComputeChecksum("55 0B 00 43 " + GetCompteur() +
-                                                                " " + GetImageType() + " 91 " + p + " " + v + " " +
+                                                                " " + GetImageType() + " " + SetRegister16Command + " " + p + " " + v + " " +
                                                                 r16 + " " + r14);
 
             var myScript16BitReg = "55 0B 00 43 " + GetCompteur() +
-                                        " " + GetImageType() + " 91 " + p + " " + v + " " + r16 + " " + r14 + " " +
+                                        " " + GetImageType() + " " + SetRegister16Command + " " + p + " " + v + " " + r16 + " " + r14 + " " +
                                         checkSum16BitReg;
             var myreverseindex = new List<int>
             {
@@ -1971,7 +1955,7 @@ namespace Drasator
 
                     // The register write is confirmed by a reply whose byte 11 positions from the
                     // end is 66.
-                    var response = WaitOnAnswerFromDevice(66, Convert.ToInt32("11"));
+                    var response = WaitOnAnswerFromDevice(66, 11);
 
                     if (response == null)
                     {
@@ -1997,10 +1981,10 @@ namespace Drasator
                 var p = param.Split('_').GetValue(0);
                 var v = param.Split('_').GetValue(1);
                 string checkSum8BitReg = ChecksumCalculator.ComputeChecksum("55 07 00 43 " + GetCompteur() +
-                                                                   " " + GetImageType() + " 92 " + p + " " + v + " " +
+                                                                   " " + GetImageType() + " " + SetRegister8Command + " " + p + " " + v + " " +
                                                                    value);
                 var myScript8BitReg = "55 07 00 43 " + GetCompteur() +
-                                           " " + GetImageType() + " 92 " + checkSum8BitReg;
+                                           " " + GetImageType() + " " + SetRegister8Command + " " + checkSum8BitReg;
 
                 ExecuteStatement(myScript8BitReg, false);
 
@@ -2075,8 +2059,7 @@ namespace Drasator
         private static string ConvertToHexa(int value, int size)
         {
             var realhexa = value.ToString("X");
-            var realform = realhexa.PadLeft(size, '0').Insert(2, "_");
-            return realform;
+            return realhexa.PadLeft(size, '0').Insert(2, "_");
         }
 
         /// <summary>
@@ -2091,14 +2074,14 @@ namespace Drasator
              * then the sum is taken in two's complement and its last byte
              * is compared to the received checksum.
              */
-            var test = listOfBytes.ToList();
-            var lengthChecksum = new List<byte>(test);
+            var payload = listOfBytes.ToList();
+            var frame = new List<byte>(payload);
 
             // removing header and checksum separately
-            test.RemoveAt(0);
-            test.RemoveAt(test.Count - 1);
+            payload.RemoveAt(0);
+            payload.RemoveAt(payload.Count - 1);
 
-            var myCS = test.Sum(c => c); //STEP 1
+            var myCS = payload.Sum(c => c); //STEP 1
             myCS = ~myCS; //STEP 2
             myCS = myCS + 1; //STEP 3
             var cs = myCS.ToString("X");
@@ -2110,7 +2093,7 @@ namespace Drasator
             }
             cs = cs.Substring(cs.Length - 2);
 
-            return string.Format("{0:X2}", lengthChecksum[lengthChecksum.Count - 1]) ==
+            return string.Format("{0:X2}", frame[frame.Count - 1]) ==
                    cs.Substring(cs.Length - 2);
         }
 
@@ -2133,8 +2116,7 @@ namespace Drasator
         {
             var asm = typeof(Drasator).Assembly;
             var assemblyName = asm.GetName();
-            var version = assemblyName.Version;
-            return version;
+            return assemblyName.Version;
         }
 
 

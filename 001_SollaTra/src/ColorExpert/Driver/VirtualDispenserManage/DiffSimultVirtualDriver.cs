@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using SollaTra.ColorExpert.Driver.Common;
+using SollaTra.ColorExpert.Driver.Model;
 
 namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
 {
@@ -56,7 +57,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         //2=清洗
         //3=排气
         //其他=基础指令
-        private int workmodel = 4;
+        private int workmodel = (int)WorkModel.BaseCommand;
         //线程锁
         private Queue<String> WriteQueue
         {
@@ -120,6 +121,9 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue)
+                    lock (readqueue)
+                    lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmd = WriteQueue.Dequeue();
@@ -129,7 +133,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // worker, so a new session starts from a known state.
                             checkcanpos = true;
                             dispenseztstate = true;
-                            workmodel = 4;
+                            workmodel = (int)WorkModel.BaseCommand;
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -144,7 +148,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             WriteQueue.Clear();
                             // Passing -1 wakes a Dispense that is waiting for continue and makes
                             // it return without moving.
-                            myautoreset.Set(-1);
+                            myautoreset.Set(WorkState.Terminated);
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -158,7 +162,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             dispenseztstate = false;
                             // Passing 1 releases the waiting Dispense; since dispenseztstate is
                             // cleared first, later dispenses in this session do not wait.
-                            myautoreset.Set(1);
+                            myautoreset.Set(WorkState.Continue);
                             ReadQueue.Enqueue(CmdDefine.HandACK);
                         }
                         else if (cmd == CmdDefine.HandIfOnline) //如果为握手的点
@@ -229,7 +233,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                         {
                                             // A PK command forces exhaust mode whatever WM
                                             // selected before.
-                                            workmodel = 3;
+                                            workmodel = (int)WorkModel.PipeClean;
                                         }
                                         ExeQueue.Enqueue(tocmd); //存入命令队列
                                     }
@@ -260,15 +264,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // machine's reply.
             try
             {
-                ExeQueue.Clear();
-                WriteQueue.Clear();
-                myautoreset.Set(-1);
+                lock (exequeue) ExeQueue.Clear();
+                lock (writequeue) WriteQueue.Clear();
+                myautoreset.Set(WorkState.Terminated);
                 if (execmdthread != null)
                 {
                     execmdthread.Abort();
                     execmdthread = null;
                 }
-                ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
+                busystate = false;
+                lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
             { }
@@ -295,16 +300,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             // the run already started.
             switch (workmodel)
             {
-                case 0:
+                case (int)WorkModel.Dispense:
                     Dispense();
                     break;
-                case 1:
+                case (int)WorkModel.Calibrator:
                     Calibrator();
                     break;
-                case 2:
+                case (int)WorkModel.Purge:
                     Purge();
                     break;
-                case 3:
+                case (int)WorkModel.PipeClean:
                     ExhaustAir();
                     break;
                 default:
@@ -324,7 +329,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 if (dispenseztstate)
                 {
@@ -342,21 +347,21 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     cmds.RemoveAt(0);
                     while (IsRun && cmdlist.Count > 0)
                     {
-                        ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     Thread.Sleep(500);
-                    ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     busystate = false;
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -383,7 +388,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     cmds.RemoveAt(0);
                     while (IsRun && cmdlist.Count > 0)
                     {
-                        ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -391,9 +396,9 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     Thread.Sleep(500);
-                    ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                 }
             }
             catch
@@ -412,7 +417,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 var cmds = CreateBackStepCmds();
                 while (IsRun && cmds.Count > 0)
@@ -422,7 +427,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     cmds.RemoveAt(0);
                     while (IsRun && cmdlist.Count > 0)
                     {
-                        ReadQueue.Enqueue(cmdlist.First());
+                        lock (readqueue) ReadQueue.Enqueue(cmdlist.First());
                         cmdlist.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -430,13 +435,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     Thread.Sleep(500);
-                    ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -456,12 +461,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 //查询位置状态
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
-                    var curcmd = ExeQueue.Dequeue();
+                    string curcmd;
+                    lock (exequeue) curcmd = ExeQueue.Dequeue();
                     if (curcmd.StartsWith("PK"))
                     {
                         // Characters 4 to 5 of a PK command give the number of SPK replies, for
@@ -470,18 +476,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         while (IsRun && backstep > 0)
                         {
                             backstep--;
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -500,7 +506,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while (IsRun && ExeQueue.Count > 0)
                 {
-                    var curcmd = ExeQueue.Dequeue();
+                    string curcmd;
+                    lock (exequeue) curcmd = ExeQueue.Dequeue();
                     if (curcmd.StartsWith("RC"))
                     {
                         // Two-character parameter key; an unknown key gets no reply at all, unlike
@@ -509,12 +516,12 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         if (scmparmdict.ContainsKey(scm))
                         {
                             string retcmd = scmparmdict[scm];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + retcmd)); 
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd + retcmd)); 
                         }
                     }
                     else if (curcmd.StartsWith("RP"))
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP"+simultparam));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP"+simultparam));
                     }
                     else if (curcmd.StartsWith("XC"))
                     {
@@ -526,24 +533,24 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             // but not stored.
                             scmparmdict[scm] = param;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd)); 
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd)); 
                     }
                     else if (curcmd.StartsWith("MN1"))
                     {
                         // Everything after MN1 becomes the new number, which a later MN0 then
                         // reports.
                         machinenumber = curcmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + curcmd));
                     }
                     Thread.Sleep(100);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch
@@ -565,7 +572,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             string gt = "";
             while(ExeQueue.Count>0)
             {
-                var curcmd = ExeQueue.Dequeue();
+                string curcmd;
+                lock (exequeue) curcmd = ExeQueue.Dequeue();
                 if (curcmd.StartsWith("GT"))
                 {
                     gt = curcmd.Substring(2, 3);

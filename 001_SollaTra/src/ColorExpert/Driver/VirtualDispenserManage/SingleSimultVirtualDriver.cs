@@ -1,4 +1,5 @@
 using SollaTra.ColorExpert.Driver.Common;
+using SollaTra.ColorExpert.Driver.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +58,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         private bool agitationstate;
         private bool suckbackstate;
         private bool dispenseztstate;
-        private int workmodel = 4;
+        private int workmodel = (int)WorkModel.BaseCommand;
         private string machinenumber;
         Thread execmdthread;
         MyAutoResetEvent myautoreset;
@@ -74,7 +75,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             busystate = false;
             checkcanpos = true;
             suckbackstate = false;
-            workmodel = 4;
+            workmodel = (int)WorkModel.BaseCommand;
             IsRun = false;
             InitSCMParams();
 
@@ -90,6 +91,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 try
                 {
+                    lock (writequeue) lock (readqueue) lock (exequeue)
                     if (WriteQueue.Count > 0)
                     {
                         string cmd = WriteQueue.Dequeue();
@@ -102,7 +104,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             checkcanpos = true;
                             suckbackstate = true;
                             dispenseztstate = true;
-                            workmodel = 4;
+                            workmodel = (int)WorkModel.BaseCommand;
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -118,7 +120,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             WriteQueue.Clear();
                             // A negative result wakes a job that is waiting in Dispense and makes
                             // it return without dispensing.
-                            myautoreset.Set(-1);
+                            myautoreset.Set(WorkState.Terminated);
                             if (execmdthread != null)
                             {
                                 execmdthread.Abort();
@@ -132,7 +134,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                             dispenseztstate = false;
                             // A positive result releases the waiting Dispense. Clearing
                             // dispenseztstate means the next dispense runs without waiting.
-                            myautoreset.Set(1);
+                            myautoreset.Set(WorkState.Continue);
                             ReadQueue.Enqueue(CmdDefine.HandACK);
 
                         }
@@ -214,7 +216,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                                     {
                                         // PK always switches to air-bleed mode, whatever WM set
                                         // before.
-                                        workmodel = 3;
+                                        workmodel = (int)WorkModel.PipeClean;
                                     }
                                     ExeQueue.Enqueue(processcmd);
                                 }
@@ -241,16 +243,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         /// </summary>
         public void FeedbackError(string errorcode)
         {
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
                 ExeQueue.Clear();
                 WriteQueue.Clear();
-                myautoreset.Set(-1);
+                myautoreset.Set(WorkState.Terminated);
                 if (execmdthread != null)
                 {
                     execmdthread.Abort();
                     execmdthread = null;
                 }
+                busystate = false;
                 ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
@@ -279,16 +283,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         {
             switch (workmodel)
             {
-                case 0:
+                case (int)WorkModel.Dispense:
                     Dispense();
                     break;
-                case 1:
+                case (int)WorkModel.Calibrator:
                     Calibrator();
                     break;
-                case 2:
+                case (int)WorkModel.Purge:
                     Purge();
                     break;
-                case 3:
+                case (int)WorkModel.PipeClean:
                     ExhaustAir();
                     break;
                 default:
@@ -306,7 +310,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 // set (a PB03 command clears it).
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 if (dispenseztstate)
                 {
@@ -326,18 +330,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmds.RemoveAt(0);
                     while (IsRun && exeexecmds.Count > 0)
                     {
-                        ReadQueue.Enqueue(exeexecmds.First());
+                        lock (readqueue) ReadQueue.Enqueue(exeexecmds.First());
                         exeexecmds.RemoveAt(0);
                         Thread.Sleep(10);
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                     // Busy is cleared before the 2 s SSS07 delay, so the host can send new
                     // commands during that wait.
@@ -345,7 +349,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -368,7 +372,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmds.RemoveAt(0);
                     while (IsRun && exeexecmds.Count > 0)
                     {
-                        ReadQueue.Enqueue(exeexecmds.First());
+                        lock (readqueue) ReadQueue.Enqueue(exeexecmds.First());
                         exeexecmds.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -376,11 +380,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                 }
             }
@@ -398,7 +402,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 var totalcmds = CreateBackStepCmds();
                 while (IsRun && totalcmds.Count > 0)
@@ -408,7 +412,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     totalcmds.RemoveAt(0);
                     while (IsRun && exeexecmds.Count > 0)
                     {
-                        ReadQueue.Enqueue(exeexecmds.First());
+                        lock (readqueue) ReadQueue.Enqueue(exeexecmds.First());
                         exeexecmds.RemoveAt(0);
                         Thread.Sleep(10);
                     }
@@ -416,16 +420,16 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                 if (IsRun)
                 {
                     Thread.Sleep(50);
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (suckbackstate)
                     {
                         Thread.Sleep(500);
-                        ReadQueue.Enqueue(CmdDefine.HandSuckBack);
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.HandSuckBack);
                     }
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -442,12 +446,13 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 if (IsRun && checkcanpos)
                 {
-                    ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS06"));
                 }
                 while (IsRun && ExeQueue.Count > 0)
                 {
                     Thread.Sleep(100);
-                    var execmd = ExeQueue.Dequeue();
+                    string execmd;
+                    lock (exequeue) execmd = ExeQueue.Dequeue();
                     if (execmd.StartsWith("PK"))
                     {
                         // Characters 4 and 5 of the PK command give the repeat count; one SPK
@@ -455,18 +460,18 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         int pkcount = int.Parse(execmd.Substring(4, 2));
                         while (IsRun && (pkcount--) > 0)
                         {
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SPK"));
                             Thread.Sleep(100);
                         }
                     }
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                     if (checkcanpos)
                     {
                         Thread.Sleep(2000);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SSS07"));
                     }
                 }
             }
@@ -488,19 +493,20 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             {
                 while (IsRun && ExeQueue.Count > 0)
                 {
-                    var execmd = ExeQueue.Dequeue();
+                    string execmd;
+                    lock (exequeue) execmd = ExeQueue.Dequeue();
                     if (execmd.StartsWith("RC"))
                     {
                         string cmdindex = execmd.Substring(2, 2);
                         if (scmparmdict.ContainsKey(cmdindex))
                         {
                             var result = scmparmdict[cmdindex];
-                            ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd + result));
+                            lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd + result));
                         }
                     }
                     else if(execmd.StartsWith("RP"))
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP" +simultparam));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SRP" +simultparam));
                     }
                     else if (execmd.StartsWith("XC"))
                     {
@@ -510,23 +516,23 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                         {
                             scmparmdict[cmdindex] =cmdparm;
                         }
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
                     }
                     else if (execmd.StartsWith("MN1"))
                     {
                         machinenumber = execmd.Substring(3);
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("SMN"));
                     }
                     else
                     {
-                        ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
+                        lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd("S" + execmd));
                     }
                     
                     Thread.Sleep(100);
                 }
                 if (IsRun)
                 {
-                    ReadQueue.Enqueue(CmdDefine.TaskDone);
+                    lock (readqueue) ReadQueue.Enqueue(CmdDefine.TaskDone);
                 }
             }
             catch
@@ -546,7 +552,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
             string tempcmd = "";
             while (ExeQueue.Count > 0)
             {
-                string strcmd = ExeQueue.Dequeue();
+                string strcmd;
+                lock (exequeue) strcmd = ExeQueue.Dequeue();
                 if (strcmd.StartsWith("GT"))
                 {
                     tempcmd = strcmd.Substring(2, 2);
