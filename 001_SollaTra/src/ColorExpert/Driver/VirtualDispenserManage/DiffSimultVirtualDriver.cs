@@ -262,10 +262,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         {
             // Clears all pending work and stops the worker, then sends the given code as the
             // machine's reply.
+            lock (writequeue) lock (readqueue) lock (exequeue)
             try
             {
-                lock (exequeue) ExeQueue.Clear();
-                lock (writequeue) WriteQueue.Clear();
+                ExeQueue.Clear();
+                WriteQueue.Clear();
                 myautoreset.Set(WorkState.Terminated);
                 if (execmdthread != null)
                 {
@@ -273,7 +274,7 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
                     execmdthread = null;
                 }
                 busystate = false;
-                lock (readqueue) ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
+                ReadQueue.Enqueue(CmdDefine.BuildVirtualCmd(errorcode));
             }
             catch
             { }
