@@ -40,14 +40,14 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         public static int ExecSql(string sql, params SQLiteParameter[] args)
         {
             int num = 0;
-            using (SQLiteConnection sQLiteConnection = new SQLiteConnection(sqlconnstring))
+            using (SQLiteConnection conn = new SQLiteConnection(sqlconnstring))
             {
-                sQLiteConnection.Open();
-                SQLiteCommand sQLiteCommand = new SQLiteCommand(sQLiteConnection);
-                sQLiteCommand.CommandText = sql;
-                sQLiteCommand.Parameters.AddRange(args);
-                num = sQLiteCommand.ExecuteNonQuery();
-                sQLiteConnection.Close();
+                conn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(conn);
+                cmd.CommandText = sql;
+                cmd.Parameters.AddRange(args);
+                num = cmd.ExecuteNonQuery();
+                conn.Close();
             }
             return num;
         }
@@ -61,28 +61,28 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         public static int ExecSqlByTran(Dictionary<SQLiteParameter[], string> argsdict)
         {
             int result = 0;
-            using (SQLiteConnection sQLiteConnection = new SQLiteConnection(sqlconnstring))
+            using (SQLiteConnection conn = new SQLiteConnection(sqlconnstring))
             {
-                sQLiteConnection.Open();
-                SQLiteTransaction sQLiteTransaction = sQLiteConnection.BeginTransaction();
-                SQLiteCommand sQLiteCommand = new SQLiteCommand(sQLiteConnection);
+                conn.Open();
+                SQLiteTransaction tran = conn.BeginTransaction();
+                SQLiteCommand cmd = new SQLiteCommand(conn);
                 try
                 {
                     foreach (KeyValuePair<SQLiteParameter[], string> item in argsdict)
                     {
-                        sQLiteCommand.CommandText = item.Value;
-                        sQLiteCommand.Parameters.Clear();
-                        sQLiteCommand.Parameters.AddRange(item.Key);
-                        sQLiteCommand.ExecuteNonQuery();
+                        cmd.CommandText = item.Value;
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.AddRange(item.Key);
+                        cmd.ExecuteNonQuery();
                     }
-                    sQLiteTransaction.Commit();
+                    tran.Commit();
                     result = argsdict.Count;
                 }
                 catch
                 {
-                    sQLiteTransaction.Rollback();
+                    tran.Rollback();
                 }
-                sQLiteConnection.Close();
+                conn.Close();
             }
             return result;
         }
@@ -90,16 +90,16 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         public static DataSet ExecDataSet(string sql, params SQLiteParameter[] args)
         {
             DataSet dataSet = new DataSet();
-            using (SQLiteConnection sQLiteConnection = new SQLiteConnection(sqlconnstring))
+            using (SQLiteConnection conn = new SQLiteConnection(sqlconnstring))
             {
-                sQLiteConnection.Open();
-                SQLiteCommand sQLiteCommand = new SQLiteCommand(sQLiteConnection);
-                sQLiteCommand.CommandText = sql;
-                sQLiteCommand.Parameters.AddRange(args);
+                conn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(conn);
+                cmd.CommandText = sql;
+                cmd.Parameters.AddRange(args);
                 // Fill adds one DataTable per result set; a query that returns no rows still gives
                 // an empty table.
-                new SQLiteDataAdapter(sQLiteCommand).Fill(dataSet);
-                sQLiteConnection.Close();
+                new SQLiteDataAdapter(cmd).Fill(dataSet);
+                conn.Close();
             }
             return dataSet;
         }
@@ -107,15 +107,15 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         public static object ExecScalar(string sql, params SQLiteParameter[] args)
         {
             object result = null;
-            using (SQLiteConnection sQLiteConnection = new SQLiteConnection(sqlconnstring))
+            using (SQLiteConnection conn = new SQLiteConnection(sqlconnstring))
             {
-                sQLiteConnection.Open();
-                SQLiteCommand sQLiteCommand = new SQLiteCommand(sQLiteConnection);
-                sQLiteCommand.CommandText = sql;
-                sQLiteCommand.Parameters.AddRange(args);
+                conn.Open();
+                SQLiteCommand cmd = new SQLiteCommand(conn);
+                cmd.CommandText = sql;
+                cmd.Parameters.AddRange(args);
                 // Returns null when the query gives no rows.
-                result = sQLiteCommand.ExecuteScalar();
-                sQLiteConnection.Close();
+                result = cmd.ExecuteScalar();
+                conn.Close();
             }
             return result;
         }
@@ -137,20 +137,20 @@ namespace SollaTra.ColorExpert.MaintenanceLog
                 {
                     try
                     {
-                        using (SQLiteConnection sQLiteConnection = new SQLiteConnection(sqlconnstring))
+                        using (SQLiteConnection conn = new SQLiteConnection(sqlconnstring))
                         {
-                            sQLiteConnection.Open();
+                            conn.Open();
                             // The folder is checked before it is created, so a newly made folder
                             // always gets a fresh schema and an existing one is validated first.
-                            if (flag && CheckDatabase(sQLiteConnection))
+                            if (flag && CheckDatabase(conn))
                             {
-                                CheckUpdateTables(sQLiteConnection);
+                                CheckUpdateTables(conn);
                             }
                             else
                             {
-                                CreateDatabase(sQLiteConnection);
+                                CreateDatabase(conn);
                             }
-                            sQLiteConnection.Close();
+                            conn.Close();
                         }
                         break;
                     }
@@ -207,21 +207,21 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         private static bool CheckDatabase(SQLiteConnection conn)
         {
             bool result = false;
-            SQLiteCommand sQLiteCommand = new SQLiteCommand("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'", conn);
-            int num = Convert.ToInt32(sQLiteCommand.ExecuteScalar());
+            SQLiteCommand cmd = new SQLiteCommand("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'", conn);
+            int num = Convert.ToInt32(cmd.ExecuteScalar());
             result = (num >= 3);
             if (!result && num > 0)
             {
-                sQLiteCommand.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'";
-                SQLiteDataAdapter sQLiteDataAdapter = new SQLiteDataAdapter(sQLiteCommand);
+                cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'";
+                SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
                 DataSet dataSet = new DataSet();
-                sQLiteDataAdapter.Fill(dataSet);
+                adapter.Fill(dataSet);
                 foreach (DataRow row in dataSet.Tables[0].Rows)
                 {
                     // The table name comes from sqlite_master and is joined into the SQL text
                     // unquoted, so it must be a plain identifier.
-                    sQLiteCommand.CommandText = "DROP TABLE " + row[0];
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "DROP TABLE " + row[0];
+                    cmd.ExecuteNonQuery();
                 }
             }
             return result;
@@ -234,47 +234,47 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         /// </summary>
         private static void CreateDatabase(SQLiteConnection conn)
         {
-            SQLiteCommand sQLiteCommand = new SQLiteCommand(conn);
-            SQLiteTransaction sQLiteTransaction = conn.BeginTransaction();
+            SQLiteCommand cmd = new SQLiteCommand(conn);
+            SQLiteTransaction tran = conn.BeginTransaction();
             try
             {
-                sQLiteCommand.CommandText = "CREATE TABLE [Dispenser] ([DispenserCode] VARCHAR(32) NOT NULL PRIMARY KEY);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [AddingColor] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[ColorantsCode] VARCHAR(32) NOT NULL,[AddingAmount] NUMBER(18, 6) NOT NULL,[LotCode] VARCHAR(64),[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [PumpPurge] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[ColorantsCode] VARCHAR(32) NOT NULL,[PumpId] INTEGER NOT NULL,[PurgeAmount] NUMBER(18, 6),[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [BackFlow] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[BFTimes] INTEGER NOT NULL,[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [StepMotorTimes] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[StepMotorId] INTEGER NOT NULL,[RunTimes] INTEGER NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [CalibratedRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [CalPointDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[Steps] INTEGER NOT NULL,[Amount] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [CalResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [CacheResultRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CalScheme] VARCHAR(32) NOT NULL,[CanisterId] VARCHAR(32) NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[AutoFlag] INTEGER NOT NULL,[OrderFlag] INTEGER NOT NULL,[MultiFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [CacheResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[TableIndex] INTEGER NOT NULL,[DataIndex] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL,[DataOutOfRange] INTEGER NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [CacheDriverJob] ([JobId] INTEGER NOT NULL PRIMARY KEY,[JobObject] BLOB);";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "CREATE TABLE [PushTimeStap] ([TableName] VARCHAR(32) NOT NULL PRIMARY KEY,[MaxId] INTEGER NOT NULL,[PushDate] DATETIME NOT NULL);";
-                sQLiteCommand.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [Dispenser] ([DispenserCode] VARCHAR(32) NOT NULL PRIMARY KEY);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [AddingColor] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[ColorantsCode] VARCHAR(32) NOT NULL,[AddingAmount] NUMBER(18, 6) NOT NULL,[LotCode] VARCHAR(64),[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [PumpPurge] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[ColorantsCode] VARCHAR(32) NOT NULL,[PumpId] INTEGER NOT NULL,[PurgeAmount] NUMBER(18, 6),[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [BackFlow] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[BFTimes] INTEGER NOT NULL,[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [StepMotorTimes] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[StepMotorId] INTEGER NOT NULL,[RunTimes] INTEGER NOT NULL);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [CalibratedRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [CalPointDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[Steps] INTEGER NOT NULL,[Amount] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [CalResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [CacheResultRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CalScheme] VARCHAR(32) NOT NULL,[CanisterId] VARCHAR(32) NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[AutoFlag] INTEGER NOT NULL,[OrderFlag] INTEGER NOT NULL,[MultiFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [CacheResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[TableIndex] INTEGER NOT NULL,[DataIndex] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL,[DataOutOfRange] INTEGER NOT NULL);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [CacheDriverJob] ([JobId] INTEGER NOT NULL PRIMARY KEY,[JobObject] BLOB);";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "CREATE TABLE [PushTimeStap] ([TableName] VARCHAR(32) NOT NULL PRIMARY KEY,[MaxId] INTEGER NOT NULL,[PushDate] DATETIME NOT NULL);";
+                cmd.ExecuteNonQuery();
                 // Each pushed table starts with MaxId 0 and the lowest DATETIME value, so no rows
                 // count as pushed yet.
-                sQLiteCommand.CommandText = "INSERT INTO [PushTimeStap] VALUES ('AddingColor',0,'0001-01-01 00:00:00');";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "INSERT INTO [PushTimeStap] VALUES ('PumpPurge',0,'0001-01-01 00:00:00');";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteCommand.CommandText = "INSERT INTO [PushTimeStap] VALUES ('BackFlow',0,'0001-01-01 00:00:00');";
-                sQLiteCommand.ExecuteNonQuery();
-                sQLiteTransaction.Commit();
+                cmd.CommandText = "INSERT INTO [PushTimeStap] VALUES ('AddingColor',0,'0001-01-01 00:00:00');";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "INSERT INTO [PushTimeStap] VALUES ('PumpPurge',0,'0001-01-01 00:00:00');";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "INSERT INTO [PushTimeStap] VALUES ('BackFlow',0,'0001-01-01 00:00:00');";
+                cmd.ExecuteNonQuery();
+                tran.Commit();
             }
             catch
             {
-                sQLiteTransaction.Rollback();
+                tran.Rollback();
             }
         }
 
@@ -284,60 +284,60 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         /// </summary>
         private static void CheckUpdateTables(SQLiteConnection conn)
         {
-            SQLiteCommand sQLiteCommand = new SQLiteCommand(conn);
+            SQLiteCommand cmd = new SQLiteCommand(conn);
             try
             {
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='Dispenser'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='Dispenser'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    sQLiteCommand.CommandText = "CREATE TABLE [Dispenser] ([DispenserCode] VARCHAR(32) NOT NULL PRIMARY KEY);";
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "CREATE TABLE [Dispenser] ([DispenserCode] VARCHAR(32) NOT NULL PRIMARY KEY);";
+                    cmd.ExecuteNonQuery();
                     // Fills the new Dispenser table with every distinct DispenserCode already used
                     // in AddingColor and PumpPurge. Distinct() removes codes that appear in both,
                     // which would otherwise break the primary key.
                     List<string> list = new List<string>();
-                    sQLiteCommand.CommandText = "SELECT DISTINCT DispenserCode FROM [AddingColor]";
-                    using (SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader())
+                    cmd.CommandText = "SELECT DISTINCT DispenserCode FROM [AddingColor]";
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
-                        if (sQLiteDataReader.HasRows)
+                        if (reader.HasRows)
                         {
-                            while (sQLiteDataReader.Read())
+                            while (reader.Read())
                             {
-                                list.Add(sQLiteDataReader.GetString(0));
+                                list.Add(reader.GetString(0));
                             }
                         }
                     }
-                    sQLiteCommand.CommandText = "SELECT DISTINCT DispenserCode FROM [PumpPurge]";
-                    using (SQLiteDataReader sQLiteDataReader = sQLiteCommand.ExecuteReader())
+                    cmd.CommandText = "SELECT DISTINCT DispenserCode FROM [PumpPurge]";
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
-                        if (sQLiteDataReader.HasRows)
+                        if (reader.HasRows)
                         {
-                            while (sQLiteDataReader.Read())
+                            while (reader.Read())
                             {
-                                list.Add(sQLiteDataReader.GetString(0));
+                                list.Add(reader.GetString(0));
                             }
                         }
                     }
                     list = list.Distinct().ToList();
                     if (list.Count > 0)
                     {
-                        SQLiteTransaction sQLiteTransaction = conn.BeginTransaction();
+                        SQLiteTransaction tran = conn.BeginTransaction();
                         try
                         {
                             foreach (string item in list)
                             {
-                                sQLiteCommand.CommandText = "INSERT INTO [Dispenser] (DispenserCode) VALUES (@DispenserCode)";
-                                sQLiteCommand.Parameters.Clear();
-                                sQLiteCommand.Parameters.AddWithValue("@DispenserCode", item);
-                                sQLiteCommand.ExecuteNonQuery();
+                                cmd.CommandText = "INSERT INTO [Dispenser] (DispenserCode) VALUES (@DispenserCode)";
+                                cmd.Parameters.Clear();
+                                cmd.Parameters.AddWithValue("@DispenserCode", item);
+                                cmd.ExecuteNonQuery();
                             }
-                            sQLiteTransaction.Commit();
+                            tran.Commit();
                         }
                         catch
                         {
-                            sQLiteTransaction.Rollback();
+                            tran.Rollback();
                         }
-                        sQLiteCommand.Parameters.Clear();
+                        cmd.Parameters.Clear();
                     }
                 }
             }
@@ -349,11 +349,11 @@ namespace SollaTra.ColorExpert.MaintenanceLog
                 // Finds the column by searching the table's stored CREATE text for "[LotCode]". A
                 // column declared without square brackets would not match, so the ALTER would run
                 // again.
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='AddingColor' AND sql like '%[LotCode]%'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='AddingColor' AND sql like '%[LotCode]%'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    sQLiteCommand.CommandText = "ALTER TABLE [AddingColor] ADD COLUMN [LotCode] VARCHAR(64);";
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "ALTER TABLE [AddingColor] ADD COLUMN [LotCode] VARCHAR(64);";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch
@@ -361,15 +361,15 @@ namespace SollaTra.ColorExpert.MaintenanceLog
             }
             try
             {
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='BackFlow'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='BackFlow'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    sQLiteCommand.CommandText = "CREATE TABLE [BackFlow] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[BFTimes] INTEGER NOT NULL,[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "CREATE TABLE [BackFlow] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[BFTimes] INTEGER NOT NULL,[InputDate] DATETIME NOT NULL,[Remarks] VARCHAR(128));";
+                    cmd.ExecuteNonQuery();
                     // Gives BackFlow its push marker row, the same as CreateDatabase seeds. This
                     // assumes PushTimeStap already exists.
-                    sQLiteCommand.CommandText = "INSERT INTO [PushTimeStap] VALUES ('BackFlow',0,'0001-01-01 00:00:00');";
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "INSERT INTO [PushTimeStap] VALUES ('BackFlow',0,'0001-01-01 00:00:00');";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch
@@ -377,11 +377,11 @@ namespace SollaTra.ColorExpert.MaintenanceLog
             }
             try
             {
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='StepMotorTimes'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='StepMotorTimes'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    sQLiteCommand.CommandText = "CREATE TABLE [StepMotorTimes] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[StepMotorId] INTEGER NOT NULL,[RunTimes] INTEGER NOT NULL);";
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "CREATE TABLE [StepMotorTimes] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[DispenserCode] VARCHAR(32) NOT NULL,[StepMotorId] INTEGER NOT NULL,[RunTimes] INTEGER NOT NULL);";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch
@@ -389,23 +389,23 @@ namespace SollaTra.ColorExpert.MaintenanceLog
             }
             try
             {
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='CalibratedRecords'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='CalibratedRecords'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    SQLiteTransaction sQLiteTransaction = conn.BeginTransaction();
+                    SQLiteTransaction tran = conn.BeginTransaction();
                     try
                     {
-                        sQLiteCommand.CommandText = "CREATE TABLE [CalibratedRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
-                        sQLiteCommand.ExecuteNonQuery();
-                        sQLiteCommand.CommandText = "CREATE TABLE [CalPointDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[Steps] INTEGER NOT NULL,[Amount] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL);";
-                        sQLiteCommand.ExecuteNonQuery();
-                        sQLiteCommand.CommandText = "CREATE TABLE [CalResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL);";
-                        sQLiteCommand.ExecuteNonQuery();
-                        sQLiteTransaction.Commit();
+                        cmd.CommandText = "CREATE TABLE [CalibratedRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CanisterId] INTEGER NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "CREATE TABLE [CalPointDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[Steps] INTEGER NOT NULL,[Amount] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL);";
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "CREATE TABLE [CalResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL);";
+                        cmd.ExecuteNonQuery();
+                        tran.Commit();
                     }
                     catch
                     {
-                        sQLiteTransaction.Rollback();
+                        tran.Rollback();
                     }
                 }
             }
@@ -414,21 +414,21 @@ namespace SollaTra.ColorExpert.MaintenanceLog
             }
             try
             {
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='CacheResultRecords'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='CacheResultRecords'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    SQLiteTransaction sQLiteTransaction = conn.BeginTransaction();
+                    SQLiteTransaction tran = conn.BeginTransaction();
                     try
                     {
-                        sQLiteCommand.CommandText = "CREATE TABLE [CacheResultRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CalScheme] VARCHAR(32) NOT NULL,[CanisterId] VARCHAR(32) NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[AutoFlag] INTEGER NOT NULL,[OrderFlag] INTEGER NOT NULL,[MultiFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
-                        sQLiteCommand.ExecuteNonQuery();
-                        sQLiteCommand.CommandText = "CREATE TABLE [CacheResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[TableIndex] INTEGER NOT NULL,[DataIndex] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL,[DataOutOfRange] INTEGER NOT NULL);";
-                        sQLiteCommand.ExecuteNonQuery();
-                        sQLiteTransaction.Commit();
+                        cmd.CommandText = "CREATE TABLE [CacheResultRecords] ([RecordId] INTEGER NOT NULL PRIMARY KEY,[DispenserCode] VARCHAR(32) NOT NULL,[CalScheme] VARCHAR(32) NOT NULL,[CanisterId] VARCHAR(32) NOT NULL,[PosId] INTEGER NOT NULL,[TypeFlag] INTEGER NOT NULL,[AutoFlag] INTEGER NOT NULL,[OrderFlag] INTEGER NOT NULL,[MultiFlag] INTEGER NOT NULL,[CalibratorTime] DATETIME NOT NULL);";
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "CREATE TABLE [CacheResultDatas] ([Id] INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,[RecordId] INTEGER NOT NULL,[TableIndex] INTEGER NOT NULL,[DataIndex] INTEGER NOT NULL,[PumpId] INTEGER NOT NULL,[TargetSteps] INTEGER NOT NULL,[TargetAmount] NUMBER(18, 3) NOT NULL,[ActualAmount] NUMBER(18, 3) NOT NULL,[DValue] NUMBER(18, 3) NOT NULL,[Tolerance] NUMBER(18, 3) NOT NULL,[UpSpeed] INTEGER NOT NULL,[DownSpeed] INTEGER NOT NULL,[DataOutOfRange] INTEGER NOT NULL);";
+                        cmd.ExecuteNonQuery();
+                        tran.Commit();
                     }
                     catch
                     {
-                        sQLiteTransaction.Rollback();
+                        tran.Rollback();
                     }
                 }
             }
@@ -437,11 +437,11 @@ namespace SollaTra.ColorExpert.MaintenanceLog
             }
             try
             {
-                sQLiteCommand.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='CacheDriverJob'";
-                if (Convert.ToInt32(sQLiteCommand.ExecuteScalar()) <= 0)
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='CacheDriverJob'";
+                if (Convert.ToInt32(cmd.ExecuteScalar()) <= 0)
                 {
-                    sQLiteCommand.CommandText = "CREATE TABLE [CacheDriverJob] ([JobId] INTEGER NOT NULL PRIMARY KEY,[JobObject] BLOB);";
-                    sQLiteCommand.ExecuteNonQuery();
+                    cmd.CommandText = "CREATE TABLE [CacheDriverJob] ([JobId] INTEGER NOT NULL PRIMARY KEY,[JobObject] BLOB);";
+                    cmd.ExecuteNonQuery();
                 }
             }
             catch
