@@ -39,17 +39,17 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         /// </summary>
         public static int ExecSql(string sql, params SQLiteParameter[] args)
         {
-            int num = 0;
+            int rows = 0;
             using (SQLiteConnection conn = new SQLiteConnection(sqlconnstring))
             {
                 conn.Open();
                 SQLiteCommand cmd = new SQLiteCommand(conn);
                 cmd.CommandText = sql;
                 cmd.Parameters.AddRange(args);
-                num = cmd.ExecuteNonQuery();
+                rows = cmd.ExecuteNonQuery();
                 conn.Close();
             }
-            return num;
+            return rows;
         }
 
         /// <summary>
@@ -124,12 +124,12 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         {
             lock (syncRoot)
             {
-                bool flag = Directory.Exists(_sqlpath);
-                if (!flag)
+                bool folderexists = Directory.Exists(_sqlpath);
+                if (!folderexists)
                 {
                     Directory.CreateDirectory(_sqlpath);
                 }
-                bool flag2 = false;
+                bool retried = false;
                 // Tries at most twice. On the first failure the file is backed up and emptied,
                 // then the open and check run again; a second failure ends the loop without
                 // raising anything.
@@ -142,7 +142,7 @@ namespace SollaTra.ColorExpert.MaintenanceLog
                             conn.Open();
                             // The folder is checked before it is created, so a newly made folder
                             // always gets a fresh schema and an existing one is validated first.
-                            if (flag && CheckDatabase(conn))
+                            if (folderexists && CheckDatabase(conn))
                             {
                                 CheckUpdateTables(conn);
                             }
@@ -156,12 +156,12 @@ namespace SollaTra.ColorExpert.MaintenanceLog
                     }
                     catch
                     {
-                        if (flag2)
+                        if (retried)
                         {
                             break;
                         }
                         BackupAndRemoveDb();
-                        flag2 = true;
+                        retried = true;
                     }
                 }
             }
@@ -208,9 +208,9 @@ namespace SollaTra.ColorExpert.MaintenanceLog
         {
             bool result = false;
             SQLiteCommand cmd = new SQLiteCommand("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'", conn);
-            int num = Convert.ToInt32(cmd.ExecuteScalar());
-            result = (num >= 3);
-            if (!result && num > 0)
+            int tablecount = Convert.ToInt32(cmd.ExecuteScalar());
+            result = (tablecount >= 3);
+            if (!result && tablecount > 0)
             {
                 cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name<>'sqlite_sequence'";
                 SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
