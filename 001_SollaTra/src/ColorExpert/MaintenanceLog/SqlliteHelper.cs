@@ -174,17 +174,10 @@ namespace SollaTra.ColorExpert.MaintenanceLog
             try
             {
                 string pTargetFileName = _sqlpath + "\\" + _dbname;
-                string path = _sqlpath;
-                string[] paths = new string[3]
-                {
-                    path,
-                    "\\",
-                    DateTime.Now.ToString("yyyyMMddHHmmss")
-                };
                 // The backup is named after the local time to the second, e.g. "20240102030405.db"
                 // in the same folder. A second failure within the same second finds that name
                 // taken, so File.Copy fails and the original file is kept.
-                string destFileName = string.Concat(paths) + ".db";
+                string destFileName = _sqlpath + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".db";
                 // Pooled connections can keep the file open, so the pools are cleared before it is
                 // copied and truncated.
                 SQLiteConnection.ClearAllPools();
