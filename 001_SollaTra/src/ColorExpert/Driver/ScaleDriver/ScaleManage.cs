@@ -211,7 +211,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
         {
             // Starts at 0 so that when the loop never runs (ReadDegree of 0 or less), 0 is
             // returned, not NaN.
-            Double Weight = (Double)0;
+            Double Weight = 0;
             OperationStatus = 0;
 
             try
@@ -236,7 +236,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
                             break;
                     }
                     //1.3.1称量返回NaN会程序异常
-                    if (Double.IsNaN(Weight)) Weight = (Double)0;
+                    if (Double.IsNaN(Weight)) Weight = 0;
                     // NaN has already become 0 at this point, so callers can only tell a failed
                     // read from a true zero through OperationStatus.
                     OperationStatus = scaledriver.OperationStatus;
@@ -255,7 +255,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
         /// <returns></returns>
         public Double GetWeightNoDelay()
         {
-            Double Weight = (Double)0;
+            Double Weight = 0;
             OperationStatus = 0;
 
             try
@@ -276,7 +276,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
                             Thread.Sleep(CalibratorConfig.Instance.DelayTime);
                     }
                     //1.3.1称量返回NaN会程序异常
-                    if (Double.IsNaN(Weight)) Weight = (Double)0;
+                    if (Double.IsNaN(Weight)) Weight = 0;
                     OperationStatus = scaledriver.OperationStatus;
                 }
             }
@@ -455,7 +455,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
         {
             // Starts at 0 rather than NaN, so a ReadDegree of 0 or less reports a successful tare
             // without any command being sent.
-            Double tarevalue = (Double)0;
+            Double tarevalue = 0;
             int readno = 0;
             scalestate = true;
             while (scalestate && readno < CalibratorConfig.Instance.ReadDegree)
@@ -477,7 +477,7 @@ namespace SollaTra.ColorExpert.Driver.ScaleDriver
         /// <returns></returns>
         private Double RedSimulateWeight()
         {
-            Double readweight = (Double)0;
+            Double readweight = 0;
             try
             {
                 // Removes the previous answer so a stale weight cannot be read as the new one.
