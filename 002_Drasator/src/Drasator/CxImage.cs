@@ -832,7 +832,7 @@ namespace Drasator
 							{
 								// Sample row py + px*Rows must match the label lookup below.
 								kmeansTmpMat.Set<float>(py + px*cvImageLab.Rows, cy - 1,
-									(float) cvImageLab.Get<Vec3b>(py, px)[cy]);
+									cvImageLab.Get<Vec3b>(py, px)[cy]);
 							}
 						}
 					}
