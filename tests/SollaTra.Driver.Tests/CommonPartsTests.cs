@@ -193,6 +193,7 @@ namespace SollaTra.Driver.Tests
         {
             Assert.Equal("1234.5", 1234.5.ConvertDoubleToStringWithEn(2));
             Assert.Equal(1234.57, "1234.567".ConvertStringToDoubleWithEn(2));
+            Assert.Equal(1234.5m, LanguageLocal.ConvertStringToDecimalWithSelf("1,234.5"));
             Assert.Equal("9.5", 9.46f.ConvertFloatToStringWithEn(1));
             DateTime date = new DateTime(2026, 3, 4, 5, 6, 7);
             string text = LanguageLocal.ConvertDateTimeToShortStringWithEn(date);

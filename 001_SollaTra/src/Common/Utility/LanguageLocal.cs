@@ -237,9 +237,9 @@ namespace SollaTra.Common.Utility {
         }
         //自动切换类型的方法
         public static decimal ConvertStringToDecimalWithSelf(string value) {
-            // Any comma makes the comma the decimal point, so "1,234" parses as 1.234, not 1234.
-            // Text with no comma is read the English way.
-            if (value.Contains(","))
+            // A comma with no dot is the decimal point, so "1,234" parses as 1.234, not 1234.
+            // Other text is read the English way, where "1,234.5" is 1234.5.
+            if (value.Contains(",") && !value.Contains("."))
                 return ConvertStringToDecimalWithCurentDot(value, ",");
             else
                 return ConvertStringToDecimalWithEn(value);
