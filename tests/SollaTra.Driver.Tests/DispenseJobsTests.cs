@@ -452,7 +452,7 @@ namespace SollaTra.Driver.Tests
         }
 
         /// <summary>Sets station-wide settings as the program does.</summary>
-        private static void Configure(VirtualStation station, params string[] nameAndValue)
+        internal static void Configure(VirtualStation station, params string[] nameAndValue)
         {
             var dict = new Dictionary<string, string>();
             for (int i = 0; i < nameAndValue.Length; i += 2) dict[nameAndValue[i]] = nameAndValue[i + 1];
@@ -460,7 +460,7 @@ namespace SollaTra.Driver.Tests
         }
 
         /// <summary>The next notice with the given code, within 30 s.</summary>
-        private static DriverInformationEventArgs NextNotice(VirtualStation station, string code)
+        internal static DriverInformationEventArgs NextNotice(VirtualStation station, string code)
         {
             DriverInformationEventArgs notice;
             while (station.Notices.TryTake(out notice, 30000))
@@ -471,7 +471,7 @@ namespace SollaTra.Driver.Tests
         }
 
         /// <summary>Answers the prompt waiting (1 yes, 0 no, negative abandon).</summary>
-        private static void Answer(VirtualStation station, int result)
+        internal static void Answer(VirtualStation station, int result)
         {
             Thread.Sleep(200);
             station.Dispatch.RelieveThread(VirtualStation.Dispenser, result);

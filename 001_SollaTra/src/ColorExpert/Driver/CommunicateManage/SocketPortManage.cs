@@ -69,9 +69,9 @@ namespace SollaTra.ColorExpert.Driver.CommunicateManage
                 // returns false.
                 socketpot = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socketpot.SendTimeout = 3000;
-                // With a 3000 ms receive timeout, Receive throws on an idle link. Each throw is
-                // reported below as a ReadPortError while the loop keeps running.
-                socketpot.ReceiveTimeout = 3000;
+                // Receive waits with no timeout, as a link may rightly stay idle; a missing reply is
+                // reported by sockettimer.
+                socketpot.ReceiveTimeout = 0;
                 socketpot.Connect(ephost);
                 socketthread = new Thread(new ThreadStart(SocketDataReceived));
                 // A background thread does not keep the process alive if Close is never called.
@@ -165,8 +165,8 @@ namespace SollaTra.ColorExpert.Driver.CommunicateManage
 
         void SocketDataReceived()
         {
-            // Each Receive blocks for up to 3000 ms, so this loop also polls isopent roughly that
-            // often when the link is idle.
+            // Each Receive blocks until data arrives or the socket is closed, so Close ends this
+            // loop by closing the socket.
             while (isopent)
             {
                 try
