@@ -84,10 +84,11 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
 
         /// <summary>
         /// Queues are cleared before the threads start, so replies left from an earlier session are
-        /// never delivered.
+        /// never delivered. The threads of an earlier session are waited for first.
         /// </summary>
         public void Open()
         {
+            if (writethread != null) { writethread.Join(); readthread.Join(); errorthread.Join(); }
             IsOpen = true;
             virtualdriver.IsRun = true;
             writethread = new Thread(virtualdriver.DriverRun);
@@ -104,8 +105,8 @@ namespace SollaTra.ColorExpert.Driver.VirtualDispenserManage
         }
 
         /// <summary>
-        /// The threads are not joined. Each loop ends on its next pass once IsOpen or IsRun is
-        /// false, so a reply may still be queued briefly after this call.
+        /// The threads are joined by the next Open. Each loop ends on its next pass once IsOpen or
+        /// IsRun is false, so a reply may still be queued briefly after this call.
         /// </summary>
         public void Close()
         {
