@@ -1161,7 +1161,7 @@ namespace Drasator
                 // short chunk is treated as the tail of the frame and is copied separately below.
                 do
                 {
-                    if (_answernumber <= 7)
+                    if (_answernumber <= 6)
                     {
                         continue;
                     }
