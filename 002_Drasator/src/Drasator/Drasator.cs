@@ -517,6 +517,7 @@ namespace Drasator
         private bool StartCalibrationOnTask()
         {
             Log("[calibrate_thread] Calibration start", 1);
+            _didcalibratethiscall = false;
             _CameraIsCalibrating = true;
             AddOrUpdateNanoInStore();
 
@@ -565,8 +566,7 @@ namespace Drasator
 
                 SetLed(false);
                 _CameraIsCalibrating = false;
-                // This is the static flag set by the last successful gain step. It stays true from
-                // earlier successful calls unless a failure clears it.
+                // This is the static flag set by this call's successful gain step.
                 return _didcalibratethiscall;
             }
             catch (Exception ex)
